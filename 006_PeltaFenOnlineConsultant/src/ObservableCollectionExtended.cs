@@ -1,0 +1,18 @@
+/*
+ * Lets a bound list take many items with one Reset notification instead of one Add event per item.
+ */
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+
+namespace PeltaFen.OnlineConsultant
+{
+    class ObservableCollectionExtended<T> : ObservableCollection<T>
+    {
+        public void AddRange(IEnumerable<T> collection)
+        {
+            foreach (var item in collection) { this.Items.Add(item); }
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Globalization;
+using System.Windows.Controls;
+
+using PeltaFen.OnlineConsultant.Properties;
+
+namespace PeltaFen.OnlineConsultant.ValidationRules
+{
+
+    internal class NetPortValidationRule : ValidationRule
+    {
+
+        public override ValidationResult Validate(Object value, CultureInfo cultureInfo)
+        {
+            Int32 val;
+
+            // Non-numeric text and numbers beyond Int32 both fail parsing and get the format
+            // message; in-range integers pass, e.g. 65535 passes and 65536 does not.
+            if (!Int32.TryParse(value.ToString(), out val))
+            {
+                String message = String.Format(Resources.Message_IncorrectValueOfNetworkPort, 0, 65535);
+                return new ValidationResult(false, message);
+            }
+            else if (0 <= val && val <= 65535)
+                return new ValidationResult(true, null);
+
+            else
+            {
+                String message = String.Format(Resources.Message_NetworkPortMustBelongToRange, 0, 65535);
+                return new ValidationResult(false, message);
+            }
+        }
+
+    }
+
+}
