@@ -1,0 +1,10 @@
+/*
+ * A unit of work that a TaskScheduler runs.
+ */
+namespace PelsaVo.Shared.Threads
+{
+	public interface ITask
+	{
+		void Execute();
+	}
+}
