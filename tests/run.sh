@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-dotnet test OnlineConsultant.sln
+dotnet test OnlineConsultant.sln -m:1
