@@ -1,0 +1,31 @@
+/*
+ * Stands in for the agsXMPP library: the message stanza.
+ */
+namespace agsXMPP.protocol.client
+{
+    public class Message : Stanza
+    {
+        public Message()
+            : base("message")
+        {
+        }
+
+        public string Body
+        {
+            get { return GetTag("body"); }
+            set { SetChildText("body", value); }
+        }
+
+        public string Subject
+        {
+            get { return GetTag("subject"); }
+            set { SetChildText("subject", value); }
+        }
+
+        public string Thread
+        {
+            get { return GetTag("thread"); }
+            set { SetChildText("thread", value); }
+        }
+    }
+}

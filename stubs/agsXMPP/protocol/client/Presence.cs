@@ -1,0 +1,19 @@
+/*
+ * Stands in for the agsXMPP library: the presence stanza.
+ */
+namespace agsXMPP.protocol.client
+{
+    public class Presence : Stanza
+    {
+        public Presence()
+            : base("presence")
+        {
+        }
+
+        public string Show
+        {
+            get { return GetTag("show"); }
+            set { SetChildText("show", value); }
+        }
+    }
+}
