@@ -3,4 +3,6 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+bash tests/prosody/start.sh
+trap 'bash tests/prosody/stop.sh' EXIT
 dotnet test OnlineConsultant.sln -m:1
