@@ -71,10 +71,10 @@ namespace PelsaVo.Diagnostics
 
         public ErrorReporterTraceListner(IReportStorage storage)
         {
-            // The writer thread starts before the storage is set; it blocks on an empty queue, so
-            // nothing reads the report yet.
-            _writer = CreateRunningAsyncWriter();
+            // The storage is checked first, so a null storage throws before the writer thread
+            // starts; the thread blocks on an empty queue, so nothing reads the report yet.
             ReportStorage = storage;
+            _writer = CreateRunningAsyncWriter();
             // Reuses today's newest report if there is one, so a restart appends instead of
             // starting a fresh report.
             _report = GetActiveReport();
@@ -412,7 +412,7 @@ namespace PelsaVo.Diagnostics
         {
             Thread loggerThread = new Thread(AsyncWrite)
                 {
-                    IsBackground = false,
+                    IsBackground = true,
                     Priority = ThreadPriority.BelowNormal
                 };
 

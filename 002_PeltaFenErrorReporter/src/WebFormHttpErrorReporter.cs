@@ -100,9 +100,8 @@ namespace PeltaFen.ErrorReporter
                 throw new ArgumentException("Недопустимое значение аргумента!", "name");
             }
 
-            // Each part starts with "--" plus the boundary on its own line. No closing
-            // "--boundary--" line is written here, so a part ends only when the next part or the
-            // stream begins or ends.
+            // Each part starts with "--" plus the boundary on its own line; InitRequest writes the
+            // closing "--boundary--" line after the last part.
             requestContent.WriteLine(String.Format("--{0}", Boundary));
             requestContent.WriteLine(String.Format("Content-Disposition: form-data; name=\"{0}\"", name));
             requestContent.WriteLine();
@@ -193,10 +192,12 @@ namespace PeltaFen.ErrorReporter
             using (Stream reqStream = request.GetRequestStream())
             using (StreamWriter requestContent = new StreamWriter(reqStream, Encoding.UTF8))
             {
-                // An empty line comes before the first boundary; multipart parsers ignore text
-                // before the first delimiter.
+                // Multipart lines end with CRLF on every system. An empty line comes before the
+                // first boundary; multipart parsers ignore text before the first delimiter.
+                requestContent.NewLine = "\r\n";
                 requestContent.WriteLine();
                 ReportWriter.Write(requestContent, report, comment);
+                requestContent.WriteLine(String.Format("--{0}--", Boundary));
             }
         }//InitRequest
         #endregion
