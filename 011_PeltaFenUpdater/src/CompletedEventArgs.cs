@@ -2,6 +2,22 @@ using System;
 
 namespace PeltaFen.Updater
 {
+    /// <summary>Operation completion status</summary>
+    public enum CompletionStatus
+    {
+        /// <summary>Operation succeeded</summary>
+        Success,
+        /// <summary>Operation failed with error</summary>
+        Fault,
+        /// <summary>Operation was cancelled</summary>
+        Cancel
+    }
+
+
+    /// <summary>Process complete event</summary>
+    public delegate void CompletedEventHandler(object sender, CompletedEventArgs args);
+
+
     /// <summary>
     /// Completion event args
     /// </summary>

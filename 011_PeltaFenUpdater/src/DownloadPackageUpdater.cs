@@ -200,17 +200,25 @@ namespace PeltaFen.Updater
             }
             else
             {
+                try
+                {
+                    String data = File.ReadAllText(AppInfoPath);
 
-                String data = File.ReadAllText(AppInfoPath);
+                    var appUpdateInfoPAС = new AppUpdateInfoPAС();
 
-                var appUpdateInfoPAС = new AppUpdateInfoPAС();
+                    _applicationInfo = appUpdateInfoPAС.Parse(data);
 
-                _applicationInfo = appUpdateInfoPAС.Parse(data);
-
-                _actionCheckResult = new CheckCompletedEventArgs(CurrentVersion < _applicationInfo.Version);
-                //Cleanup
-                File.Delete(AppInfoPath);
-
+                    _actionCheckResult = new CheckCompletedEventArgs(CurrentVersion < _applicationInfo.Version);
+                }
+                catch (Exception e)
+                {
+                    _actionCheckResult = new CheckCompletedEventArgs(CompletionStatus.Fault, e);
+                }
+                finally
+                {
+                    //Cleanup
+                    File.Delete(AppInfoPath);
+                }
             }
             _eventCheckCompleted.Set();
         }
@@ -292,23 +300,30 @@ namespace PeltaFen.Updater
             }
             else
             {
-                var fileinfo = new FileInfo(UpdateFilePath);
-
-                if (fileinfo.Length == _applicationInfo.Size)
+                try
                 {
-                    if (!ValidateChecksum())
+                    var fileinfo = new FileInfo(UpdateFilePath);
+
+                    if (fileinfo.Length == _applicationInfo.Size)
                     {
-                        File.Delete(UpdateFilePath);
-                        _actionUpdateResult = new CompletedEventArgs(CompletionStatus.Fault, new CryptographicException("Invalid checksum!"));
+                        if (!ValidateChecksum())
+                        {
+                            File.Delete(UpdateFilePath);
+                            _actionUpdateResult = new CompletedEventArgs(CompletionStatus.Fault, new CryptographicException("Invalid checksum!"));
+                        }
+                        else
+                        {
+                            _actionUpdateResult = new CompletedEventArgs();
+                        }
                     }
                     else
                     {
-                        _actionUpdateResult = new CompletedEventArgs();
+                        _actionUpdateResult = new CompletedEventArgs(CompletionStatus.Fault, new Exception("Incorrect length of the downloaded file!"));
                     }
                 }
-                else
+                catch (Exception e)
                 {
-                    _actionUpdateResult = new CompletedEventArgs(CompletionStatus.Fault, new Exception("Incorrect length of the downloaded file!"));
+                    _actionUpdateResult = new CompletedEventArgs(CompletionStatus.Fault, e);
                 }
             }
             _eventUpdateCompleted.Set();
@@ -323,7 +338,7 @@ namespace PeltaFen.Updater
                 var currentChecksum = md5.ComputeHash(stream);
                 checksum = BitConverter.ToString(currentChecksum).Replace("-", String.Empty);
             }
-            return _applicationInfo.CheckSum == checksum;
+            return String.Equals(_applicationInfo.CheckSum, checksum, StringComparison.OrdinalIgnoreCase);
         }
         #endregion
 

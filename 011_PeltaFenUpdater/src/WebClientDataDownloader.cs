@@ -112,6 +112,12 @@ namespace PeltaFen.Updater
 					_startDownloadingPosition = tempFileInfo.Length;
 					_webClient.StartPosition = _startDownloadingPosition;
 				}
+				else
+				{
+					// a new download: no range left from the previous one
+					_startDownloadingPosition = 0;
+					_webClient.StartPosition = 0;
+				}
                 
                 _webClient.DownloadFileAsync(SourceUri, TempFilePath);
             }
@@ -146,22 +152,32 @@ namespace PeltaFen.Updater
             }
             else
             {
-                // Concatenate the temp file with the target file
-				using(FileStream target = new FileStream(TargetPath, FileMode.Append, FileAccess.Write)) {
-					// copy
-					using(FileStream temp = new FileStream(TempFilePath, FileMode.OpenOrCreate, FileAccess.Read)) {
-						// This runs on faults as well as on success, so the bytes received before
-						// an error stay in the target and a retry resumes after them. OpenOrCreate
-						// yields an empty stream when no temp file was written, so nothing is
-						// appended then.
-						temp.CopyTo(target);
+                Exception error = args.Error;
+                try
+                {
+                    // Concatenate the temp file with the target file
+					using(FileStream target = new FileStream(TargetPath, FileMode.Append, FileAccess.Write)) {
+						// copy
+						using(FileStream temp = new FileStream(TempFilePath, FileMode.OpenOrCreate, FileAccess.Read)) {
+							// This runs on faults as well as on success, so the bytes received before
+							// an error stay in the target and a retry resumes after them. OpenOrCreate
+							// yields an empty stream when no temp file was written, so nothing is
+							// appended then.
+							temp.CopyTo(target);
+						}
 					}
-				}
-				
-                File.Delete(TempFilePath);
+					
+                    File.Delete(TempFilePath);
+                }
+                catch (Exception exc)
+                {
+                    // A target that can't be written fails the download rather than
+                    // escaping on the client's thread.
+                    error = error ?? exc;
+                }
 
-                pargs = (args.Error != null) ?
-                    new CompletedEventArgs(CompletionStatus.Fault, args.Error) :
+                pargs = (error != null) ?
+                    new CompletedEventArgs(CompletionStatus.Fault, error) :
                     new CompletedEventArgs();
             }
 
@@ -200,7 +216,7 @@ namespace PeltaFen.Updater
                 return;
             }
 
-            _webClient.DownloadDataCompleted -= new DownloadDataCompletedEventHandler(webClient_DownloadFileCompleted);
+            _webClient.DownloadFileCompleted -= new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
             _webClient.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(webClient_ProgressChanged);
             // The client passed to the constructor is disposed here, so the downloader owns it
             // from construction on.
