@@ -22,6 +22,7 @@ namespace PeltaFen.OnlineConsultant
     using System.Net.Cache;
     using System.Data.SqlClient;
     using System.Data.SqlServerCe;
+    using SqlCeConnection = System.Data.SQLite.SQLiteConnection;
     using System.Data.Entity;
 
     using PelsaVo.Shared;
@@ -1723,7 +1724,7 @@ namespace PeltaFen.OnlineConsultant
 
         private bool CreateIfNotExists(DbContext context, SqlCeDbHelper sqlDbHelper)
         {
-            if (!context.Database.Exists())
+            if (!sqlDbHelper.ExistsDb(context))
             {
                 // Создание БД
                 var packUri = new Uri("pack://application:,,,/Db/Model/DbModel.Create.sqlce");
@@ -1809,7 +1810,7 @@ namespace PeltaFen.OnlineConsultant
             {
                 using (var context = new DatabaseContext())
                 {
-                    context.Database.Delete();
+                    new SqlCeDbHelper().DeleteDb(context);
                 }
             }
             catch (Exception exception)

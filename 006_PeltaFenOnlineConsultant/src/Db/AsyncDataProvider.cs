@@ -5,7 +5,8 @@ using PeltaFen.OnlineConsultant.Communication.Data;
 using PeltaFen.OnlineConsultant.Data;
 using PeltaFen.OnlineConsultant.Db.Model;
 using Contact = PeltaFen.OnlineConsultant.Db.Model.Contact;
-using ContactOwner = PeltaFen.OnlineConsultant.Db.Model.ContactOwner;
+using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
 using Dialog = PeltaFen.OnlineConsultant.Db.Model.Dialog;
 using Visitor = PeltaFen.OnlineConsultant.Db.Model.Visitor;
 

@@ -9,8 +9,8 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
+using System.Threading;
 using Evrolor.OnlineConsultant.Common;
-using PeltaFen.OnlineConsultant.Communication.Common;
 using PeltaFen.OnlineConsultant.Communication.Data;
 using DataContract = PeltaFen.OnlineConsultant.Communication.Data;    // псевдоним
 using DataStorage = PeltaFen.OnlineConsultant.Data;                   // псевдоним
@@ -99,7 +99,7 @@ namespace PeltaFen.OnlineConsultant.Db
                 using(var transaction = context.Database.BeginTransaction(IsolationLevel.ReadCommitted))
                 {
                     Stopwatch stopwatch = null;
-                    helper.Insert(context, contacts, owner);
+                    helper.Insert(context, contacts, owner, CancellationToken.None);
                     // The sequence is enumerated again by Count() after the insert. A lazily
                     // produced sequence must therefore give the same items each time it is read.
                     string text = String.Format("Добавление в контекст БД {0} записей о контактах...{1} мсек", contacts.Count(), stopwatch != null ? stopwatch.ElapsedMilliseconds.ToString() : "?");
@@ -205,7 +205,7 @@ namespace PeltaFen.OnlineConsultant.Db
                     Stopwatch stopwatch = null;
                     // The helper deletes all data for the contact before the save, and the commit
                     // makes the removal final.
-                    helper.DeleteContact(context, contactId);
+                    helper.DeleteContact(context, contactId, CancellationToken.None);
                     context.SaveChanges();
                     var text = String.Format("Удаление всех данных о контакте '{0}' из БД...{1} мсек", contactId, stopwatch != null ? stopwatch.ElapsedMilliseconds.ToString() : "?");
                     
@@ -232,7 +232,7 @@ namespace PeltaFen.OnlineConsultant.Db
                 {
                     foreach(var contactId in contactIds)
                     {
-                        helper.DeleteContact(context, contactId);
+                        helper.DeleteContact(context, contactId, CancellationToken.None);
                     }
                     context.SaveChanges();
                     transaction.Commit();

@@ -4,7 +4,6 @@
  * DataProvider objects through NewProvider, which subclasses may override.
  */
 using System;
-using PeltaFen.OnlineConsultant.CommunicationWcf.Host;
 
 namespace PeltaFen.OnlineConsultant.Db
 {

@@ -34,6 +34,7 @@ namespace PeltaFen.OnlineConsultant.Db
                 if (string.IsNullOrEmpty(error.StackTrace))
                 {
                 }
+                Source.TraceData(eventType, id, error);
             }
         }
 

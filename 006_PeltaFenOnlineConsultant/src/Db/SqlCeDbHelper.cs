@@ -11,6 +11,11 @@ using System.Diagnostics;
 using System.Text;
 using System.Data;
 using System.Data.SqlServerCe;
+// SQL Server Compact's classes are SQLite's own here; SqlCeEngine comes from the stand-in.
+using SqlCeConnection = System.Data.SQLite.SQLiteConnection;
+using SqlCeCommand = System.Data.SQLite.SQLiteCommand;
+using SqlCeParameter = System.Data.SQLite.SQLiteParameter;
+using SqlCeTransaction = System.Data.SQLite.SQLiteTransaction;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using PeltaFen.OnlineConsultant.Communication.Data;
@@ -100,6 +105,7 @@ namespace PeltaFen.OnlineConsultant.Db
                     {
                         cmDatabaseCreation.CommandText = command;
                         cmDatabaseCreation.Connection = connection;
+                        cmDatabaseCreation.Transaction = tr;
                         cmDatabaseCreation.ExecuteNonQuery();
                     }
                 }
@@ -155,11 +161,22 @@ namespace PeltaFen.OnlineConsultant.Db
 
         #region Deletion
 
-        public void DeleteDb(DatabaseContext db)
+        /// <summary>
+        /// The database exists when its file does and isn't empty.
+        /// </summary>
+        public bool ExistsDb(DbContext db)
         {
             if (db == null) { throw new ArgumentNullException("db"); }
 
-            db.Database.Delete();
+            var file = new FileInfo(SqlCeEngine.GetFileName(db.Database.Connection.ConnectionString));
+            return file.Exists && file.Length > 0;
+        }
+
+        public void DeleteDb(DbContext db)
+        {
+            if (db == null) { throw new ArgumentNullException("db"); }
+
+            File.Delete(SqlCeEngine.GetFileName(db.Database.Connection.ConnectionString));
         }
 
         public void ClearDb(DatabaseContext db)
@@ -237,7 +254,7 @@ namespace PeltaFen.OnlineConsultant.Db
             foundContact.Name = contact.Name;
             // A null group list means the contact should end up in no groups. Except works on
             // sets, so duplicate names count once.
-            List<String> groupNames = (contact.Groups == null) ? new List<String>() : contact.Groups;
+            List<String> groupNames = (contact.Groups == null) ? new List<String>() : contact.Groups.ToList();
             List<String> oldGroupNames = foundContact.Groups.Select(item => item.Name).ToList();
             IEnumerable<String> groupNamesToDelete = oldGroupNames.Except(groupNames);
             foreach (String groupName in groupNamesToDelete)
@@ -503,7 +520,7 @@ namespace PeltaFen.OnlineConsultant.Db
                 (visitor.Info == null) ? new SqlCeParameter("@Status", ZERO) : new SqlCeParameter("@Status", visitor.Info.Status),
                 (visitor.Info != null && !string.IsNullOrEmpty(visitor.Info.Browser)) ? new SqlCeParameter("@Browser", visitor.Info.Browser) : new SqlCeParameter("@Browser", DBNull.Value),
                 (String.IsNullOrEmpty(visitor.SiteId)) ? new SqlCeParameter("@SiteId", DBNull.Value) : new SqlCeParameter("@SiteId", visitor.SiteId),
-                (visitor.Info == null) ? new SqlCeParameter("@Presence", ZERO) : new SqlCeParameter("@Presence", visitor.Info.TimeOfPresence.TotalSeconds),
+                (visitor.Info == null) ? new SqlCeParameter("@Presence", ZERO) : new SqlCeParameter("@Presence", (long)visitor.Info.TimeOfPresence.TotalSeconds),
                 new SqlCeParameter("@Updated", updateDateTime),
                 new SqlCeParameter("@Id", visitor.Id));
         }
@@ -588,7 +605,7 @@ namespace PeltaFen.OnlineConsultant.Db
                 (visitor.Info == null) ? new SqlCeParameter("@Status", ZERO) : new SqlCeParameter("@Status", visitorInfo.Status),
                 (visitor.Info != null && !string.IsNullOrEmpty(visitor.Info.Browser)) ? new SqlCeParameter("@Browser", visitorInfo.Browser) : new SqlCeParameter("@Browser", DBNull.Value),
                 (String.IsNullOrEmpty(visitor.SiteId)) ? new SqlCeParameter("@SiteId", DBNull.Value) : new SqlCeParameter("@SiteId", visitor.SiteId),
-                (visitor.Info == null) ? new SqlCeParameter("@Presence", ZERO) : new SqlCeParameter("@Presence", visitorInfo.TimeOfPresence.TotalSeconds),
+                (visitor.Info == null) ? new SqlCeParameter("@Presence", ZERO) : new SqlCeParameter("@Presence", (long)visitorInfo.TimeOfPresence.TotalSeconds),
                 new SqlCeParameter("@Updated", insertDateTime),
                 new SqlCeParameter("@Id", visitor.Id));
         }

@@ -5,6 +5,10 @@ using PeltaFen.OnlineConsultant.Data;
 
 namespace PeltaFen.OnlineConsultant.Db.Model.Converters
 {
+  // The program's dialog and contact, not the entity Db.Model.DialogData of the enclosing namespace.
+  using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
+  using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+
   static class DialogDataConverter
   {
 
@@ -27,23 +31,23 @@ namespace PeltaFen.OnlineConsultant.Db.Model.Converters
         Info = GetClientInfo(data)
       };
 
-      // Items are replayed in creation order so the chat view shows them chronologically. Each
-      // item's Created value becomes its Sent time.
+      // Items are replayed in creation order so the chat view shows them chronologically, each
+      // with its stored Sent flag.
       foreach (var item in data.DialogItems.OrderBy(i => i.Created))
       {
         // Item types other than Message, Presence and RedirectDialog are skipped.
         if (item is Message)
         {
-          res.Messages.Add(new EntityContainer<MessageData>(MessageDataConverter.ConvertBack((Message)item)) { Sent = ((Message)item).Created });
+          res.Messages.Add(new EntityContainer(MessageDataConverter.ConvertBack((Message)item)) { Sent = item.Sent });
         }
 
         else if (item is Presence)
         {
-          res.Messages.Add(new EntityContainer<PresenceData>(PresenceDataConverter.ConvertBack((Presence)item)) { Sent = ((Presence)item).Created });
+          res.Messages.Add(new EntityContainer(PresenceDataConverter.ConvertBack((Presence)item)) { Sent = item.Sent });
         }
         else if (item is RedirectDialog)
         {
-          res.Messages.Add(new EntityContainer<IEntityData>(RedirectDialogDataConverter.ConvertBack((RedirectDialog)item)) { Sent = ((RedirectDialog)item).Created });
+          res.Messages.Add(new EntityContainer(RedirectDialogDataConverter.ConvertBack((RedirectDialog)item)) { Sent = item.Sent });
         }
       }
 

@@ -1,9 +1,10 @@
 using System;
 
-using Data = PeltaFen.OnlineConsultant.Communication.Data;
-
 namespace PeltaFen.OnlineConsultant.Db.Model.Converters
 {
+    // Inside the namespace, so that Data is the communication data and not PeltaFen.OnlineConsultant.Data.
+    using Data = PeltaFen.OnlineConsultant.Communication.Data;
+
     static class VisitorInfoConverter
     {
         /// <summary>
