@@ -193,9 +193,11 @@ namespace PeltaFen.Updater
 			
 			long totalBytes = (long)_startDownloadingPosition + args.BytesReceived;
 			
-			// With 400 bytes already on disk, 100 received and a TotalBytesToReceive of 600, this
-			// gives 500 / 600 * 100 = 83.3, which the int cast below truncates to 83.
-			double percentageCompleted = (double)totalBytes / args.TotalBytesToReceive * 100;
+			// A resumed request receives only the rest of the file, so the whole file is the bytes
+			// on disk plus TotalBytesToReceive. With 400 bytes already on disk and 100 of the
+			// remaining 200 received, this gives 500 / 600 * 100 = 83.3, which the int cast below
+			// truncates to 83.
+			double percentageCompleted = (double)totalBytes / (_startDownloadingPosition + args.TotalBytesToReceive) * 100;
 						
             OnDownloadProgressChanged(new ProgressChangedEventArgs((int)percentageCompleted));
         }

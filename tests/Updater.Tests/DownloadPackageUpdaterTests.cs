@@ -168,6 +168,28 @@ namespace Updater.Tests
 		}
 
 		[Fact]
+		public void DownloadResumesAfterTheBytesOnDiskAndCountsThemInProgress()
+		{
+			var target = Path.Combine(_directory, "setup.exe");
+			File.WriteAllBytes(target, _package.Take(200000).ToArray());
+			var progress = new List<int>();
+			CompletedEventArgs result = null;
+			var done = new ManualResetEvent(false);
+			var downloader = new WebClientDataDownloader(new HttpClient());
+			downloader.DownloadProgressChanged += (s, a) => { lock (progress) progress.Add(a.ProgressPercentage); };
+			downloader.DownloadCompleted += (s, a) => { result = a; done.Set(); };
+			downloader.SourceUri = new Uri(_server.BaseUri, "app/setup.exe");
+			downloader.TargetPath = target;
+			downloader.Download();
+			Assert.True(done.WaitOne(Timeout), "the download never completed");
+			downloader.Dispose();
+			Assert.Equal(CompletionStatus.Success, result.Status);
+			Assert.Equal(_package, File.ReadAllBytes(target));
+			Assert.NotEmpty(progress);
+			Assert.All(progress, p => Assert.InRange(p, 66, 100));
+		}
+
+		[Fact]
 		public void CheckFaultsOnMissingDirectoryOrInfoAndBrokenInfoThenStartsAfresh()
 		{
 			_server.Files["/app/info.xml"] = InfoXml("1.3.0.0", _package);
