@@ -152,6 +152,38 @@ namespace Updater.Tests
 		}
 
 		[Fact]
+		public void CancelStopsTheDownloadAndMonitoringChecksOnItsOwn()
+		{
+			_server.Files["/app/info.xml"] = InfoXml("1.3.0.0", _package);
+			using (var updater = NewUpdater())
+			{
+				Assert.True(Check(updater).UpdateAvailable);
+				_server.Release.Reset();
+				var started = new ManualResetEvent(false);
+				updater.UpdateProgressChanged += (s, a) => started.Set();
+				CompletedEventArgs result = null;
+				var done = new ManualResetEvent(false);
+				updater.UpdateCompleted += (s, a) => { result = a; done.Set(); };
+				updater.Update();
+				Assert.True(started.WaitOne(Timeout), "the download never started");
+				Assert.Equal(UpdaterStateType.Updating, updater.State);
+				updater.Cancel();
+				Assert.True(done.WaitOne(Timeout), "the update never completed");
+				Assert.Equal(CompletionStatus.Cancel, result.Status);
+				_server.Release.Set();
+
+				var checks = 0;
+				var checkedTwice = new ManualResetEvent(false);
+				updater.CheckCompleted += (s, a) => { if (Interlocked.Increment(ref checks) == 2) checkedTwice.Set(); };
+				updater.CheckInterval = TimeSpan.FromMilliseconds(200);
+				updater.StartMonitoring();
+				Assert.Equal(UpdaterStateType.Waiting, updater.State);
+				Assert.True(checkedTwice.WaitOne(Timeout), "monitoring never checked twice");
+				updater.StopMonitoring();
+			}
+		}
+
+		[Fact]
 		public void ResumedCheckLeavesNoRangeForThePackage()
 		{
 			// An earlier check was cut off after 60 bytes of the info file.

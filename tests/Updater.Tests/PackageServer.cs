@@ -32,6 +32,9 @@ namespace Updater.Tests
 
 		public Uri BaseUri { get; private set; }
 
+		/// <summary>While reset, each response stops after its first half until it is set.</summary>
+		public ManualResetEvent Release = new ManualResetEvent(true);
+
 		/// <summary>Files by path, such as "/app/info.xml".</summary>
 		public Dictionary<string, byte[]> Files { get; private set; }
 
@@ -71,13 +74,24 @@ namespace Updater.Tests
 					response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", start, data.Length - 1, data.Length));
 				}
 				response.ContentLength64 = data.Length - start;
-				response.OutputStream.Write(data, start, data.Length - start);
-				response.Close();
+				try
+				{
+					response.OutputStream.Write(data, start, (data.Length - start) / 2);
+					response.OutputStream.Flush();
+					Release.WaitOne();
+					response.OutputStream.Write(data, start + (data.Length - start) / 2, data.Length - start - (data.Length - start) / 2);
+					response.Close();
+				}
+				catch (Exception)
+				{
+					// the client went away
+				}
 			}
 		}
 
 		public void Dispose()
 		{
+			Release.Set();
 			_listener.Close();
 		}
 	}
