@@ -11,6 +11,8 @@ using PeltaFen.OnlineConsultant.Data;
 using PelsaVo.Shared;
 using PeltaFen.OnlineConsultant.Properties;
 
+using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+
 namespace PeltaFen.OnlineConsultant
 {
     /// <summary>
@@ -424,7 +426,7 @@ namespace PeltaFen.OnlineConsultant
 
             var toOtherOperators = dialog.Contact != null && !dialog.IsOpened && ContactsManager.IsOperator((ContactListItemData)dialog.Contact);
             
-            var toConnectedOperator = dialog.Contact != null && (dialog.Contact.Presence == ContactPresenceType.Online || dialog.Contact.Presence == ContactPresenceType.Chat);
+            var toConnectedOperator = dialog.Contact != null && dialog.Contact.Presence == ContactPresenceType.Available;
             return (Settings.Default.NotifyOnChatStateChanged && toConnectedOperator && (toMultipleOperators || toOtherOperators));
         }
     }

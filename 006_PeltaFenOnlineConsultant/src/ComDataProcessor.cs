@@ -307,7 +307,7 @@ namespace PeltaFen.OnlineConsultant
             var contactsManager = ContactsManager.Instance;
             switch (data.Action)
             {
-                case ContactListActionType.Add:
+                case ContactListActionType.AddItems:
                     // Add does not check for existing Ids. Duplicate handling is left to
                     // ContactsManager.AddContact.
                     foreach (var _data in data.Items)
@@ -316,7 +316,7 @@ namespace PeltaFen.OnlineConsultant
                         contactsManager.AddContact(info);
                     }
                     break;
-                case  ContactListActionType.Replace:
+                case  ContactListActionType.UpdateItems:
                     foreach (var _data in data.Items)
                     {
                         var info = _data;
@@ -325,7 +325,7 @@ namespace PeltaFen.OnlineConsultant
                         else contactsManager.AddContact(info);
                     }
                     break;
-                case ContactListActionType.Remove:
+                case ContactListActionType.DeleteItems:
                     foreach (var _data in data.Items)
                     {
                         var info = _data;
@@ -447,7 +447,7 @@ namespace PeltaFen.OnlineConsultant
             // AuthorizedContact is dereferenced without a null check, so this path assumes an
             // operator is logged in. Redirects are ignored entirely while the operator is
             // NotAvailable.
-            if (_appManager.AuthorizedContact.Presence == ContactPresenceType.NotAvailable) return;
+            if (_appManager.AuthorizedContact.Presence == ContactPresenceType.Unavailable) return;
             // The lock on EventTracer.SyncRoot serializes trace output with other writers that use
             // the same lock.
             if (!ContactsManager.Instance.Contains(entity.Contact.Id)) // убедиться, что контакт-обработчик в папке контактов
@@ -589,7 +589,7 @@ namespace PeltaFen.OnlineConsultant
                 // The contact's chat state is updated even when the operator is NotAvailable. Only
                 // the notification is suppressed.
                 dialog.ContactChatState = ChatStateType.Active;
-                if (_appManager.AuthorizedContact.Presence == ContactPresenceType.NotAvailable) return;
+                if (_appManager.AuthorizedContact.Presence == ContactPresenceType.Unavailable) return;
                 // No notification is shown when the operator is already reading this dialog: it is
                 // selected, the window is visible, active, not minimized and has keyboard focus.
                 if (dialog == MainWindow.SelectedDialog &&
@@ -618,7 +618,7 @@ namespace PeltaFen.OnlineConsultant
         /// <param name="entity">Сообщение-приглашения.</param>
         private void HandleClientDataReceived(ClientData entity)
         {
-            if (_appManager.AuthorizedContact.Presence == ContactPresenceType.NotAvailable) return;
+            if (_appManager.AuthorizedContact.Presence == ContactPresenceType.Unavailable) return;
             var dm = DialogsManager.Instance;
             var dialog = dm.FindDialogById(entity.DialogId);
             if (dialog == null)
@@ -720,7 +720,7 @@ namespace PeltaFen.OnlineConsultant
                 {
                     switch (entity.Result)
                     {
-                        case CommandResultType.Successful:
+                        case CommandResultType.Ok:
                             _appManager.CloseDialog(dialog, false);
                             break;
                         // NotSupported shows the invitation in its fixed (forced) form, only when
@@ -899,10 +899,11 @@ namespace PeltaFen.OnlineConsultant
 
         private bool PrepareRepeatMessage(ref MessageData entity)
         {
-            var entityId = entity.DialogId;
+            var dialogId = entity.DialogId;
+            var entityId = entity.Id;
             var dialog =
                 DialogsManager.Instance.Dialogs.FirstOrDefault(
-                    e => e.Id == entityId);
+                    e => e.Id == dialogId);
 
             if (dialog == null)
             {

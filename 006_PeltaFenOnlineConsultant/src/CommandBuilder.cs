@@ -32,7 +32,7 @@
                  Contact = contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -65,7 +65,7 @@
              {
                  Contact = AppManager.Instance.SystemContact,
                  Sender = sender,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  Sites = site_list
              };
          }
@@ -81,7 +81,7 @@
              {
                  Contact = AppManager.Instance.SystemContact,
                  Sender = sender,
-                 Direction = DirectionType.To
+                 Direction = DirectionType.Outgoing
              };
          }
 
@@ -99,7 +99,7 @@
              {
                  Contact = contact,
                  Sender = contact,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -119,7 +119,7 @@
                  Contact = contact,
                  Sender = sender,
                  Comment = comment,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -138,7 +138,7 @@
              {
                  Contact = sender,
                  Sender = sender,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -158,7 +158,7 @@
                  Contact = contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To
+                 Direction = DirectionType.Outgoing
              };
          }
 
@@ -173,7 +173,7 @@
              {
                  Contact = AppManager.Instance.SystemContact,
                  Sender = sender,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -193,7 +193,7 @@
                  Contact = contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To
+                 Direction = DirectionType.Outgoing
              };
          }
 
@@ -213,7 +213,7 @@
                  Contact = contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To
+                 Direction = DirectionType.Outgoing
              };
          }
 
@@ -233,7 +233,7 @@
                  Contact = contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  State = state
              };
          }
@@ -263,7 +263,7 @@
                  Begin = begin,
                  End = end,
                  LocalTime = local_time.HasValue ? local_time.Value : DateTime.Now,
-                 Direction = DirectionType.To
+                 Direction = DirectionType.Outgoing
              };
 
              return command;
@@ -294,7 +294,7 @@
                      ContactId = contact_id,
                      Begin = begin,
                      End = end,
-                     Direction = DirectionType.To,
+                     Direction = DirectionType.Outgoing,
                      Start = start,
                      Count = count,
                      LocalTime = local_time.HasValue ? local_time.Value : DateTime.Now,
@@ -322,7 +322,7 @@
                  Client = client,
                  Contact = contact,
                  Sender = sender,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  DialogId = dialog_id,
                  Comment = comment,
              };
@@ -348,7 +348,7 @@
                  Contact = from_contact,
                  Sender = sender,
                  DialogId = dialog_id,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  DependentContact = to_contact,
                  Comment = comment,
              };
@@ -375,7 +375,7 @@
                  Sender = sender,
                  DialogId = dialog_id,
                  DependentContact = from_contact,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
              };
          }
 
@@ -389,7 +389,7 @@
              {
                  Contact = contact,
                  Sender = contact,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  State = state,
              };
          }
@@ -409,7 +409,7 @@
              {
                  Contact = new ContactData(id),
                  Sender = sender,
-                 Direction = DirectionType.To,
+                 Direction = DirectionType.Outgoing,
                  ContactName = name
              };
          }

@@ -218,7 +218,7 @@ namespace PeltaFen.OnlineConsultant
 				// Away counts as online here, so HasOnlineOperators is true while any operator is
 				// Online or Away.
 				var onlines = from item in Operators
-							  where item.Presence == ContactPresenceType.Online || item.Presence == ContactPresenceType.Away
+							  where item.Presence == ContactPresenceType.Available || item.Presence == ContactPresenceType.Away
 							  select item;
 				return onlines;
 			}

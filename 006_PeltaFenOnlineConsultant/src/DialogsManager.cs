@@ -23,8 +23,9 @@ namespace PeltaFen.OnlineConsultant
 	using PeltaFen.OnlineConsultant.Db.Model;
 	using PeltaFen.OnlineConsultant.Db.Model.Converters;
 	using PeltaFen.OnlineConsultant.Events;
-	using PeltaFen.OnlineConsultant.OnlineConsultantModel;
 	using PeltaFen.OnlineConsultant.Properties;
+
+	using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
 
 	#endregion
 
@@ -1007,7 +1008,7 @@ namespace PeltaFen.OnlineConsultant
 						var endDialogNotification = new EndDialogNotificationData()
 						{
 							DialogId = dialog.Id,
-							Direction = DirectionType.In,
+							Direction = DirectionType.Incoming,
 							Contact = dialog.Contact,
 							Created = dialog.End.Value,
 						};
@@ -1032,7 +1033,7 @@ namespace PeltaFen.OnlineConsultant
 					// the contact index and any handlers see the bound contact; the chat state is
 					// reset only after adding.
 					AddDialog(dialog);
-					dialog.ChatState = ChatStateType.Stop;
+					dialog.ChatState = ChatStateType.Inactive;
 
 					// Opened dialogs ask for history refresh; closed ones are only scheduled to
 					// hide when the timeout is non-zero, since a zero timeout means they are not

@@ -250,10 +250,17 @@ namespace PeltaFen.OnlineConsultant
         {
             try
             {
-                // The lock is empty, so this method only waits for the trace source lock to be
-                // free and records nothing.
+                // The lock keeps trace calls from different threads from interleaving in the
+                // shared TraceSource; listeners receive the exception's full detail.
                 lock (SyncRoot)
                 {
+                    Source.TraceData(eventType, id, new PelsaVo.Diagnostics.ExceptionDetailFormatter(error));
+
+                    // An exception that was never thrown has no stack trace, so the current call
+                    // stack is written as a warning in its place.
+                    if (string.IsNullOrEmpty(error.StackTrace))
+                        Source.TraceData(TraceEventType.Warning, id,
+                            Properties.Resources.Message_ErrorNotContainCallStack + Environment.StackTrace);
                 }
             }
             catch (Exception) { }

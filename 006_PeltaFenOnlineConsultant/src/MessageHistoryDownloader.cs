@@ -167,7 +167,7 @@ namespace PeltaFen.OnlineConsultant
                     return;
                 }
 
-                if (e.Entity.Result == (int)ResultType.Error)
+                if (e.Entity.Result == CommandResultType.Error)
                 {
                     // An error reply causes the same part to be requested again, with no retry
                     // limit.
@@ -222,7 +222,7 @@ namespace PeltaFen.OnlineConsultant
                     return;
                 }
 
-                if (e.Entity.Result == (int)ResultType.Error)
+                if (e.Entity.Result == CommandResultType.Error)
                 {
                     // Only a lost session is retried by asking for the info again; any other error
                     // ends the download.

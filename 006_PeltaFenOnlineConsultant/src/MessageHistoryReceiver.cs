@@ -277,8 +277,8 @@ namespace PeltaFen.OnlineConsultant
 				// requested contact counts as contact-to-operator.
 				DataBinder.BindToContact(data, true);
 				data.Direction = (data.Contact.Id != _downloader.ContactId
-					? DirectionType.ContactToOperator
-					: DirectionType.OperatorToContact);
+					? DirectionType.Incoming
+					: DirectionType.Outgoing);
 			}
 
 			var sb = new StringBuilder(opname);

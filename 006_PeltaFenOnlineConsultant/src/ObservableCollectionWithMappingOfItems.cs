@@ -150,16 +150,48 @@ namespace PeltaFen.OnlineConsultant
             _cache = new KeyValuePair<TKey, TValue>();
         }
 
+        protected override void SetItem(int index, TValue item)
+        {
+            var oldItem = this[index];
+            var key = GetKey(oldItem);
+            if (CanMapItem(key, oldItem))
+            {
+                _itemsMap.Remove(key);
+                ClearCache();
+            }
+            TryMapItem(item);
+            base.SetItem(index, item);
+        }
+
         protected override void ClearItems()
         {
             // Cleared first so the map never holds items the list no longer has.
             _itemsMap.Clear();
+            ClearCache();
             base.ClearItems();
         }
 
         private void AddToCache(TKey key, TValue value)
         {
             _cache = new KeyValuePair<TKey, TValue>(key, value);
+        }
+
+        /// <summary>
+        /// The item mapped to the key; KeyNotFoundException when there is none. The last item
+        /// found is cached.
+        /// </summary>
+        public TValue this[TKey key]
+        {
+            get
+            {
+                if (_cache.Key != null && _cache.Key.Equals(key))
+                {
+                    return _cache.Value;
+                }
+                var value = _itemsMap[key];
+                AddToCache(key, value);
+                return value;
+            }
         }
 
         public bool ContainsKey(TKey key)
