@@ -60,8 +60,8 @@ namespace PeltaFen.OnlineConsultant
 			{
 				CheckDisposed();
 
-				// Only the downloading state counts as updating.
-				return _appUpdater.State == UpdaterStateType.Downloading;
+				// Only the updating (downloading) state counts as updating.
+				return _appUpdater.State == UpdaterStateType.Updating;
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace PeltaFen.OnlineConsultant
 		{
 			switch ( args.Status )
 			{
-				case CompletionStatus.Succeeded:
+				case CompletionStatus.Success:
 					
                     if ( args.UpdateAvailable )
 					    {
@@ -108,7 +108,7 @@ namespace PeltaFen.OnlineConsultant
 					
                     break;
 
-				case CompletionStatus.Failed:
+				case CompletionStatus.Fault:
 
 					// Failures are traced under the tracer's lock, and a failure with no exception
 					// is dropped silently.
@@ -276,6 +276,8 @@ namespace PeltaFen.OnlineConsultant
 				_newVersion = null;
 				_syncContext = null;
 			}
+
+			base.Dispose( disposing );
 		}
 
 

@@ -58,16 +58,16 @@ namespace PeltaFen.OnlineConsultant
 
         void AddCustomHeaders(WebRequest request)
         {
-            // Each header is added only when its value is non-empty; note the mapping: ContactName
-            // is sent as "userid" and UserName as "to".
-            if (!string.IsNullOrEmpty(ContactName))
-            {
-                request.Headers.Add("userid", ContactName);
-            }
-
+            // Each header is added only when its value is non-empty: the sender (UserName) is sent
+            // as "userid" and the receiving contact (ContactName) as "to".
             if (!string.IsNullOrEmpty(UserName))
             {
-                request.Headers.Add("to", UserName);
+                request.Headers.Add("userid", UserName);
+            }
+
+            if (!string.IsNullOrEmpty(ContactName))
+            {
+                request.Headers.Add("to", ContactName);
             }
 
             if (!string.IsNullOrEmpty(DialogId))

@@ -102,8 +102,9 @@ namespace PeltaFen.OnlineConsultant
             }
             else
             {
-                // Advances the counter as a side effect; the reply then adds Count to it again.
-                return _messagesCount += 1;
+                // Ascending pages start right after the messages already received; the reply adds
+                // its Count to the counter.
+                return _messagesCount + 1;
             }
         }
 
@@ -245,9 +246,9 @@ namespace PeltaFen.OnlineConsultant
                     }
                     else
                     {
-                        // The first part after the info reply always starts at index 1 with a full
-                        // page, even when descending.
-                        RequestNextPart(_messagesCount += 1, MaxPackageSize);
+                        // The first part is computed as every later one is, so a descending
+                        // history starts with its newest page.
+                        RequestNextPart(GetNextMessageStartIndex(), GetNextPackageSize());
                     }
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using Evrolor.OnlineConsultant.Common.Utility;
-using Evrolor.OnlineConsultant.Common.Exceptions;
 
 
 namespace PeltaFen.OnlineConsultant
