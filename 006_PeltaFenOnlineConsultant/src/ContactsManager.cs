@@ -17,6 +17,7 @@ using PeltaFen.OnlineConsultant.Data.Provider;
 using PelsaVo.Shared;
 
 using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
 
 namespace PeltaFen.OnlineConsultant
 {

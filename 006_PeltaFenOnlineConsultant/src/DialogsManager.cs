@@ -26,6 +26,7 @@ namespace PeltaFen.OnlineConsultant
 	using PeltaFen.OnlineConsultant.Properties;
 
 	using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+	using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
 
 	#endregion
 
