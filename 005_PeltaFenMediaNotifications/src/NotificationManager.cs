@@ -135,6 +135,7 @@ namespace PeltaFen.Media.Notifications {
 
         public NotificationManager(IEnumerable<INotificator> collection) {
             _Notificators = new ObservableCollection<INotificator>(collection);
+            Subscribe(_Notificators);
             // Later Add, Remove and Replace on this collection drive subscription to each
             // channel's NotificationFailed.
             _Notificators.CollectionChanged += new NotifyCollectionChangedEventHandler(Notificators_CollectionChanged);
