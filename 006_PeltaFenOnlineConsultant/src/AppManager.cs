@@ -51,6 +51,7 @@ namespace PeltaFen.OnlineConsultant
     using PeltaFen.OnlineConsultant.Spelling;
 
     using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
+    using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
     using WindowNotificator = PeltaFen.Media.Notifications.WindowNotificator;
     using Timer = System.Timers.Timer;
 
@@ -621,6 +622,12 @@ namespace PeltaFen.OnlineConsultant
         {
             try
             {
+                // The words already in the file are loaded first, so saving keeps them.
+                var file = dictionary as FileSpellingDictionary;
+                if (file != null && File.Exists(file.FilePath))
+                {
+                    dictionary.Load();
+                }
                 dictionary.Add(word);
                 dictionary.Save();
             }
@@ -887,7 +894,7 @@ namespace PeltaFen.OnlineConsultant
 
         private void AppUpdateController_UpdateCompleted(object sender, CompletedEventArgs args)
         {
-            if (args.Status == CompletionStatus.Succeeded)
+            if (args.Status == CompletionStatus.Success)
             {
                 Settings.Default.ReadyToUpdate = true;
                 Settings.Default.Save();
@@ -963,7 +970,7 @@ namespace PeltaFen.OnlineConsultant
         {
             // A request is queued only if none is already waiting, so a slow connection does not
             // build up duplicate site list requests.
-            var request_site_list_cmds = from cmd in ComManager.Instance.OutgoingQueue where (cmd is SiteListData) select cmd;
+            var request_site_list_cmds = from cmd in ComManager.Instance.OutgoingQueue where (cmd.GetType() == typeof(SiteListData)) select cmd;
             if (request_site_list_cmds.Count() == 0)
             {
                 var authorized_contact = AuthorizedContact;
@@ -1064,9 +1071,9 @@ namespace PeltaFen.OnlineConsultant
             rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_AllVisitors });
             rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_NewVisitors, FirstVisit = true });
             rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_VisitorsWhoCameAgain, FirstVisit = false });
-            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_InDialogNow, VisitorStatuses = new[] { VisitorStatusType.Chat } });
-            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_InvitationToDialog, VisitorStatuses = new[] { VisitorStatusType.Inviting } });
-            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_AbandomDialog, VisitorStatuses = new[] { VisitorStatusType.Abandoned } });
+            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_InDialogNow, VisitorStatuses = new[] { VisitorStatusType.Dialogue } });
+            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_InvitationToDialog, VisitorStatuses = new[] { VisitorStatusType.InvitedToDialogue } });
+            rules.AddLast(new VisitorsFilterRule { Description = Properties.Resources.UI_AbandomDialog, VisitorStatuses = new[] { VisitorStatusType.DialogueCancelled } });
             
             return rules;
         }
@@ -1290,7 +1297,7 @@ namespace PeltaFen.OnlineConsultant
                                  {
                                      ChangeAuthorizedContactStatus(ContactPresenceType.Away);
 
-                                     if (Settings.Default.AutoCloseOpenedDialogsOnAwayState)
+                                     if (Settings.Default.CloseOpenedDialogsOnAwayState)
                                      {
                                          var clientsDialogs = DialogsManager.Instance.ClientsDialogs.Where(item => !item.End.HasValue);
                                          foreach (var item in clientsDialogs.ToArray())
@@ -1950,10 +1957,16 @@ namespace PeltaFen.OnlineConsultant
             if (clear_auth_data)
             {
                 Settings.Default.SaveAuthorizationData = false;
-				// This reads AuthorizationWindow, so it expects the login window to exist when
-				// clear_auth_data is true.
-				Settings.Default.AuthorizationData_UserName = AuthorizationWindow.Login;
-				Settings.Default.AuthorizationData_Password = Tools.Encode(AuthorizationWindow.Password);
+				Settings.Default.AuthorizationData_UserName = null;
+				Settings.Default.AuthorizationData_Password = null;
+				try
+				{
+					Settings.Default.Save();
+				}
+				catch (Exception ex)
+				{
+					EventTracer.TraceData(TraceEventType.Error, 0, ex);
+				}
             }
 
             var instance = ComManager.Instance;
@@ -2161,9 +2174,7 @@ namespace PeltaFen.OnlineConsultant
                 RequestSiteListInterval = settings.RequestSiteListInterval;
 
                 DialogChatStateManager.StatePausedTimeout = settings.ChatStatePausedTimeout;
-                // StateActiveTimeout is loaded from ChatStateInactiveTimeout, the same setting
-                // used for StateInactiveTimeout.
-                DialogChatStateManager.StateActiveTimeout = settings.ChatStateInactiveTimeout;
+                DialogChatStateManager.StateActiveTimeout = settings.ChatStateActiveTimeout;
                 DialogChatStateManager.StateInactiveTimeout = settings.ChatStateInactiveTimeout;
 
                 NotificationsViewer.Dock = settings.NotificationsDock;
