@@ -1,0 +1,43 @@
+/*
+ * The program's error reports: an exception traced through EventTracer is stored as a report in
+ * the DataDirectory (the trace source joined to 001's listener over EventTracer.Storage, as the
+ * program's start does). TrySendReport can't run under Mono: its body names the report window
+ * (WPF), so the sending is left to 002's own tests of the reporter it calls.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using PelsaVo.Diagnostics;
+using PeltaFen.OnlineConsultant;
+using Xunit;
+
+namespace Services.Tests
+{
+    public class EventTracerTests
+    {
+        [Fact]
+        public void TracedErrorIsStoredAsReport()
+        {
+            WpfEnums.Install();
+            var dataDirectory = Path.Combine(Path.GetTempPath(), "Services.Tests-reports-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+            EventTracer.Source.Switch.Level = SourceLevels.All;
+            EventTracer.Source.Listeners.Add(new ErrorReporterTraceListner(EventTracer.Storage));
+
+            try
+            {
+                throw new InvalidOperationException("history request refused");
+            }
+            catch (Exception ex)
+            {
+                EventTracer.TraceData(TraceEventType.Error, 0, ex);
+            }
+
+            Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(dataDirectory, "*", SearchOption.AllDirectories)
+                .Any(f => File.ReadAllText(f).Contains("System.InvalidOperationException history request refused")), TimeSpan.FromSeconds(15)));
+        }
+    }
+}
