@@ -115,7 +115,7 @@ namespace PeltaFen.OnlineConsultant.Communication
 			}
 			catch (Exception e)
 			{
-				Evrolor.Diagnostics.EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, e);
+				EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, e);
 			}
 		}
 

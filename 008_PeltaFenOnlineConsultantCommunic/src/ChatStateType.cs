@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 namespace PeltaFen.OnlineConsultant.Communication {
 	/// <summary>
@@ -29,6 +30,11 @@ namespace PeltaFen.OnlineConsultant.Communication {
 		/// Paused state.
 		/// </summary>
 		[EnumMember]
-		Paused = 3
+		Paused = 3,
+		/// <summary>
+		/// No state is known yet.
+		/// </summary>
+		[EnumMember]
+		Undefined = Int32.MinValue
 	}
 }

@@ -20,6 +20,16 @@ namespace PeltaFen.OnlineConsultant.Communication {
 		/// The command has been completed successfully.
 		/// </summary>
 		[EnumMember]
-		Ok = 0
+		Ok = 0,
+		/// <summary>
+		/// The command has not been completed yet; a final result follows.
+		/// </summary>
+		[EnumMember]
+		NotFinished = 1,
+		/// <summary>
+		/// The command is not supported by the recipient.
+		/// </summary>
+		[EnumMember]
+		NotSupported = 2
 	}
 }

@@ -241,7 +241,22 @@ namespace PeltaFen.OnlineConsultant.Communication
 		/// Ожидается.
 		/// </summary>
 		[EnumMember]
-		Wait
+		Wait,
+		/// <summary>
+		/// Команда не выполнена; её можно повторить.
+		/// </summary>
+		[EnumMember]
+		ExecutionFailed,
+		/// <summary>
+		/// Ошибка сессии диалога.
+		/// </summary>
+		[EnumMember]
+		Session,
+		/// <summary>
+		/// Сессия диалога не найдена.
+		/// </summary>
+		[EnumMember]
+		SessionNotFound
 	}
 
 	/// <summary>

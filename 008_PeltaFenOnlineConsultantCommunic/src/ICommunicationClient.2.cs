@@ -1,7 +1,6 @@
 namespace PeltaFen.OnlineConsultant.Communication
 {
 	using System;
-	using PeltaFen.OnlineConsultant.Communication.Connection;
 	using PeltaFen.OnlineConsultant.Communication.Events;
 
 	/// <summary>

@@ -319,11 +319,14 @@ namespace PeltaFen.OnlineConsultant.Communication
 
             _connection_thread = new Thread ( () => 
                 {
-                    // Walks Connecting, then Connected after two seconds. Clearing the field
+                    // Walks Connecting, then Connected after two seconds, then Authorized with a
+                    // Login for UserName, as a server accepting the login would. Clearing the field
                     // afterwards lets the next Connect start again.
                     State = CommunicationStateType.Connecting;
                     Thread.Sleep(2000);
                     State = CommunicationStateType.Connected;
+                    State = CommunicationStateType.Authorized;
+                    if (Login != null) Login(this, new LoginEventArgs(UserName));
                     _connection_thread = null;
                     return;
                 } ); 
@@ -421,7 +424,7 @@ namespace PeltaFen.OnlineConsultant.Communication
                 reply.Direction = DirectionType.Incoming;
                 reply.Contact = entity.Contact;
                 reply.DialogId = entity.DialogId;
-                reply.Text = "<Заменитель контроллера связи> Автоматический ответ на исходящее сообщение";
+                ((MessageData)reply).Text = "<Заменитель контроллера связи> Автоматический ответ на исходящее сообщение";
             }
             else if (entity.GetType() == typeof(ContactListData))
             {

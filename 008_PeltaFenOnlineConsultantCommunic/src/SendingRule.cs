@@ -42,7 +42,7 @@ namespace PeltaFen.OnlineConsultant.Communication
         /// The result adds the behaviour difference onto the hash difference.
         /// </summary>
         public int CompareTo(SendingRule other) {
-            int compare_result = _DataType.GetHashCode() - other.GetHashCode();
+            int compare_result = _DataType.GetHashCode() - other._DataType.GetHashCode();
             compare_result += ((int) _Behaviour - (int) other._Behaviour);
             return compare_result;
         }

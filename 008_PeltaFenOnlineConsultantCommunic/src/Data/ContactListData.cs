@@ -54,9 +54,9 @@ namespace PeltaFen.OnlineConsultant.Communication.Data
                 {
                     return;
                 }
-                RaisePropertyChangingEvent("Sites");
+                RaisePropertyChangingEvent("Items");
                 _Items = value;
-                RaisePropertyChangedEvent("Sites");
+                RaisePropertyChangedEvent("Items");
             }
         }
     }

@@ -164,7 +164,7 @@ namespace PeltaFen.OnlineConsultant.Communication.Data {
                 e.Condition = ErrorCondition.NotAllowed;
             else if (error.Element(XName.Get("recipient-unavailable", "urn:ietf:params:xml:ns:xmpp-stanzas")) != null)
                 e.Condition = ErrorCondition.RecipientUnavailable;
-            else if (error.Element(XName.Get("service-unavailable")) != null)
+            else if (error.Element(XName.Get("service-unavailable", "urn:ietf:params:xml:ns:xmpp-stanzas")) != null)
                 e.Condition = ErrorCondition.ServiceUnavailable;
 
                 // предполагается, что сервер всегда сообщает
@@ -195,6 +195,18 @@ namespace PeltaFen.OnlineConsultant.Communication.Data {
 
                     case "continue":
                         e.Type = ErrorType.Сontinue;
+                        break;
+
+                    case "execution-failed":
+                        e.Type = ErrorType.ExecutionFailed;
+                        break;
+
+                    case "session":
+                        e.Type = ErrorType.Session;
+                        break;
+
+                    case "session-not-found":
+                        e.Type = ErrorType.SessionNotFound;
                         break;
 
                         // cancel - значение по-умолчанию

@@ -776,18 +776,18 @@ namespace PeltaFen.OnlineConsultant.Communication.Data.Converters
             XElement container = GetElement((MessageData)entity);
 
             XElement dataElement = new XElement(XName.Get("data", "evrolor:data:client"), 
-                new XElement("client_name", entity.Info.Name),
-                new XElement("site", entity.Info.StartPageUri),
-                new XElement("page", entity.Info.StartPageName), 
-                new XElement("source", entity.Info.Source), 
-                new XElement("location", entity.Info.Location),
-                new XElement("provider", entity.Info.Provider),
-                new XElement("organization", entity.Info.Organization),
-                new XElement("address", entity.Info.IpAddress),
-                new XElement("browser", entity.Info.Browser),
-                new XElement("visits", entity.Info.VisitsCount),
-                new XElement("dialogs", entity.Info.DialogsCount), 
-                new XElement("scan_pages", entity.Info.ScanPagesCount));
+                new XElement(XName.Get("client_name", "evrolor:data:client"), entity.Info.Name),
+                new XElement(XName.Get("site", "evrolor:data:client"), entity.Info.StartPageUri),
+                new XElement(XName.Get("page", "evrolor:data:client"), entity.Info.StartPageName), 
+                new XElement(XName.Get("source", "evrolor:data:client"), entity.Info.Source), 
+                new XElement(XName.Get("location", "evrolor:data:client"), entity.Info.Location),
+                new XElement(XName.Get("provider", "evrolor:data:client"), entity.Info.Provider),
+                new XElement(XName.Get("organization", "evrolor:data:client"), entity.Info.Organization),
+                new XElement(XName.Get("address", "evrolor:data:client"), entity.Info.IpAddress),
+                new XElement(XName.Get("browser", "evrolor:data:client"), entity.Info.Browser),
+                new XElement(XName.Get("visits", "evrolor:data:client"), entity.Info.VisitsCount),
+                new XElement(XName.Get("dialogs", "evrolor:data:client"), entity.Info.DialogsCount), 
+                new XElement(XName.Get("scan_pages", "evrolor:data:client"), entity.Info.ScanPagesCount));
 
             container.Add(dataElement);
 
