@@ -553,7 +553,6 @@ namespace PeltaFen.OnlineConsultant
                 lock (_stateSyncRoot)
                 {
                     _ConnectionRejection = ToRejection(lastError);
-                    _userId = null;
                 }
             }
             SetState(ConnectionStateType.Disconnected, AuthorizationStateType.Unauthorized, reason);

@@ -240,6 +240,30 @@ namespace Core.Tests
             }
         }
 
+        [Fact]
+        public void DroppedSessionWithoutReconnectionEndsUnauthorized()
+        {
+            using (var peer = new Peer("system"))
+            {
+                Connect();
+                WaitFor("Login " + OperatorId);
+                _com.ReconnectionEnabled = false;
+                var jid = Ping(peer, "once");
+
+                using (new Peer("operator", jid.Substring(jid.IndexOf('/') + 1)))
+                {
+                    WaitFor("Authorization Unauthorized");
+                    Assert.Equal(ConnectionStateType.Disconnected, _com.ConnectionState);
+                    Assert.Equal(ConnectionRejectionType.Unknown, _com.ConnectionRejection);
+                    Assert.DoesNotContain("ReconnectionTimerStarted", Logged);
+                }
+
+                // The session's data is cleared only when the operator signs out.
+                _com.ResetAuthorization();
+                WaitFor("Logout " + OperatorId);
+            }
+        }
+
         /// <summary>
         /// A connection of its own to the test server: plays system@consultant.example, or takes
         /// over another session's resource.
