@@ -183,7 +183,7 @@ namespace PeltaFen.OnlineConsultant.Spelling
             if (!Directory.Exists(result.BackupDirectory)) Directory.CreateDirectory(result.BackupDirectory);
 
             result.Source = GetSourcePath();
-            result.BackupDescription = Resources.Message_BackupDescription;
+            result.BackupDescription = Properties.Resources.Message_BackupDescription;
 
             return new BackupCountController(result) { MaxCount = 1 };
         }
