@@ -9,7 +9,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using agsXMPP.protocol.client;
@@ -42,12 +41,7 @@ namespace Core.Tests
 
         static ComManagerTests()
         {
-            WpfEnums.Install();
-            // EventTracer keeps its reports under DataDirectory.
-            var dataDirectory = Path.Combine(Path.GetTempPath(), "Core.Tests");
-            Directory.CreateDirectory(dataDirectory);
-            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
-
+            TestEnvironment.Init();
             Settings.Default["ServerHost"] = "127.0.0.1";
             Settings.Default["ReconnectTimeout"] = TimeSpan.FromSeconds(1);
         }
