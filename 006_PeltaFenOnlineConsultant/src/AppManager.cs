@@ -36,7 +36,6 @@ namespace PeltaFen.OnlineConsultant
 	using PeltaFen.OnlineConsultant.Data;
 	using PeltaFen.OnlineConsultant.Data.Provider;
 	using PeltaFen.OnlineConsultant.Media;
-	using PeltaFen.OnlineConsultant.Notifications;
 	using PeltaFen.OnlineConsultant.Events;
 	using PeltaFen.OnlineConsultant.Properties;
 	using PeltaFen.OnlineConsultant.UI;
@@ -1668,8 +1667,9 @@ namespace PeltaFen.OnlineConsultant
 
         void WindowNotificator_EndNotification(object sender, NotificationEventArgs e)
         {
-            // When the last notification ends, the window is checked for unread messages.
-            if (NotificationManager.Notifications.Count() == 0)
+            // When the last notification ends, the window is checked for unread messages. The
+            // manager still holds the ending notification while this event runs.
+            if (NotificationManager.Notifications.All(n => n.Id == e.Id))
             {
                 HighlightWindowIfHasUnreadedMessages(MainWindow);
             }
@@ -1711,7 +1711,7 @@ namespace PeltaFen.OnlineConsultant
             if (unreadedClientsDialogs.Count() > 0 || unreadedOperatorsDialogs.Count() > 0)
             {
                 var wnd = new WindowInteropHelper(window);
-                FlashWindow.StopFlash(wnd.Handle);
+                FlashWindow.Flash(wnd.Handle);
             }
         }
 

@@ -335,9 +335,9 @@ namespace PeltaFen.OnlineConsultant
             // The watcher disconnects right after; the drop then carries this reason.
             lock (_stateSyncRoot)
             {
-                _disconnectReason = Resources.Message_ExceededAuthorizationTimeout;
+                _disconnectReason = Properties.Resources.Message_ExceededAuthorizationTimeout;
             }
-            EventTracer.TraceData(TraceEventType.Warning, 0, new TimeoutException(Resources.Message_ExceededAuthorizationTimeout));
+            EventTracer.TraceData(TraceEventType.Warning, 0, new TimeoutException(Properties.Resources.Message_ExceededAuthorizationTimeout));
         }
 
         /// <summary>
