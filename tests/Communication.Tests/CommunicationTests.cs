@@ -170,16 +170,26 @@ namespace Communication.Tests
         }
 
         [Fact]
-        public void WrongPasswordGivesConnectionErrorAndEndsDisconnected()
+        public void RefusedLoginOrSocketGivesConnectionErrorAndEndsDisconnected()
         {
-            using (var op = new Operator("operator", "wrong"))
+            // A port nothing listens on.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int closed = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            using (var wrong = new Operator("operator", "wrong"))
+            using (var nowhere = new Operator("operator", port: closed))
             {
-                op.Client.Connect();
-                Assert.True(op.Failed.Wait(Timeout), "no connection error");
-                Thread.Sleep(200);
-                Assert.Equal(CommunicationStateType.Disconnected, op.Client.State);
-                Assert.Equal(CommunicationStateType.Disconnected, op.States.Last());
-                Assert.False(op.LoggedIn.IsSet);
+                foreach (var op in new[] { wrong, nowhere })
+                {
+                    op.Client.Connect();
+                    Assert.True(op.Failed.Wait(Timeout), "no connection error");
+                    Thread.Sleep(200);
+                    Assert.Equal(CommunicationStateType.Disconnected, op.Client.State);
+                    Assert.Equal(CommunicationStateType.Disconnected, op.States.Last());
+                    Assert.False(op.LoggedIn.IsSet);
+                }
             }
         }
 
