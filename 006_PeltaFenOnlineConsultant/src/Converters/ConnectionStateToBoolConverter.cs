@@ -53,14 +53,14 @@ namespace PeltaFen.OnlineConsultant.Converters
       }
 
       // True converts back to the parameter's state, or to Connected when no parameter is given;
-      // false always becomes Undefined.
+      // false always becomes Disconnected.
       if (parameter != null)
       {
-        return ((bool)value ? StringConverter.GetConnectionState(parameter.ToString()) : (ConnectionStateType)(ConnectionStateType.Undefined));
+        return ((bool)value ? StringConverter.GetConnectionState(parameter.ToString()) : (ConnectionStateType)(ConnectionStateType.Disconnected));
       }
       else
       {
-        return ((bool)value ? ConnectionStateType.Connected : (ConnectionStateType)(ConnectionStateType.Undefined));
+        return ((bool)value ? ConnectionStateType.Connected : (ConnectionStateType)(ConnectionStateType.Disconnected));
       }
 
     }

@@ -341,13 +341,13 @@ namespace PeltaFen.OnlineConsultant.Converters
 					else
 						return string.Format( Properties.Resources.Message_RedirectDialog_RequestRedirectOutgoingDialog, data.Contact.Name );
 
-				case CommandResultType.Success:
+				case CommandResultType.Ok:
 					if( data.Direction == DirectionType.Incoming )
 						return Properties.Resources.Message_RedirectDialog_ConfirmRedirectIncomingDialog;
 					else
 						return string.Format( Properties.Resources.Message_RedirectDialog_ConfirmRedirectOutgoingDialog, data.Contact.Name );
 
-				case CommandResultType.Fail:
+				case CommandResultType.Error:
 					if( data.Direction == DirectionType.Incoming )
 						return Properties.Resources.Message_RedirectDialog_AbandonRedirectIncomingDialog;
 					else

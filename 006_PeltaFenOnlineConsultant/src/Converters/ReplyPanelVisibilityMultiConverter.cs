@@ -32,10 +32,10 @@ namespace PeltaFen.OnlineConsultant.Converters
       var contact = (ContactData)values[1];
       var presence = (ContactPresenceType)values[2];
 
-      // For an operator contact, the panel shows only while that operator is Online or Difficult.
+      // For an operator contact, the panel shows only while that operator is Available or Away.
       if (ContactsManager.IsOperator(contact))
       {
-        opAnyFree = ((presence == ContactPresenceType.Online) || (presence == ContactPresenceType.Difficult));
+        opAnyFree = ((presence == ContactPresenceType.Available) || (presence == ContactPresenceType.Away));
       }
       else
       {

@@ -16,7 +16,7 @@ namespace PeltaFen.OnlineConsultant.Filters
     /// Каждый из наследников должен реализовывать 
     /// метод BuildResult();
     /// </summary>
-    public abstract class CollectionFilter<T> : 
+    public abstract class CollectionFilter<T> : IEnumerable<T>,
         ICollectionFilter<T>
     {
 

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Windows;
-using PeltaFen.OnlineConsultant.Utils;
 
 namespace PeltaFen.OnlineConsultant.Filters
 {

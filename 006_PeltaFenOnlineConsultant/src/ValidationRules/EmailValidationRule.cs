@@ -22,15 +22,15 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
                     throw new ArgumentException();
 
                 if (!Regex.IsMatch(email, @"^[^@\s]+@([-a-z0-9]+\.)+[a-z]{2,}$", RegexOptions.IgnoreCase))
-                    return new ValidationResult(false, Resources.Message_IncorrectValueFormat);
+                    return new ValidationResult(false, Properties.Resources.Message_IncorrectValueFormat);
             }
             catch (NullReferenceException)
             {
-                return new ValidationResult(false, Resources.Message_ValueCannotBeEmpty);
+                return new ValidationResult(false, Properties.Resources.Message_ValueCannotBeEmpty);
             }
             catch (ArgumentException)
             {
-                return new ValidationResult(false, Resources.Message_ValueCannotBeEmpty);
+                return new ValidationResult(false, Properties.Resources.Message_ValueCannotBeEmpty);
             }
 
             return new ValidationResult(true, null);

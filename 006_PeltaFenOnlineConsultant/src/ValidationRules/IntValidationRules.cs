@@ -51,13 +51,13 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
 
             if (!Int32.TryParse(value.ToString(), out number))
             {
-                return new ValidationResult(false, Resources.Message_IncorrectValueFormat);
+                return new ValidationResult(false, Properties.Resources.Message_IncorrectValueFormat);
             }
 
             // MinValue itself is accepted: with MinValue 5, the value 5 passes and 4 fails.
             if (number < MinValue)
             {
-                String message = String.Format(Resources.Message_ValueMustBeGreaterThan, MinValue);
+                String message = String.Format(Properties.Resources.Message_ValueMustBeGreaterThan, MinValue);
                 return new ValidationResult(false, message);
             }
 

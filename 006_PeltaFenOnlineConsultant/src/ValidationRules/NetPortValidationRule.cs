@@ -18,7 +18,7 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
             // message; in-range integers pass, e.g. 65535 passes and 65536 does not.
             if (!Int32.TryParse(value.ToString(), out val))
             {
-                String message = String.Format(Resources.Message_IncorrectValueOfNetworkPort, 0, 65535);
+                String message = String.Format(Properties.Resources.Message_IncorrectValueOfNetworkPort, 0, 65535);
                 return new ValidationResult(false, message);
             }
             else if (0 <= val && val <= 65535)
@@ -26,7 +26,7 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
 
             else
             {
-                String message = String.Format(Resources.Message_NetworkPortMustBelongToRange, 0, 65535);
+                String message = String.Format(Properties.Resources.Message_NetworkPortMustBelongToRange, 0, 65535);
                 return new ValidationResult(false, message);
             }
         }

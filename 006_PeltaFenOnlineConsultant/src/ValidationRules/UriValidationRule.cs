@@ -107,17 +107,17 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
             }
             catch (NullReferenceException)
             {
-                return new ValidationResult(false, Resources.Message_ValueCannotBeEmpty);
+                return new ValidationResult(false, Properties.Resources.Message_ValueCannotBeEmpty);
             }
             catch (ArgumentException)
             {
                 // Also catches any ArgumentException raised by BuildUri, including
                 // ArgumentOutOfRangeException.
-                return new ValidationResult(false, Resources.Message_ValueCannotBeEmpty);
+                return new ValidationResult(false, Properties.Resources.Message_ValueCannotBeEmpty);
             }
             catch (UriFormatException)
             {
-                return new ValidationResult(false, Resources.Message_IncorrectValueFormat);
+                return new ValidationResult(false, Properties.Resources.Message_IncorrectValueFormat);
             }
             return new ValidationResult(true, null);
         }

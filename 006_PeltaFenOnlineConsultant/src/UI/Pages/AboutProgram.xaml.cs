@@ -42,11 +42,11 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			// Brings the page up to date with work already in progress when it opens; events
 			// raised before the constructor subscribed are not seen.
 			switch(_updateController.State) {
-			case UpdaterStateType.CheckingUpdate:
+			case UpdaterStateType.Checking:
 				ResultMessage = _checkUpdateProcessingMessage;
 				DisplayMessage();
 				break;
-			case UpdaterStateType.InstallingUpdate:
+			case UpdaterStateType.Updating:
 				ResultMessage = _updateProcessingMessage;
 				DisplayMessage();
 				break;
@@ -71,7 +71,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 
 		private void DisplayCheckUpdateResult(CheckCompletedEventArgs args)
 		{
-			// Status values other than Success and Error leave the display unchanged.
+			// Status values other than Success and Fault leave the display unchanged.
 			switch(args.Status) {
 			case CompletionStatus.Success:
 				ErrorMessage = string.Empty;
@@ -82,7 +82,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 					HideMessage();
 				}
 				break;
-			case CompletionStatus.Error:
+			case CompletionStatus.Fault:
 				ErrorMessage = _checkUpdateErrorMessage;
 				HideMessage();
 				break;
@@ -98,10 +98,10 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			}
 			// Other states keep the previous text, but the message panel is still shown.
 			switch(_updateController.State) {
-			case UpdaterStateType.InstallingUpdate:
+			case UpdaterStateType.Updating:
 				ResultMessage = _updateProcessingMessage;
 				break;
-			case UpdaterStateType.CheckingUpdate:
+			case UpdaterStateType.Checking:
 				ResultMessage = _checkUpdateProcessingMessage;
 				break;
 			}
@@ -174,8 +174,8 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		{
 			// Ignores clicks while a check or install is running, so no second operation is
 			// started.
-			bool isChecking = _updateController.State == UpdaterStateType.CheckingUpdate;
-			bool isApplyingUpdates = _updateController.State == UpdaterStateType.InstallingUpdate;
+			bool isChecking = _updateController.State == UpdaterStateType.Checking;
+			bool isApplyingUpdates = _updateController.State == UpdaterStateType.Updating;
 			if(isChecking || isApplyingUpdates) {
 				return;
 			}

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 
 using PeltaFen.OnlineConsultant.Communication;
-using PeltaFen.OnlineConsultant.UI.Resources;
 
 namespace PeltaFen.OnlineConsultant.UI.Pages
 {

@@ -42,13 +42,13 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
             try
             {
                 DoSaveLog(path);
-                string msg = string.Format(Resources.Message_ApplicationLogSuccessfullySaved, path);
+                string msg = string.Format(Properties.Resources.Message_ApplicationLogSuccessfullySaved, path);
                 Tools.ShowMessage(msg);
             }
             catch (Exception ex)
             {
                 EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, ex);
-                string msg = Resources.Message_FailedToSaveApplicationLog;
+                string msg = Properties.Resources.Message_FailedToSaveApplicationLog;
                 Tools.ShowMessage(msg, image: MessageBoxImage.Error);
             }
         }
@@ -88,7 +88,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
             {
                 // The temp name is fixed by a resource, so each send reuses and overwrites the
                 // same file.
-                string tempPath = Path.Combine(Path.GetTempPath(), Resources.FileName_ApplicationLog + ".log");
+                string tempPath = Path.Combine(Path.GetTempPath(), Properties.Resources.FileName_ApplicationLog + ".log");
                 DoSaveLog(tempPath);
                 // For example, "X.log" becomes "X.gz" in the same temp folder.
                 string zipPath = Path.ChangeExtension(tempPath, ".gz");
@@ -101,7 +101,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
             catch (Exception ex)
             {
                 EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, ex);
-                string msg = Resources.Message_FailedToSendApplicationLog;
+                string msg = Properties.Resources.Message_FailedToSendApplicationLog;
                 Tools.ShowMessage(msg, image: MessageBoxImage.Error);
             }
         }
@@ -126,7 +126,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
             // gzip archive.
             mapiNew.AddRecipientTo(Settings.Default.SupportMail);
             mapiNew.AddAttachment(path);
-            mapiNew.SendMailPopup(Resources.FileName_ApplicationLog, string.Empty);
+            mapiNew.SendMailPopup(Properties.Resources.FileName_ApplicationLog, string.Empty);
         }
 
         #endregion
@@ -151,9 +151,9 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
                 // CheckFileExists is false, so the operator can type a new file name. DefaultExt
                 // adds ".log" when no extension is typed.
                 var dialog = new OpenFileDialog();
-                dialog.Title = Resources.UI_SaveLogInFile;
-                dialog.Filter = string.Format("{0}|*.log|{1} (*.*)|*.*", Resources.MenuItem_LogFiles,
-                    Resources.MenuItem_AllFiles);
+                dialog.Title = Properties.Resources.UI_SaveLogInFile;
+                dialog.Filter = string.Format("{0}|*.log|{1} (*.*)|*.*", Properties.Resources.MenuItem_LogFiles,
+                    Properties.Resources.MenuItem_AllFiles);
                 dialog.CheckPathExists = true;
                 dialog.CheckFileExists = false;
                 dialog.DefaultExt = ".log";

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using PeltaFen.OnlineConsultant.Communication.Data;
 using VisitorData = PeltaFen.OnlineConsultant.Communication.Data.VisitorData;
-using CompanyData = PeltaFen.OnlineConsultant.Communication.Data.CompanyData;
-using VisitorState = PeltaFen.OnlineConsultant.Communication.Data.VisitorState;
 
 namespace PeltaFen.OnlineConsultant.UI.Pages
 {

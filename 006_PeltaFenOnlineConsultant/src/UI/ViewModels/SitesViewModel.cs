@@ -49,8 +49,8 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
             {
                 // A new check may start only when the updater is not already busy; a failed run
                 // counts as ready to retry.
-                return (_dataUpdater.ProtectedObject.State == UpdaterStateType.Idle ||
-                        _dataUpdater.ProtectedObject.State == UpdaterStateType.Failed);
+                return (_dataUpdater.ProtectedObject.State == UpdaterStateType.None ||
+                        _dataUpdater.ProtectedObject.State == UpdaterStateType.Waiting);
             }
         }
 
@@ -187,8 +187,8 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
             }
             set
             {
-                // Only forwards the value to the updater; the getter keeps returning the backing
-                // field, which stays at 15 seconds.
+                // Kept here and forwarded to the updater.
+                _UpdateInterval = value;
                 lock (_dataUpdater.SyncRoot)
                 {
                     _dataUpdater.ProtectedObject.CheckInterval = value;

@@ -157,7 +157,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
             // filter's SiteIds.
             this.SiteFilterRules.Add(new SitesFilterRule()
             {
-                Description = Resources.UI_AllSites,
+                Description = Properties.Resources.UI_AllSites,
                 SiteIds = null
             });
 

@@ -5,19 +5,10 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Evrolor.OnlineConsultant.Controls;
-using Evrolor.OnlineConsultant.Controls.Helpers;
-using Evrolor.OnlineConsultant.Helpers;
 using PeltaFen.OnlineConsultant.Communication;
-using PeltaFen.OnlineConsultant.Controls.Helpers;
-using PeltaFen.OnlineConsultant.Controls.Pages;
 using PeltaFen.OnlineConsultant.Events;
 using PeltaFen.OnlineConsultant.Helpers;
-using PeltaFen.OnlineConsultant.Ui;
 using PeltaFen.OnlineConsultant.UI.Pages;
-using PeltaFen.OnlineConsultant.Common.Helpers.Diagnostics;
-using Tracer;
-using TrayNotification;
 
 namespace PeltaFen.OnlineConsultant.UI.Windows
 {

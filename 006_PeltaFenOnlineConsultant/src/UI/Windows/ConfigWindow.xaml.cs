@@ -24,7 +24,6 @@ using System.Threading;
 using PeltaFen.OnlineConsultant.Helpers;
 using PeltaFen.OnlineConsultant.Properties;
 using PeltaFen.OnlineConsultant.Spelling;
-using PeltaFen.OnlineConsultant.UI.Dialogs;
 using PeltaFen.OnlineConsultant.UI.Pages;
 using Evrolor.OnlineConsultant.Common;
 using Microsoft.Win32;

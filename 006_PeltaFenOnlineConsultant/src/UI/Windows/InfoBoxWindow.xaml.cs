@@ -5,7 +5,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using PeltaFen.OnlineConsultant.UI.Windows.Base;
 
 namespace PeltaFen.OnlineConsultant.UI.Windows
 {

@@ -28,7 +28,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using PeltaFen.OnlineConsultant.Controls;
 using PeltaFen.OnlineConsultant.Data;
 using PeltaFen.OnlineConsultant.Data.Provider;
 using PeltaFen.OnlineConsultant.Db;
@@ -40,7 +39,7 @@ using PeltaFen.OnlineConsultant.UI.ViewModels;
 using PelsaVo.Shared;
 using Evrolor.OnlineConsultant.Common;
 using System.Windows.Resources;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace PeltaFen.OnlineConsultant.UI.Windows
 {
@@ -423,11 +422,11 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             if (show && clientInfoBorder.Width == 0)
             {
-                openFrameStoryboard.Storyboard.Begin();
+                openFrameStoryboard.Storyboard.Begin(this);
             }
             else if (clientInfoBorder.Width > 0)
             {
-                closeFrameStoryBoard.Storyboard.Begin();
+                closeFrameStoryBoard.Storyboard.Begin(this);
             }
         }
 
@@ -1546,7 +1545,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             ReplyMessage = null;
             ShowSentencesList(false);
             // Set after the text is cleared, so Active is the last state written here even if
-            // clearing the text raised TextChanged and reported Inputting.
+            // clearing the text raised TextChanged and reported Composing.
             dialog.ChatState = PeltaFen.OnlineConsultant.Communication.ChatStateType.Active;
             IsQuickSentencesFilterEnabled = false;
             ResetQuickSentencesPosition();
@@ -1578,6 +1577,34 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             PreviousLocalDialog(SelectedDialog);
             e.Handled = true;
+        }
+
+        void NextLocalDialog(DialogData dialog)
+        {
+            MoveToLocalDialog(dialog, 1);
+        }
+
+        void PreviousLocalDialog(DialogData dialog)
+        {
+            MoveToLocalDialog(dialog, -1);
+        }
+
+        /// <summary>
+        /// Selects the dialog next to the given one in the list that shows it, wrapping round at
+        /// either end. With no dialog the active tab's list is used, from its first or last item.
+        /// </summary>
+        void MoveToLocalDialog(DialogData dialog, int step)
+        {
+            var list = (dialog != null)
+                ? GetDialogContainer(dialog)
+                : ((dialogsTabControl.SelectedItem == clientsTabItem) ? clientsDialogsListBox : operatorsDialogsListBox);
+            if ((list == null) || (list.Items.Count == 0)) return;
+
+            var count = list.Items.Count;
+            var index = list.Items.IndexOf(dialog);
+            index = (index < 0) ? ((step > 0) ? 0 : count - 1) : (index + step + count) % count;
+
+            SelectDialog((DialogData)list.Items[index]);
         }
 
         /// <summary>
@@ -1933,7 +1960,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 {
                     icon = new System.Drawing.Icon(iconStream.Stream, new System.Drawing.Size(16, 16));
                 }
-                NotifyIcon.ShowBalloonTip(Tools.AssemblyProduct, Properties.Resources.Message_RunApplicationInBackground, icon);
+                NotifyIcon.ShowNotification(Tools.AssemblyProduct, Properties.Resources.Message_RunApplicationInBackground, H.NotifyIcon.Core.NotificationIcon.None, icon.Handle);
             }
             else
             {
@@ -1966,13 +1993,14 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         private void ShowEventsLog_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
-            // Always reports false, so the events-log command stays disabled.
-            e.CanExecute = false;
+            // AppManager creates the events-log window on demand, so the log can always be shown.
+            e.CanExecute = true;
             e.Handled = true;
         }
 
         private void ShowEventsLog_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            AppManager.Instance.EventsLog.Show();
             e.Handled = true;
         }
         #endregion
@@ -2023,7 +2051,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         /// <summary>
         /// Each text change saves the editor state into the selected dialog's ReplyParameters and
-        /// reports Inputting. messageComboBox_GotKeyboardFocus restores this state, so every dialog
+        /// reports Composing. messageComboBox_GotKeyboardFocus restores this state, so every dialog
         /// keeps its own draft.
         /// </summary>
         private void messageComboBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -2033,7 +2061,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             if (dialog != null)
             {
                 dialog.ReplyParameters = EditorTextParameters.GetFrom(e.OriginalSource as TextBox);
-                AppManager.Instance.DialogChatStateManager.UpdateState(dialog, PeltaFen.OnlineConsultant.Communication.ChatStateType.Inputting);
+                AppManager.Instance.DialogChatStateManager.UpdateState(dialog, PeltaFen.OnlineConsultant.Communication.ChatStateType.Composing);
             }
 
             if (_applyQuickSentencesFilter)
@@ -2154,14 +2182,14 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         }
 
         /// <summary>
-        /// Any mouse or key release in the window reaches here. A dialog still in state None
+        /// Any mouse or key release in the window reaches here. A dialog still in state Undefined
         /// becomes Active; otherwise the chat-state manager is given the current time.
         /// </summary>
         private void CheckDialogChatState(DialogData dialog)
         {
             if (dialog == null) return;
 
-            if (dialog.ChatState == PeltaFen.OnlineConsultant.Communication.ChatStateType.None)
+            if (dialog.ChatState == PeltaFen.OnlineConsultant.Communication.ChatStateType.Undefined)
             {
                 AppManager.Instance.DialogChatStateManager.UpdateState(dialog, PeltaFen.OnlineConsultant.Communication.ChatStateType.Active);
             }
@@ -2416,7 +2444,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// externally instead. Failures are traced with the Uri, and navigation without a Uri goes
         /// ahead.
         /// </summary>
-        private void VisitorsFrame_Navigating(object sender, NavigatingCancelEventArgs e)
+        private void VisitorsFrame_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
             if (e.Uri != null)
             {
