@@ -47,10 +47,10 @@ namespace PeltaFen.OnlineConsultant
         }
 
         public static MessageBoxResult ShowMessage(string message, string caption = null,
-            MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None,
+            MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.None,
             MessageBoxResult defaultResult = MessageBoxResult.None)
         {
-            return MessageBox.Show(message, caption ?? AssemblyProduct, button, icon, defaultResult);
+            return MessageBox.Show(message, caption ?? AssemblyProduct, button, image, defaultResult);
         }
 
         /// <summary>
