@@ -68,7 +68,8 @@ namespace PelsaVo.EventLogger
 
         private void AsyncWrite()
         {
-            while (!_disposing)
+            // Runs until Dispose has completed adding and every queued text has been written.
+            while (!_queue.IsCompleted)
             {
                 string text = null;
                 try
@@ -77,8 +78,8 @@ namespace PelsaVo.EventLogger
                 }
                 catch
                 {
-                    // Take throws once CompleteAdding has been called and the queue is empty. The
-                    // loop then retries until the disposing flag stops it.
+                    // Take throws once CompleteAdding has been called and the queue is empty; the
+                    // loop condition then ends the thread.
                     continue;
                 }
 

@@ -184,7 +184,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string value)
 		{
-			base.Write(value);
 			if (value != null)
 			{
 				// Only the first fragment after a line end gets a timestamp, so Write calls
@@ -211,8 +210,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string format, object arg0)
 		{
-			base.Write(format, arg0);
-
 			string value = string.Format(format, arg0);
 			if (MarkLines && _newLine)
 			{
@@ -231,8 +228,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string format, object arg0, object arg1)
 		{
-			base.Write(format, arg0, arg1);
-
 			string value = string.Format(format, arg0, arg1);
 			if (MarkLines && _newLine)
 			{
@@ -251,8 +246,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string format, object arg0, object arg1, object arg2)
 		{
-			base.Write(format, arg0, arg1, arg2);
-
 			string value = string.Format(format, arg0, arg1, arg2);
 			if (MarkLines && _newLine)
 			{
@@ -271,8 +264,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string format, params object[] arg)
 		{
-			base.Write(format, arg);
-
 			string value = string.Format(format, arg);
 			if (MarkLines && _newLine)
 			{
@@ -290,7 +281,6 @@ namespace PelsaVo.EventLogger
 		}
 		public override void Write(object value)
 		{
-			base.Write(value);
 			if (value != null)
 			{
 				string str_value = value.ToString();
@@ -313,7 +303,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(object value)
 		{
-			base.WriteLine(value);
 			if (value != null)
 			{
 				string str_value = string.Format("{0}{1}", value.ToString(), NewLine);
@@ -336,7 +325,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string value)
 		{
-			base.WriteLine(value);
 			if (value != null)
 			{
 				string str_value = string.Format("{0}{1}", value, NewLine);
@@ -359,8 +347,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string format, object arg0)
 		{
-			base.WriteLine(format, arg0);
-
 			string value = string.Format("{0}{1}", string.Format(format, arg0), NewLine);
 			if (MarkLines && _newLine)
 			{
@@ -379,8 +365,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string format, object arg0, object arg1)
 		{
-			base.WriteLine(format, arg0, arg1);
-
 			string value = string.Format("{0}{1}", string.Format(format, arg0, arg1), NewLine);
 			if (MarkLines && _newLine)
 			{
@@ -399,8 +383,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string format, object arg0, object arg1, object arg2)
 		{
-			base.WriteLine(format, arg0, arg1, arg2);
-
 			string value = string.Format("{0}{1}", string.Format(format, arg0, arg1, arg2), NewLine);
 			if (MarkLines && _newLine)
 			{
@@ -419,8 +401,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string format, params object[] arg)
 		{
-			base.WriteLine(format, arg);
-
 			string value = string.Format("{0}{1}", string.Format(format, arg), NewLine);
 			if (MarkLines && _newLine)
 			{

@@ -53,7 +53,6 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string value)
 		{
-			base.Write(value);
 			if (value != null)
 			{
 				AddMessageToLastData(value);
@@ -62,31 +61,26 @@ namespace PelsaVo.EventLogger
 
 		public override void Write(string format, object arg0)
 		{
-			base.Write(format, arg0);
 			AddMessageToLastData(string.Format(format, arg0));
 		}
 
 		public override void Write(string format, object arg0, object arg1)
 		{
-			base.Write(format, arg0, arg1);
 			AddMessageToLastData(string.Format(format, arg0, arg1));
 		}
 
 		public override void Write(string format, object arg0, object arg1, object arg2)
 		{
-			base.Write(format, arg0, arg1, arg2);
 			AddMessageToLastData(string.Format(format, arg0, arg1, arg2));
 		}
 
 		public override void Write(string format, params object[] arg)
 		{
-			base.Write(format, arg);
 			AddMessageToLastData(string.Format(format, arg));
 		}
 
 		public override void Write(object value)
 		{
-			base.Write(value);
 			if (value != null)
 			{
 				AddMessageToLastData(value.ToString());
@@ -95,7 +89,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(object value)
 		{
-			base.WriteLine(value);
 			if (value != null)
 			{
 				AddMessageToLastData(value.ToString());
@@ -106,7 +99,6 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string value)
 		{
-			base.WriteLine(value);
 			if (value != null)
 			{
 				AddMessageToLastData(value);
@@ -116,28 +108,24 @@ namespace PelsaVo.EventLogger
 
 		public override void WriteLine(string format, object arg0)
 		{
-			base.WriteLine(format, arg0);
 			AddMessageToLastData(string.Format(format, arg0));
 			ClearLastData();
 		}
 
 		public override void WriteLine(string format, object arg0, object arg1)
 		{
-			base.WriteLine(format, arg0, arg1);
 			AddMessageToLastData(string.Format(format, arg0, arg1));
 			ClearLastData();
 		}
 
 		public override void WriteLine(string format, object arg0, object arg1, object arg2)
 		{
-			base.WriteLine(format, arg0, arg1, arg2);
 			AddMessageToLastData(string.Format(format, arg0, arg1, arg2));
 			ClearLastData();
 		}
 
 		public override void WriteLine(string format, params object[] arg)
 		{
-			base.WriteLine(format, arg);
 			AddMessageToLastData(string.Format(format, arg));
 			ClearLastData();
 		}

@@ -245,6 +245,8 @@ namespace PeltaFen.IO
 					// Escaped quotes are collapsed after the quote check. For example, the raw
 					// field a""b becomes a"b.
 					field = field.Replace("\"\"", "\"");
+					// Steps past the closing quote, so the separator step below lands after the separator.
+					i++;
 				}
 				else
 				{
@@ -263,6 +265,9 @@ namespace PeltaFen.IO
 				outRow.Add(field);
 				i += _Separator.Length;
 			}
+			// A separator at the very end leaves one more, empty field.
+			if (lineText.EndsWith(_Separator, StringComparison.Ordinal))
+				outRow.Add(string.Empty);
 			return outRow;
 		}
 
@@ -492,7 +497,7 @@ namespace PeltaFen.IO
 				CsvRow values = ReadRow(row);
 				CsvRecord record = new CsvRecord();
 
-				if (_Header != null)
+				if (_Header != null && _Header.Count > 0)
 				{
 					// With a header, each row must have exactly as many fields as there are
 					// columns. Values are matched by position, and the exception reports both

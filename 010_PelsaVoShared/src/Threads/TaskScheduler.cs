@@ -75,7 +75,7 @@ namespace PelsaVo.Shared.Threads
         protected virtual void OnTaskCompleted(ITask task,
             Exception exception = null)
         {
-            RaiseTaskCompletedEvent(new TaskCompletedEventArgs(task));
+            RaiseTaskCompletedEvent(new TaskCompletedEventArgs(task, exception));
         }
 
         /// <summary>
