@@ -25,7 +25,8 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Creates the database file; throws when it already exists, as SQL Server Compact does.
+        /// Creates the database file; throws when a database already stands in it, as SQL Server
+        /// Compact does (an empty file is what SQLite leaves when a connection opened a missing one).
         /// </summary>
         public void CreateDatabase()
         {

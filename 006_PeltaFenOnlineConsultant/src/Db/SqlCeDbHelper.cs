@@ -172,7 +172,7 @@ namespace PeltaFen.OnlineConsultant.Db
             return file.Exists && file.Length > 0;
         }
 
-        public void DeleteDb(DbContext db)
+        public void DeleteDb(DatabaseContext db)
         {
             if (db == null) { throw new ArgumentNullException("db"); }
 
