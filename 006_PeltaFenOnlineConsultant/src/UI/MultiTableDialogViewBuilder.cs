@@ -28,10 +28,10 @@ namespace PeltaFen.OnlineConsultant.UI
             if (this.View == null)
                 return;
                         
-            // Clears each block's Tag, since FindItemView compares against Tag when a comparer is
+            // Clears each block's DataContext, since FindItemView compares against it when a comparer is
             // given.
             foreach (Block b in this.View.Blocks)
-                b.Tag = null;
+                b.DataContext = null;
 
             this.View.Blocks.Clear();
         }
@@ -154,7 +154,7 @@ namespace PeltaFen.OnlineConsultant.UI
                 return this.View.Blocks.Where(block => block.DataContext == data).FirstOrDefault();
 
             return (from block in this.View.Blocks
-                    select new { block = block, blockData = block.Tag as EntityContainer } into a
+                    select new { block = block, blockData = block.DataContext as EntityContainer } into a
                     where comparer.Equals(a.blockData, data)
                     select a.block).FirstOrDefault();
         }

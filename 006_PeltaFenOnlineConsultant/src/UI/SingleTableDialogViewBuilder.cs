@@ -34,10 +34,10 @@ namespace PeltaFen.OnlineConsultant.UI
             if (_rowGroups == null)
                 return;
 
-            // Clears each row group's Tag before dropping the table, since FindItemView compares
+            // Clears each row group's DataContext before dropping the table, since FindItemView compares
             // against Tag when a comparer is given.
             foreach (TableRowGroup row in _rowGroups)
-                row.Tag = null;
+                row.DataContext = null;
 
             this.View.Blocks.Clear();
             _rowGroups = null;
@@ -136,7 +136,7 @@ namespace PeltaFen.OnlineConsultant.UI
                 return _rowGroups.Where(row => row.DataContext == data).FirstOrDefault();
 
             return (from row in _rowGroups
-                    select new { row = row, rowData = row.Tag as EntityContainer } into a
+                    select new { row = row, rowData = row.DataContext as EntityContainer } into a
                     where comparer.Equals(a.rowData, data)
                     select a.row).FirstOrDefault();
         }

@@ -71,7 +71,7 @@ namespace PeltaFen.OnlineConsultant.UI.Controls
 				dialogViewScrollerProxy.Visibility = Visibility.Visible;
 				dialogViewScroller.Visibility = Visibility.Collapsed;
 				if(UseAnimationForShowingMessage) {
-					_showingMessageAnimationStoryboard.Begin();
+					_showingMessageAnimationStoryboard.Begin(this);
 				}
 			} else {
 				dialogViewScroller.Visibility = Visibility.Visible;

@@ -8,17 +8,16 @@
 namespace PeltaFen.OnlineConsultant.UI.Pages
 {
   using System;
+  using System.Linq;
   using System.Windows;
   using System.Windows.Controls;
   using System.Windows.Controls.Primitives;
   using System.Windows.Input;
   using System.Windows.Threading;
 
-  using PeltaFen.OnlineConsultant.AppFramework.Settings;
   using PeltaFen.OnlineConsultant.Communication.Data;
-  using PeltaFen.OnlineConsultant.Diagnostics;
+  using PeltaFen.OnlineConsultant.Data;
 	using PeltaFen.OnlineConsultant.UI.Controls;
-  using PeltaFen.OnlineConsultant.UI.Resources;
 
   using Timer = System.Windows.Threading.DispatcherTimer;
 	using Trace = System.Diagnostics.Trace;
@@ -70,6 +69,16 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
     public bool FocusToDialog()
     {
       return dialogViewScroller.Document.Focus();
+    }
+
+    public void ScrollDialogTo(EntityData data)
+    {
+      // The message views carry their containers as DataContext.
+      var block = MessagesView.Blocks.FirstOrDefault(b => b.DataContext is EntityContainer && ((EntityContainer)b.DataContext).Entity == data);
+      if (block != null)
+      {
+        block.BringIntoView();
+      }
     }
 
     private void replyTextBox_PreviewKeyDown(object sender, KeyEventArgs e)

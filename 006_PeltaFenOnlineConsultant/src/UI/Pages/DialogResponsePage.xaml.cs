@@ -14,11 +14,8 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
   using System.Windows.Input;
   using System.Windows.Threading;
 
-  using PeltaFen.OnlineConsultant.AppFramework.Settings;
   using PeltaFen.OnlineConsultant.Communication.Data;
-  using PeltaFen.OnlineConsultant.Diagnostics;
 	using PeltaFen.OnlineConsultant.UI.Controls;
-  using PeltaFen.OnlineConsultant.UI.Resources;
 
   using Timer = System.Windows.Threading.DispatcherTimer;
 	using Trace = System.Diagnostics.Trace;

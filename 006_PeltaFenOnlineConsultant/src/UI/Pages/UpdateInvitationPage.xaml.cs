@@ -3,6 +3,7 @@
  */
 using System.Windows.Input;
 using System.Windows;
+using System.Windows.Media;
 
 namespace PeltaFen.OnlineConsultant.UI.Pages{
     /// <summary>
@@ -14,9 +15,10 @@ namespace PeltaFen.OnlineConsultant.UI.Pages{
         }
 
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e){
-            // The timer stops before the command event is raised again from this page.
+            // The timer stops before the command event is raised again above this page, where the
+            // window handles it (raised on the page itself, it would come back to this binding).
             this.closeButtonCommandLauncher.StopTimer();
-            this.RaiseEvent(e);
+            ((UIElement)VisualTreeHelper.GetParent(this)).RaiseEvent(e);
         }
     }
 }

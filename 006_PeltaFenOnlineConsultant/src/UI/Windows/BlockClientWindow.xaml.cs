@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using PeltaFen.OnlineConsultant.Data;
-using PeltaFen.OnlineConsultant.Global;
+using System.Windows.Controls;
 using PeltaFen.OnlineConsultant.Helpers;
 
 namespace PeltaFen.OnlineConsultant.UI.Windows
@@ -146,12 +146,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         private void Send_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Send is enabled only while the connection is ESTABLISHED and the operator is
-            // AUTHORIZED, so the command cannot fire while offline or signed out.
+            // Send is enabled only while the connection is Connected and the operator is
+            // Authorized, so the command cannot fire while offline or signed out.
             var cm = ComManager.Instance;
             e.CanExecute = 
-                (cm.ConnectionState == Communication.ConnectionStateType.ESTABLISHED) &&
-                (cm.AuthorizationState == Communication.AuthorizationStateType.AUTHORIZED);
+                (cm.ConnectionState == Communication.ConnectionStateType.Connected) &&
+                (cm.AuthorizationState == Communication.AuthorizationStateType.Authorized);
             e.Handled = true;
         }
 

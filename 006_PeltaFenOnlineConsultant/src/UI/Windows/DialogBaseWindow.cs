@@ -29,15 +29,15 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             var comManager = ComManager.Instance;
             // These handlers go on the process-wide ComManager singleton. OnClosed removes them;
             // otherwise the singleton would keep the closed window alive and keep calling it.
-            comManager.NotificationBeginDialogReceived += this.HandleBeginDialogReceived;
-            comManager.NotificationEndDialogReceived += this.HandleEndDialogReceived;
+            comManager.NotificationBeginDialogReceived += this._HandleBeginDialogReceived;
+            comManager.NotificationEndDialogReceived += this._HandleEndDialogReceived;
 		}
 
         protected override void OnClosed(EventArgs e)
 		{
             var comManager = ComManager.Instance;
-            comManager.NotificationBeginDialogReceived -= this.HandleBeginDialogReceived;
-            comManager.NotificationEndDialogReceived -= this.HandleEndDialogReceived;
+            comManager.NotificationBeginDialogReceived -= this._HandleBeginDialogReceived;
+            comManager.NotificationEndDialogReceived -= this._HandleEndDialogReceived;
 
 			base.OnClosed(e);
 		}
@@ -99,7 +99,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// PagesTotal 2, the second frame's load triggers it. If PagesTotal is left at 0, the
         /// equality is never met.
         /// </summary>
-        protected void Frame_LoadCompleted(object sender, NavigationEventArgs e)
+        protected void Frame_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
             var cnt = sender as ContentControl;
             if (cnt == null) return;

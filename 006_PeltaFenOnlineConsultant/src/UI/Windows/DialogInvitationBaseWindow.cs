@@ -6,6 +6,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 	using PeltaFen.OnlineConsultant.Communication.Data;
 	using PeltaFen.OnlineConsultant.Db;
     using PeltaFen.OnlineConsultant.Data;
+    using ContactData = PeltaFen.OnlineConsultant.Communication.Data.ContactData;
 
 	public abstract class DialogInvitationBaseWindow : DialogBaseWindow
 	{

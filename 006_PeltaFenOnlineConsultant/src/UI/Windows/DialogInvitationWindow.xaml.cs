@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using System.Threading.Tasks;
 using PeltaFen.OnlineConsultant.Communication.Data;
 using PeltaFen.OnlineConsultant.Communication;
-using PeltaFen.OnlineConsultant.Protocol.API;
+using ContactData = PeltaFen.OnlineConsultant.Communication.Data.ContactData;
 
 namespace PeltaFen.OnlineConsultant.UI.Windows
 {
@@ -146,13 +146,13 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 		{
 			ComManager comManager = ComManager.Instance;
 
-			// Reply is allowed only while the mode is neither End nor Waiting, and both connection
-			// and authorization states equal None.
+			// Reply is allowed only while the mode is neither End nor Waiting, and the client is connected
+			// and authorized.
 			e.CanExecute = (
 								(Mode != NotificationWindowMode.End) &&
 								(Mode != NotificationWindowMode.Waiting) &&
-								(comManager.ConnectionState == ConnectionStateType.None) &&
-								(comManager.AuthorizationState == AuthorizationStateType.None)
+								(comManager.ConnectionState == ConnectionStateType.Connected) &&
+								(comManager.AuthorizationState == AuthorizationStateType.Authorized)
 							);
 			e.Handled = true;
 		}
@@ -186,8 +186,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 			e.CanExecute = (
 								(Mode != NotificationWindowMode.Waiting) &&
 								(Mode != NotificationWindowMode.End) &&
-								(comManager.ConnectionState == ConnectionStateType.None) &&
-								(comManager.AuthorizationState == AuthorizationStateType.None)
+								(comManager.ConnectionState == ConnectionStateType.Connected) &&
+								(comManager.AuthorizationState == AuthorizationStateType.Authorized)
 							);
 			e.Handled = true;
 		}

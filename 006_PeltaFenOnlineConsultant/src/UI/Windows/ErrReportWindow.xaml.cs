@@ -23,7 +23,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 		/// DescriptionProperty
 		/// </summary>
 		public static readonly DependencyProperty DescriptionProperty =
-          DependencyProperty.Register("Message", typeof(string), typeof(ErrReportWindow), new PropertyMetadata(null));
+          DependencyProperty.Register("Description", typeof(string), typeof(ErrReportWindow), new PropertyMetadata(null));
 
 		/// <summary>
 		/// Description of error

@@ -9,10 +9,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
     using System.Windows;
     using System.Windows.Controls;
 
-    using Evrolor.OnlineConsultant.Орфография.UI.Окна;
-
     using PeltaFen.OnlineConsultant.Events;
-    using PeltaFen.OnlineConsultant.UI.Панели_управления;
 
     /// <summary>
     /// Interaction logic for NotificationsViewerWindow.xaml
@@ -231,7 +228,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             if (window == null) throw new ArgumentNullException();
 
             string message = string.Format("{0}.AddWindowLast(NotificationWindow). Показать окно извещения для диалога '{1}'",
-                this, window.Dialog != null ? (int?) window.Dialog.Id : null);
+                this, window.Dialog != null ? window.Dialog.Id : null);
 
             var item = new ListItem(window);
             item.AttachTo(this._UIElements);
@@ -249,7 +246,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             if (window == null) throw new ArgumentNullException();
 
             string message = string.Format("{0}.AddWindowFirst(NotificationWindow). Показать окно извещения для диалога '{1}'",
-                this, window.Dialog != null ? (int?) window.Dialog.Id : null);
+                this, window.Dialog != null ? window.Dialog.Id : null);
 
             var item = new ListItem(window);
             item.AttachTo(this._UIElements, 0);
@@ -267,7 +264,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             if (window == null) throw new ArgumentNullException();
 
             string message = string.Format("{0}.AddWindowBeforeActive(NotificationWindow). Показать окно извещения для диалога '{1}'",
-                this, window.Dialog != null ? (int?) window.Dialog.Id : null);
+                this, window.Dialog != null ? window.Dialog.Id : null);
 
             // The new window goes in front of the first window in Action mode, for example with
             // modes [Info, Action, Action] it lands at index 1.
@@ -353,7 +350,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             if (window == null) throw new ArgumentNullException();
 
             string message = string.Format("{0}.InsertWindow(int, NotificationWindow). Показать окно извещения для диалога '{1}'",
-                this, window.Dialog != null ? (int?) window.Dialog.Id : null);
+                this, window.Dialog != null ? window.Dialog.Id : null);
 
             var item = new ListItem(window);
             // The list is updated before the panel here, unlike the Add methods; index must be
@@ -443,6 +440,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// <param name="window">Окно</param>
         protected void OnWindowAdded(NotificationWindow window)
         {
+            // The strip is transparent, so it is shown with its first popup and stays.
+            if (!this.IsVisible)
+            {
+                this.Show();
+            }
+
             if (_WindowAdded != null)
             {
                 _WindowAdded(this, new NotificationViewerEventArgs(window));

@@ -55,7 +55,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             reply.Client.Info = null;
             reply.Created = DateTime.Now;
             reply.Direction = DirectionType.Outgoing;
-            reply.Result = CommandResultType.Success;
+            reply.Result = CommandResultType.Ok;
 
             ComManager comManager = ComManager.Instance;
             comManager.AddToQueue(reply);
@@ -78,7 +78,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             reply.Client.Info = null;
             reply.Created = DateTime.Now;
             reply.Direction = DirectionType.Outgoing;
-            reply.Result = CommandResultType.Failure;
+            reply.Result = CommandResultType.Error;
 
             ComManager comManager = ComManager.Instance;
             comManager.AddToQueue(reply);

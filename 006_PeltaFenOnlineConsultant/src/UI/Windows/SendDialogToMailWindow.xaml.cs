@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using PeltaFen.OnlineConsultant.Communication;
 using PeltaFen.OnlineConsultant.Data;
 using PeltaFen.OnlineConsultant.Helpers;
-using PeltaFen.OnlineConsultant.UI.Factories;
 using PeltaFen.OnlineConsultant.Properties;
 using System.Linq.Expressions;
 
@@ -58,7 +57,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             if (IsSending)
             {
-                String message = String.Format(Resources.Message_CancelSendingDialogToAddress, Address);
+                String message = String.Format(Properties.Resources.Message_CancelSendingDialogToAddress, Address);
                 MessageBoxResult result = Tools.ShowMessage(message,
                                                             Tools.AssemblyCompany,
                                                             MessageBoxButton.YesNo,
@@ -246,7 +245,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             {
                 if (e.Error != null)
                 {
-                    Tools.ShowMessage(Resources.Message_FailedToSendDialog,
+                    Tools.ShowMessage(Properties.Resources.Message_FailedToSendDialog,
                                       Tools.AssemblyProduct,
                                       MessageBoxButton.OK,
                                       MessageBoxImage.Error,
@@ -260,7 +259,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                     Close();
                     Dispatcher.BeginInvoke((Action)(() =>
                     {
-                        string message = string.Format(Resources.Message_SuccessSendDialog, Address);
+                        string message = string.Format(Properties.Resources.Message_SuccessSendDialog, Address);
                         Tools.ShowMessage(message, 
                                           Tools.AssemblyProduct, 
                                           MessageBoxButton.OK, 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using PeltaFen.OnlineConsultant.UI;
-using PeltaFen.OnlineConsultant.Utility;
 
 // ReSharper disable once CheckNamespace
 namespace PeltaFen.OnlineConsultant.Resources.Themes.General
