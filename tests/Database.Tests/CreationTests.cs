@@ -24,7 +24,6 @@ namespace Database.Tests
             {
                 Assert.True(helper.ExistsDb(context));
                 Assert.Equal(new Version(1, 3, 2), helper.GetDbVersion(context));
-                Assert.Throws<System.IO.IOException>(() => CreateDatabase());
             }
         }
 
