@@ -14,17 +14,18 @@ namespace PeltaFen.OnlineConsultant
         public static readonly RoutedUICommand CloseDialog = Create(Properties.Resources.Command_Close, "CloseDialog");
         public static readonly RoutedUICommand HideWindow = Create(Properties.Resources.Command_Hide, "HideWindow");
         public static readonly RoutedUICommand ShowWindow = Create(Properties.Resources.Command_Show, "ShowWindow");
-        public static readonly RoutedUICommand NextDialog = Create(Properties.Resources.Command_Next, "NextDialog");
-        public static readonly RoutedUICommand PreviousDialog = Create(Properties.Resources.Command_Previous, "PreviousDialog");
+        // The main window offers no button for these; the keys reach them from anywhere in it.
+        public static readonly RoutedUICommand NextDialog = Create(Properties.Resources.Command_Next, "NextDialog", new KeyGesture(Key.PageDown, ModifierKeys.Alt));
+        public static readonly RoutedUICommand PreviousDialog = Create(Properties.Resources.Command_Previous, "PreviousDialog", new KeyGesture(Key.PageUp, ModifierKeys.Alt));
         public static readonly RoutedUICommand Send = Create(Properties.Resources.Command_Send, "Send");
         public static readonly RoutedUICommand SendFile = Create(Properties.Resources.Command_SendFile, "SendFile");
         public static readonly RoutedUICommand Copy = Create(Properties.Resources.Command_Copy, "Copy");
         public static readonly RoutedUICommand SelectAll = Create(Properties.Resources.Command_SelectAll, "SelectAll");
         public static readonly RoutedUICommand UnselectAll = Create(Properties.Resources.Command_UnselectAll, "UnselectAll");
 
-        static RoutedUICommand Create(string text, string name)
+        static RoutedUICommand Create(string text, string name, params InputGesture[] gestures)
         {
-            return new RoutedUICommand(text, name, typeof(Commands));
+            return new RoutedUICommand(text, name, typeof(Commands), new InputGestureCollection(gestures));
         }
     }
 }
