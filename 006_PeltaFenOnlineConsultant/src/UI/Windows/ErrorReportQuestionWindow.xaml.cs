@@ -2,7 +2,7 @@
  * Builds the details document once during initialization by loading formatted text from a resource
  * into a flow document and attaching a link navigation service whose failures are traced as
  * warnings. The viewer stays collapsed until the details label is released, which swaps the label
- * for the viewer. Any press inside the grid can start a window drag, and the button sets a
+ * for the viewer. A press on the question text can start a window drag, and the button sets a
  * positive dialog result.
  */
 using System;
