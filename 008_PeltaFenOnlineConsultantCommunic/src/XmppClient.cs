@@ -348,8 +348,10 @@ namespace PeltaFen.OnlineConsultant.Communication
 					data.Add(new XAttribute("comment", redirect.Comment));
 				if (redirect.Client != null)
 				{
-					// The visitor travels as the converter writes a client, with its id beside it.
-					var client = _converter.ToXml(redirect.Client).Element(ClientData + "data");
+					// The visitor travels as the converter writes a client, with its id beside it; a reply
+					// whose client details were cleared carries the id alone.
+					var client = redirect.Client.Info == null ? new XElement(ClientData + "data")
+						: _converter.ToXml(redirect.Client).Element(ClientData + "data");
 					client.Add(new XAttribute("id", redirect.Client.Contact.Id));
 					data.Add(client);
 				}
@@ -480,7 +482,8 @@ namespace PeltaFen.OnlineConsultant.Communication
 				{
 					// Read back by the converter, as a client stanza from the visitor.
 					var visitor = new XElement(JabberClient + "message", new XAttribute("from", (string)client.Attribute("id")), client);
-					redirect.Client = (ClientData)_converter.FromXml(visitor);
+					redirect.Client = client.HasElements ? (ClientData)_converter.FromXml(visitor)
+						: new ClientData(id) { Contact = NewContact((string)client.Attribute("id")) };
 				}
 				entity = redirect;
 			}

@@ -274,6 +274,8 @@ namespace Communication.Tests
                 first.Client.Send(new ChatStateNotificationData("n4") { Contact = to, DialogId = "d", State = ChatStateType.Paused });
                 first.Client.Send(new RedirectDialogData("r1") { Contact = to, DialogId = "d", Client = client, Comment = "yours", Result = CommandResultType.NotFinished });
                 first.Client.Send(new IgnoreDialogData("i1") { Contact = to, DialogId = "d", Result = CommandResultType.NotSupported });
+                // The answer to a redirect, as RedirectInvitationWindow sends it: the visitor's details cleared.
+                first.Client.Send(new RedirectDialogData("r2") { Contact = to, DialogId = "d", Client = new ClientData("c") { Contact = Contact("visitor"), Info = null }, Result = CommandResultType.Ok });
 
                 var redirect = second.Take<RedirectDialogNotificationData>(x => x.Id == "n1");
                 Assert.Equal(new[] { "d", "visitor@" + Domain, "take it", "operator@" + Domain },
@@ -288,6 +290,8 @@ namespace Communication.Tests
                 Assert.Equal("visitor@" + Domain, dialog.Client.Contact.Id);
                 Assert.Equal(new object[] { "Ann", 2 }, new object[] { dialog.Client.Info.Name, dialog.Client.Info.VisitsCount });
                 Assert.Equal(CommandResultType.NotSupported, second.Take<IgnoreDialogData>(x => x.Id == "i1").Result);
+                var answer = second.Take<RedirectDialogData>(x => x.Id == "r2");
+                Assert.Equal(new object[] { CommandResultType.Ok, "visitor@" + Domain }, new object[] { answer.Result, answer.Client.Contact.Id });
             }
         }
 
