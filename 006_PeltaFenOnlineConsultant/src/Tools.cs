@@ -16,19 +16,28 @@ namespace PeltaFen.OnlineConsultant
     {
         private static readonly Assembly _assembly = typeof(Tools).Assembly;
 
+        /// <summary>
+        /// The version resource of the program's file, which the build fills from the assembly's
+        /// product, company and title.
+        /// </summary>
+        private static FileVersionInfo VersionInfo
+        {
+            get { return FileVersionInfo.GetVersionInfo(_assembly.Location); }
+        }
+
         public static string AssemblyProduct
         {
-            get { return GetAttribute<AssemblyProductAttribute>().Product; }
+            get { return VersionInfo.ProductName; }
         }
 
         public static string AssemblyCompany
         {
-            get { return GetAttribute<AssemblyCompanyAttribute>().Company; }
+            get { return VersionInfo.CompanyName; }
         }
 
         public static string AssemblyTitle
         {
-            get { return GetAttribute<AssemblyTitleAttribute>().Title; }
+            get { return VersionInfo.FileDescription; }
         }
 
         public static string AssemblyVersion
@@ -39,11 +48,6 @@ namespace PeltaFen.OnlineConsultant
         public static string ExecAssemblyLocation
         {
             get { return _assembly.Location; }
-        }
-
-        private static T GetAttribute<T>() where T : Attribute
-        {
-            return (T)Attribute.GetCustomAttribute(_assembly, typeof(T));
         }
 
         public static MessageBoxResult ShowMessage(string message, string caption = null,
