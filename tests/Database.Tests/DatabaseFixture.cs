@@ -1,12 +1,14 @@
 /*
  * Shared set-up of the database tests: a temporary DataDirectory for the SQLite file that the
  * DatabaseContext connection string of the program's app.config names, a database made anew from
- * the program's own creation scripts, and a Fact that skips where SQLite has no native library.
+ * the program's own creation scripts, the WPF type names Mono lacks (WpfTypes), and a Fact that
+ * skips where SQLite has no native library.
  */
 using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
 using System.Runtime.InteropServices;
 using PeltaFen.OnlineConsultant.Db;
@@ -35,8 +37,20 @@ namespace Database.Tests
     {
         protected readonly string Directory;
 
+        private static bool _wpfTypesInstalled;
+
         protected DatabaseTest()
         {
+            lock (typeof(DatabaseTest))
+            {
+                if (!_wpfTypesInstalled && Type.GetType("Mono.Runtime") != null)
+                {
+                    var directory = typeof(DatabaseTest).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                        .Single(a => a.Key == "WpfReferenceAssemblies").Value;
+                    WpfTypes.Install(typeof(DatabaseContext).Assembly, directory);
+                    _wpfTypesInstalled = true;
+                }
+            }
             Directory = Path.Combine(Path.GetTempPath(), "Database.Tests." + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(Directory);
             AppDomain.CurrentDomain.SetData("DataDirectory", Directory);

@@ -4,6 +4,8 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 
 namespace PeltaFen.OnlineConsultant.Db.Model {
+    // Names its EF settings, so EF needn't look for them among every type of the program.
+    [DbConfigurationType(typeof(DatabaseConfiguration))]
     internal class DatabaseContext : DbContext {
         public DatabaseContext(string connectionString) : base(connectionString) { }
         /// <summary>
