@@ -1,12 +1,15 @@
 /*
  * DataProvider stores the operator's contacts, dialogs with their items, sites and visitors, and
- * the program reads them back through its converters; updates, deletes and ClearDb follow.
+ * the program reads them back (ContactsManager.LoadFrom, the converters that DialogsManager.LoadFrom
+ * uses); updates, deletes and ClearDb follow.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PeltaFen.OnlineConsultant;
 using PeltaFen.OnlineConsultant.Communication;
 using PeltaFen.OnlineConsultant.Communication.Data;
+using PeltaFen.OnlineConsultant.Data.Provider;
 using PeltaFen.OnlineConsultant.Db;
 using PeltaFen.OnlineConsultant.Db.Model;
 using PeltaFen.OnlineConsultant.Db.Model.Converters;
@@ -39,15 +42,14 @@ namespace Database.Tests
                 new ContactData("operator2@consultant.example") { Name = "Operator 2", Groups = new List<string> { "Operators", "Support" } }
             }, _operator);
 
+            // The operator's contacts come back the way the program loads them at login.
+            var manager = new ContactsManager { AliasProvider = new ServerContactAliasProvider(ComManager.Instance) };
             using (var db = new DatabaseContext())
-            {
-                // ContactsManager.LoadFrom's query and converter.
-                var loaded = (from item in db.Contacts where item.Owner != null && item.Owner.Id == _operator.Id select item)
-                    .ToList().Select(AppContactDataConverter.ConvertBack).OrderBy(c => c.Id).ToList();
-                Assert.Equal(new[] { "operator2@consultant.example", "visitor1@consultant.example" }, loaded.Select(c => c.Id));
-                Assert.Equal("Operator 2", loaded[0].Name);
-                Assert.Equal(new[] { "Operators", "Support" }, loaded[0].Groups.OrderBy(g => g));
-            }
+                manager.LoadFrom(db, _operator);
+            var loaded = manager.Contacts.OrderBy(c => c.Id).ToList();
+            Assert.Equal(new[] { "operator2@consultant.example", "visitor1@consultant.example" }, loaded.Select(c => c.Id));
+            Assert.Equal("Operator 2", loaded[0].Name);
+            Assert.Equal(new[] { "Operators", "Support" }, loaded[0].Groups.OrderBy(g => g));
             var owner = new Contact { Id = _operator.Id };
             Assert.True(new DataProvider().ExistContact("visitor1@consultant.example", owner));
             Assert.False(new DataProvider().ExistContact(_operator.Id, owner));
