@@ -20,7 +20,7 @@ namespace Services.Tests
         [Fact]
         public void TracedErrorIsStoredAsReport()
         {
-            WpfEnums.Install();
+            Core.Tests.WpfEnums.Install();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "Services.Tests-reports-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);

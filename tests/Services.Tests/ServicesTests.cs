@@ -26,7 +26,7 @@ namespace Services.Tests
 
         static ServicesTests()
         {
-            WpfEnums.Install();
+            Core.Tests.WpfEnums.Install();
         }
 
         private static AsyncCompletedEventArgs Wait(Action<AsyncCompletedEventHandler> subscribe, Action start)
