@@ -212,7 +212,8 @@ namespace PeltaFen.OnlineConsultant
             }
             try
             {
-                _client.UserName = UserName;
+                // The login names the operator alone; the XMPP domain is the server's.
+                _client.UserName = UserName + "@" + Settings.Default.ServerDomain;
                 _client.Password = Password;
                 _client.Connect();
             }

@@ -103,7 +103,8 @@ namespace Core.Tests
 
         private void Connect(string password = "secret")
         {
-            _com.UserName = OperatorId;
+            // As the authorization window passes the login: no domain, '@' and dots made '_'.
+            _com.UserName = "operator";
             _com.Password = password;
             _com.ReconnectionEnabled = true;
             _com.ConnectAsync(null);

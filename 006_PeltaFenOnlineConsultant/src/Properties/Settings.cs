@@ -67,6 +67,15 @@ namespace PeltaFen.OnlineConsultant.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("consultant.example")]
+        public string ServerDomain {
+            get {
+                return ((string)(this["ServerDomain"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("5222")]
         public int ServerPort {
             get {
