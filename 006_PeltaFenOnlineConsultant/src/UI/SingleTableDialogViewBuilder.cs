@@ -35,7 +35,7 @@ namespace PeltaFen.OnlineConsultant.UI
                 return;
 
             // Clears each row group's DataContext before dropping the table, since FindItemView compares
-            // against Tag when a comparer is given.
+            // against it when a comparer is given.
             foreach (TableRowGroup row in _rowGroups)
                 row.DataContext = null;
 

@@ -117,7 +117,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
 		private void DialogWindow_Closed(object sender, EventArgs e)
 		{
-			((DialogResponsePage)dialogResponseFrame.Content).UnloadSpellingDictionaries();
+			dialogResponsePage.UnloadSpellingDictionaries();
 		}
 
 		private void Frame_Navigating(object sender, NavigatingCancelEventArgs e)
