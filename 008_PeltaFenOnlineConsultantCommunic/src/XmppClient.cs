@@ -106,7 +106,8 @@ namespace PeltaFen.OnlineConsultant.Communication
 
 			connection.OnXmppConnectionStateChanged += (s, state) => OnConnectionStateChanged(connection, state);
 			connection.OnLogin += s => OnLogin(connection);
-			connection.OnAuthError += (s, e) => Fail(connection, e.ToString(), null);
+			// The server's reason for refusing the login is the failure's text, when it gives one.
+			connection.OnAuthError += (s, e) => Fail(connection, e.GetTag("text") ?? e.ToString(), null);
 			connection.OnError += (s, ex) => Fail(connection, null, ex);
 			connection.OnClose += s => OnClose(connection);
 			connection.OnMessage += (s, e) => OnStanza(connection, e);

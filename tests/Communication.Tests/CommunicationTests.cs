@@ -194,6 +194,44 @@ namespace Communication.Tests
         }
 
         [Fact]
+        public void ServerRefusalGivesItsReasonAsTheErrorMessage()
+        {
+            // A server that refuses the login and says why (ComManager reads the code as the
+            // rejection: 305, the end of the test period).
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                using (var socket = listener.AcceptSocket())
+                {
+                    var buffer = new byte[4096];
+                    Action<string> answer = xml => { socket.Receive(buffer); socket.Send(System.Text.Encoding.UTF8.GetBytes(xml)); };
+                    answer("<stream:stream xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0' id='s'>"
+                        + "<stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>PLAIN</mechanism></mechanisms></stream:features>");
+                    answer("<failure xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><not-authorized/><text>305</text></failure>");
+                    Thread.Sleep(500);
+                }
+            });
+            server.Start();
+            try
+            {
+                using (var op = new Operator("operator", port: ((IPEndPoint)listener.LocalEndpoint).Port))
+                {
+                    string message = null;
+                    op.Client.ConnectionError += (s, e) => message = e.Message;
+                    op.Client.Connect();
+                    Assert.True(SpinWait.SpinUntil(() => message != null, Timeout), "no connection error");
+                    Assert.Equal("305", message);
+                }
+            }
+            finally
+            {
+                server.Join();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void LoginThatHangsIsDroppedAfterAuthorizationTimeout()
         {
             // A server that accepts the socket and never answers the stream.
