@@ -54,6 +54,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             page.DataContext = this;
             pageFrame.Content = page;
+            CommandManager.InvalidateRequerySuggested();
         }
 
         private void Update_CanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -106,6 +106,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         protected virtual void OnModeChanged(EventArgs e)
         {
+            // The popup's commands depend on its mode and pages, so their buttons ask again.
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             if (Mode == NotificationWindowMode.End && AutoCloseOnEndMode && _autoCloseTimer == null)
             {
                 _autoCloseTimer = new DispatcherTimer(AutoCloseTimeout, DispatcherPriority.Normal, (s, a) =>

@@ -445,6 +445,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             {
                 this.Show();
             }
+            // The popup's buttons asked for their commands before its bindings were above them.
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
 
             if (_WindowAdded != null)
             {
