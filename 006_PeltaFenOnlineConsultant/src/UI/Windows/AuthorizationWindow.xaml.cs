@@ -119,6 +119,9 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
            // Position is restored only after the first render, when Height and Width are known,
            // because centring below depends on the real size.
            ContentRendered += ((sender, args) => RestoreInterface ());
+
+            // The page of the current state is shown at once; the handlers above switch it later.
+            SwitchPage();
         }
 
         private void AuthorizationWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

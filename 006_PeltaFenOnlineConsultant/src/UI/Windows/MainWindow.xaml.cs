@@ -124,6 +124,9 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             dialogsManager.MessageHistoryAdded += Dialog_MessageHistoryAdded;
             dialogsManager.CollectionChanged += Dialogs_CollectionChanged;
 
+            // The tray icon must exist before the notificators use it; the window is shown only after authorization.
+            NotifyIcon.ForceCreate(false);
+
             var appManager = AppManager.Instance;
             appManager.InitTaskbarIconTooltipNotificator();
             appManager.InitTaskbarIconNotificator();
