@@ -44,7 +44,9 @@ namespace PelsaVo.Shared
 				{
 					if (window.ResizeMode == ResizeMode.NoResize || window.WindowState != WindowState.Normal) return;
 
-					start = window.PointToScreen(e.GetPosition(window));
+					// Screen positions in the window's own units (PointToScreen would give device pixels).
+					start = e.GetPosition(window);
+					start.Offset(window.Left, window.Top);
 					startBounds = new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight);
 					element.CaptureMouse();
 					if (SizeChanging != null) SizeChanging(window, EventArgs.Empty);
@@ -54,7 +56,8 @@ namespace PelsaVo.Shared
 				{
 					if (!element.IsMouseCaptured) return;
 
-					var point = window.PointToScreen(e.GetPosition(window));
+					var point = e.GetPosition(window);
+					point.Offset(window.Left, window.Top);
 					Resize(window, bound, startBounds, point.X - start.X, point.Y - start.Y);
 				};
 			element.MouseLeftButtonUp += (s, e) =>
