@@ -46,7 +46,7 @@ namespace Evrolor.OnlineConsultant.Common.Utility
                 // One byte for each bit of the password's length: a zero byte for a set bit,
                 // the password's first byte for a clear one.
                 for (int i = pw.Length; i != 0; i >>= 1)
-                    ctx.WriteByte((i & 1) != 0 ? (byte)0 : (pw.Length > 0 ? pw[0] : (byte)0));
+                    ctx.WriteByte((i & 1) != 0 ? (byte)0 : pw[0]);
                 final = md5.ComputeHash(ctx.ToArray());
 
                 for (int i = 0; i < 1000; i++)
