@@ -130,7 +130,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
 
         /// <summary>
         /// Filter applied to the visitors read from the database while it is enabled; a change of
-        /// its result reloads the list.
+        /// its result reloads the list (switching the filter on or off raises ResultChanged too).
         /// </summary>
         public VisitorsQueryFilter DataFilter
         {
@@ -150,13 +150,11 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
                 if (_DataFilter != null)
                 {
                     _DataFilter.ResultChanged -= DataFilter_Changed;
-                    _DataFilter.IsFilterEnabledChanged -= DataFilter_Changed;
                 }
                 _DataFilter = value;
                 if (_DataFilter != null)
                 {
                     _DataFilter.ResultChanged += DataFilter_Changed;
-                    _DataFilter.IsFilterEnabledChanged += DataFilter_Changed;
                 }
 
                 this.RaisePropertyChangedEvent("DataFilter");
