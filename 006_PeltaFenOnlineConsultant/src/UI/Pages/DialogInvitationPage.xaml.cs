@@ -7,7 +7,6 @@
  */
 namespace PeltaFen.OnlineConsultant.UI.Pages
 {
-  using System.Linq;
   using System.Windows;
   using System.Windows.Controls;
   using System.Windows.Controls.Primitives;
@@ -15,7 +14,6 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
   using System.Windows.Threading;
 
   using PeltaFen.OnlineConsultant.Communication.Data;
-  using PeltaFen.OnlineConsultant.Data;
   using PeltaFen.OnlineConsultant.UI.Controls;
 
   using Timer = System.Windows.Threading.DispatcherTimer;
@@ -34,16 +32,6 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
     public bool FocusToDialog()
     {
       return dialogViewScroller.Document.Focus();
-    }
-
-    public void ScrollDialogTo(EntityData data)
-    {
-      // The message views carry their containers as DataContext.
-      var block = MessagesView.Blocks.FirstOrDefault(b => b.DataContext is EntityContainer && ((EntityContainer)b.DataContext).Entity == data);
-      if (block != null)
-      {
-        block.BringIntoView();
-      }
     }
 
     private void Copy_CanExecute(object sender, CanExecuteRoutedEventArgs e)
