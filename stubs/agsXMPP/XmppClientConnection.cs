@@ -71,8 +71,6 @@ namespace agsXMPP
         #endregion
 
         #region State
-        public XmppConnectionState XmppConnectionState { get; private set; }
-
         public bool Authenticated { get; private set; }
 
         public bool Binded { get; private set; }
@@ -88,7 +86,6 @@ namespace agsXMPP
         public event MessageHandler OnMessage;
         public event PresenceHandler OnPresence;
         public event IqHandler OnIq;
-        public event XmlHandler OnReadXml;
         public event XmlHandler OnWriteXml;
         #endregion
 
@@ -210,10 +207,6 @@ namespace agsXMPP
         public virtual void StreamParserOnStreamElement(object sender, Node e)
         {
             var el = (Element)e;
-            var read = OnReadXml;
-            if (read != null)
-                read(this, el.ToString());
-
             if (el.Namespace == Uri.STREAM && el.TagName == "features")
                 OnFeatures(el);
             else if (el.Namespace == Uri.STREAM && el.TagName == "error")
@@ -346,7 +339,6 @@ namespace agsXMPP
 
         private void SetState(XmppConnectionState state)
         {
-            XmppConnectionState = state;
             var handler = OnXmppConnectionStateChanged;
             if (handler != null)
                 handler(this, state);

@@ -21,11 +21,6 @@ namespace agsXMPP.Xml.Dom
         {
         }
 
-        public Element(string tag)
-        {
-            TagName = tag;
-        }
-
         public Element(string tag, string text, string ns)
         {
             TagName = tag;
@@ -82,11 +77,6 @@ namespace agsXMPP.Xml.Dom
             return v == "true" || v == "1";
         }
 
-        public bool HasAttribute(string name)
-        {
-            return GetAttribute(name) != null;
-        }
-
         /// <summary>
         /// Sets or replaces the attribute; null removes it.
         /// </summary>
@@ -117,11 +107,6 @@ namespace agsXMPP.Xml.Dom
         public void SetAttribute(string name, bool value)
         {
             SetAttribute(name, value ? "true" : "false");
-        }
-
-        public void RemoveAttribute(string name)
-        {
-            SetAttribute(name, (string)null);
         }
         #endregion
 

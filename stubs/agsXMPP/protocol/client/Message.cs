@@ -16,12 +16,6 @@ namespace agsXMPP.protocol.client
             set { SetChildText("body", value); }
         }
 
-        public string Subject
-        {
-            get { return GetTag("subject"); }
-            set { SetChildText("subject", value); }
-        }
-
         public string Thread
         {
             get { return GetTag("thread"); }

@@ -9,11 +9,5 @@ namespace agsXMPP.protocol.client
             : base("presence")
         {
         }
-
-        public string Show
-        {
-            get { return GetTag("show"); }
-            set { SetChildText("show", value); }
-        }
     }
 }
