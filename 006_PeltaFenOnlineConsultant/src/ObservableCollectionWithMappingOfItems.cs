@@ -112,7 +112,8 @@ namespace PeltaFen.OnlineConsultant
             TKey key = GetKey(item);
             if (CanMapItem(key, item))
             {
-                // The last item inserted with a given key wins.
+                // The last item inserted with a given key wins, so the indexer's cached lookup goes.
+                ClearCache();
                 if (_itemsMap.ContainsKey(key))
                     _itemsMap[key] = item;
                 else

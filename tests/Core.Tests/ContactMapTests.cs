@@ -1,7 +1,7 @@
 /*
  * The map from contact id to contact that ContactsManager's indexer reads
  * (ObservableCollectionWithMappingOfContacts): a contact replaced in place, removed or cleared is
- * no longer found under its id.
+ * no longer found under its id, and a second contact added under an id is what the id finds.
  */
 using System.Collections.Generic;
 using PeltaFen.OnlineConsultant;
@@ -25,6 +25,12 @@ namespace Core.Tests
             var replacement = new ContactData("visitor@consultant.example");
             contacts[0] = replacement;
             Assert.Same(replacement, contacts["visitor@consultant.example"]);
+
+            // A second contact with an id already in the list (a batch load) is what the id finds.
+            var added = new ContactData("visitor@consultant.example");
+            contacts.Add(added);
+            Assert.Same(added, contacts["visitor@consultant.example"]);
+            contacts.Remove(added);
 
             contacts.Remove(replacement);
             Assert.Throws<KeyNotFoundException>(() => contacts["visitor@consultant.example"]);
