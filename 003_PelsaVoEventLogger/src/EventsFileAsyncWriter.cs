@@ -16,8 +16,6 @@ namespace PelsaVo.EventLogger
 
         private BlockingCollection<string> _queue = new BlockingCollection<string>();
 
-        private bool _disposing;
-
         public EventsFileAsyncWriter()
         {
             _writer = CreateAsyncWriter();
@@ -106,8 +104,6 @@ namespace PelsaVo.EventLogger
 
         protected override void Dispose(bool disposing)
         {
-            _disposing = true;
-
             // This ends any Take that is waiting, so the Join below returns.
             _queue.CompleteAdding();
 
