@@ -83,7 +83,7 @@ namespace ErrorReporter.Tests
 			using (var first = new ErrorReporterTraceListner(storage))
 			{
 				first.WriteLine("first start");
-				WaitFor(() => storage.Reports.Count() == 1 && !first.IsBusy);
+				WaitFor(() => storage.Reports.Count() == 1 && Text(storage.Reports.Single()).Contains("first start"));
 			}
 
 			// A restart appends to today's report.
