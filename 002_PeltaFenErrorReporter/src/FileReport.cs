@@ -84,7 +84,11 @@ namespace PeltaFen.ErrorReporter
         /// <summary>Возвращает размер файла отчета в байтах.</summary>
         public long SizeInBytes
         {
-            get { return File.Exists(FilePath) ? new FileInfo(FilePath).Length : 0; }
+            get
+            {
+                FileInfo info = new FileInfo(FilePath);
+                return info.Exists ? info.Length : 0;
+            }
         }
 
         /// <summary>Возвращает кодировку файла отчета.</summary>

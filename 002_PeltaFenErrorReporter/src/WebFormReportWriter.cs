@@ -84,7 +84,7 @@ namespace PeltaFen.ErrorReporter
         {
             // The OS type text is appended in brackets only when it is non-empty, for example
             // "Microsoft Windows NT 6.1.7601 Service Pack 1 (Server)".
-            string osType = Tools.GetOsVersion(computer.OSVersion, Tools.GetOsType());
+            string osType = computer.OsVersionHumanReadable;
 
             StringBuilder fullOsName = new StringBuilder(computer.OSVersion.VersionString);
             if (!String.IsNullOrEmpty(osType))

@@ -12,10 +12,6 @@ namespace PelsaVo.Shared
     [DataContract]
     public abstract class NotifyingData : INotifyPropertyChanging, INotifyPropertyChanged
     {
-        public NotifyingData()
-        {
-        }
-
         #region INotifyPropertyChanging, INotifyPropertyChanged
 
         public event PropertyChangingEventHandler PropertyChanging;

@@ -34,9 +34,7 @@ namespace System.Data.SqlServerCe
             if (File.Exists(fileName) && new FileInfo(fileName).Length > 0)
                 throw new IOException(string.Format("The database file '{0}' already exists.", fileName));
 
-            string directory = Path.GetDirectoryName(Path.GetFullPath(fileName));
-            if (!Directory.Exists(directory))
-                Directory.CreateDirectory(directory);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
             SQLiteConnection.CreateFile(fileName);
         }
 
