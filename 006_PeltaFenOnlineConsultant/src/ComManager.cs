@@ -568,7 +568,7 @@ namespace PeltaFen.OnlineConsultant
                     _userId = e.UserId;
                 }
                 SetState(ConnectionStateType.Connected, AuthorizationStateType.Authorized);
-                Raise(Login, new LoginEventArgs(e.UserId));
+                Raise(Login, e);
             }
             catch (Exception error)
             {

@@ -134,6 +134,12 @@ namespace PeltaFen.OnlineConsultant
 
        protected override void RemoveItem(int index)
         {
+            UnmapItemAt(index);
+            base.RemoveItem(index);
+        }
+
+        private void UnmapItemAt(int index)
+        {
             var item = this[index];
             var key = GetKey(item);
             if (CanMapItem(key, item))
@@ -142,7 +148,6 @@ namespace PeltaFen.OnlineConsultant
                 _itemsMap.Remove(key);
                 ClearCache();
             }
-            base.RemoveItem(index);
         }
 
 
@@ -153,13 +158,7 @@ namespace PeltaFen.OnlineConsultant
 
         protected override void SetItem(int index, TValue item)
         {
-            var oldItem = this[index];
-            var key = GetKey(oldItem);
-            if (CanMapItem(key, oldItem))
-            {
-                _itemsMap.Remove(key);
-                ClearCache();
-            }
+            UnmapItemAt(index);
             TryMapItem(item);
             base.SetItem(index, item);
         }

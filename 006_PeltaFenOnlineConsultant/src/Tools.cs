@@ -16,13 +16,15 @@ namespace PeltaFen.OnlineConsultant
     {
         private static readonly Assembly _assembly = typeof(Tools).Assembly;
 
+        private static FileVersionInfo _versionInfo;
+
         /// <summary>
         /// The version resource of the program's file, which the build fills from the assembly's
         /// product, company and title.
         /// </summary>
         private static FileVersionInfo VersionInfo
         {
-            get { return FileVersionInfo.GetVersionInfo(_assembly.Location); }
+            get { return _versionInfo ?? (_versionInfo = FileVersionInfo.GetVersionInfo(_assembly.Location)); }
         }
 
         public static string AssemblyProduct

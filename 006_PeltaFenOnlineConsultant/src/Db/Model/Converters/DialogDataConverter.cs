@@ -5,9 +5,8 @@ using PeltaFen.OnlineConsultant.Data;
 
 namespace PeltaFen.OnlineConsultant.Db.Model.Converters
 {
-  // The program's dialog and contact, not the entity Db.Model.DialogData of the enclosing namespace.
+  // The program's dialog, not the entity Db.Model.DialogData of the enclosing namespace.
   using DialogData = PeltaFen.OnlineConsultant.Data.DialogData;
-  using ContactData = PeltaFen.OnlineConsultant.Data.ContactData;
 
   static class DialogDataConverter
   {
@@ -23,7 +22,7 @@ namespace PeltaFen.OnlineConsultant.Db.Model.Converters
       // null checks.
       if (data == null) return null;
 
-      DialogData res = new DialogData(data.Id, new ContactData(data.Contact.Id) { Name = data.Contact.Name, Groups = data.Contact.Groups.Select(g => g.Name).ToList() }, data.UnreadedMessages)
+      DialogData res = new DialogData(data.Id, AppContactDataConverter.ConvertBack(data.Contact), data.UnreadedMessages)
       {
         Begin = data.Begin,
         End = data.End,
