@@ -7,8 +7,6 @@ using System;
 using System.Windows.Documents;
 using System.Windows.Navigation;
 
-using PeltaFen.OnlineConsultant.Events;
-
 using NavigationFailedEventArgs = PeltaFen.OnlineConsultant.Events.NavigationFailedEventArgs;
 using NavigationFailedEventHandler = PeltaFen.OnlineConsultant.Events.NavigationFailedEventHandler;
 

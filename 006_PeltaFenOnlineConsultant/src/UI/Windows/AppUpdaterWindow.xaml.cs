@@ -57,12 +57,6 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             CommandManager.InvalidateRequerySuggested();
         }
 
-        private void Update_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-        {
-            e.CanExecute = !AppManager.Instance.AppUpdateController.IsUpdating;
-            e.Handled = true;
-        }
-
         private void Update_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             var controller = AppManager.Instance.AppUpdateController;

@@ -1,8 +1,8 @@
 /*
  * Base of the program's borderless windows. It takes the ChildWindowStyle template unless the
- * window sets another style, runs the caption buttons of the templates (the system minimize,
- * maximize, restore and close commands), restores the window's saved layout once it is initialized
- * and stores it when it closes.
+ * window sets another style, runs the caption buttons of the templates (the system minimize and
+ * close commands), restores the window's saved layout once it is initialized and stores it when it
+ * closes.
  */
 using System;
 using System.ComponentModel;
@@ -18,8 +18,6 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             SetResourceReference(StyleProperty, "ChildWindowStyle");
 
             CommandBindings.Add(new CommandBinding(SystemCommands.MinimizeWindowCommand, (s, e) => ChangeState(WindowState.Minimized)));
-            CommandBindings.Add(new CommandBinding(SystemCommands.MaximizeWindowCommand, (s, e) => ChangeState(WindowState.Maximized)));
-            CommandBindings.Add(new CommandBinding(SystemCommands.RestoreWindowCommand, (s, e) => ChangeState(WindowState.Normal)));
             CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, (s, e) => Close()));
         }
 
