@@ -9,6 +9,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using agsXMPP.protocol.client;
@@ -41,7 +42,13 @@ namespace Core.Tests
 
         static ComManagerTests()
         {
-            TestEnvironment.Init();
+            // What the program's start-up provides: (Mono having no WPF) the enums of
+            // PresentationFramework that the settings class names, and the DataDirectory where
+            // EventTracer keeps its reports.
+            WpfEnums.Install();
+            var dataDirectory = Path.Combine(Path.GetTempPath(), "Core.Tests");
+            Directory.CreateDirectory(dataDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
             Settings.Default["ServerHost"] = "127.0.0.1";
             Settings.Default["ReconnectTimeout"] = TimeSpan.FromSeconds(1);
         }

@@ -51,8 +51,8 @@ namespace Database.Tests
             Assert.Equal("Operator 2", loaded[0].Name);
             Assert.Equal(new[] { "Operators", "Support" }, loaded[0].Groups.OrderBy(g => g));
             var owner = new Contact { Id = _operator.Id };
-            Assert.True(new DataProvider().ExistContact("visitor1@consultant.example", owner));
-            Assert.False(new DataProvider().ExistContact(_operator.Id, owner));
+            Assert.True(provider.ExistContact("visitor1@consultant.example", owner));
+            Assert.False(provider.ExistContact(_operator.Id, owner));
         }
 
         [DbFact]

@@ -37,20 +37,18 @@ namespace Database.Tests
     {
         protected readonly string Directory;
 
-        private static bool _wpfTypesInstalled;
+        static DatabaseTest()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                var directory = typeof(DatabaseTest).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                    .Single(a => a.Key == "WpfReferenceAssemblies").Value;
+                WpfTypes.Install(typeof(DatabaseContext).Assembly, directory);
+            }
+        }
 
         protected DatabaseTest()
         {
-            lock (typeof(DatabaseTest))
-            {
-                if (!_wpfTypesInstalled && Type.GetType("Mono.Runtime") != null)
-                {
-                    var directory = typeof(DatabaseTest).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-                        .Single(a => a.Key == "WpfReferenceAssemblies").Value;
-                    WpfTypes.Install(typeof(DatabaseContext).Assembly, directory);
-                    _wpfTypesInstalled = true;
-                }
-            }
             Directory = Path.Combine(Path.GetTempPath(), "Database.Tests." + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(Directory);
             AppDomain.CurrentDomain.SetData("DataDirectory", Directory);

@@ -13,6 +13,7 @@ using System.Net.Sockets;
 using System.Threading;
 using PelsaVo.Diagnostics;
 using PeltaFen.ErrorReporter;
+using Services.Tests;
 using Xunit;
 
 namespace ErrorReporter.Tests
@@ -125,47 +126,25 @@ namespace ErrorReporter.Tests
 			return report;
 		}
 
-		WebFormHttpErrorReporter NewReporter(int port)
+		WebFormHttpErrorReporter NewReporter(Uri server)
 		{
 			return new WebFormHttpErrorReporter()
 			{
-				RequestUri = new Uri("http://127.0.0.1:" + port + "/report/"),
+				RequestUri = new Uri(server, "report/"),
 				Application = new AppInfo() { Name = "OnlineConsultant", Version = new Version(2, 1, 0, 5), Edition = "Release" },
 				Computer = ComputerInfo.Current,
 				User = new UserInfo("operator") { Email = "operator@consultant.example" }
 			};
 		}
 
-		// Starts a one-request server that answers with the given status; the body it got comes from the task.
-		static System.Threading.Tasks.Task<string> Serve(int port, HttpStatusCode status, out HttpListener server)
-		{
-			var http = new HttpListener();
-			http.Prefixes.Add("http://127.0.0.1:" + port + "/report/");
-			http.Start();
-			server = http;
-			return System.Threading.Tasks.Task.Run(() =>
-			{
-				HttpListenerContext context = http.GetContext();
-				string body;
-				using (var reader = new StreamReader(context.Request.InputStream)) body = reader.ReadToEnd();
-				body = context.Request.HttpMethod + " " + context.Request.ContentType + "\n" + body;
-				context.Response.StatusCode = (int)status;
-				context.Response.Close();
-				return body;
-			});
-		}
-
 		[Fact]
-		public async System.Threading.Tasks.Task StoredReportIsSentAsMultipartForm()
+		public void StoredReportIsSentAsMultipartForm()
 		{
-			int port = FreePort();
 			IReport report = StoredReport("NullReferenceException at ChatStateManager");
-			HttpListener server;
-			var received = Serve(port, HttpStatusCode.OK, out server);
-			using (server)
+			using (var server = new WebServer(r => Tuple.Create(200, "")))
 			using (var sent = new ManualResetEvent(false))
 			{
-				WebFormHttpErrorReporter reporter = NewReporter(port);
+				WebFormHttpErrorReporter reporter = NewReporter(server.BaseUri);
 				IReport sentReport = null;
 				reporter.ReportSent += (s, e) => { sentReport = e.Report; sent.Set(); };
 				reporter.ReportFailed += (s, e) => sent.Set();
@@ -173,11 +152,11 @@ namespace ErrorReporter.Tests
 
 				Assert.True(sent.WaitOne(20000));
 				Assert.Same(report, sentReport);
-				string[] request = (await received).Split(new[] { '\n' }, 2);
-				Assert.Equal("POST multipart/form-data; boundary=nextPART", request[0]);
+				WebServer.Request request = server.Requests.Single();
+				Assert.Equal("POST multipart/form-data; boundary=nextPART", request.Method + " " + request.ContentType);
 
 				// CRLF line ends throughout, and the closing boundary ends the body.
-				string body = request[1];
+				string body = request.Body;
 				Assert.EndsWith("\r\n--nextPART--\r\n", body);
 				var fields = new Dictionary<string, string>();
 				foreach (string part in body.Substring(0, body.Length - "--\r\n".Length).Split(new[] { "--nextPART\r\n" }, StringSplitOptions.None).Skip(1))
@@ -202,14 +181,13 @@ namespace ErrorReporter.Tests
 		public void ReportNotDeliveredRaisesReportFailed()
 		{
 			// Nothing listens on the port; then a server that answers with an error status.
-			int port = FreePort();
-			HttpListener server = null;
-			foreach (bool serverUp in new[] { false, true })
+			var nothing = new Uri("http://127.0.0.1:" + FreePort() + "/");
+			using (var server = new WebServer(r => Tuple.Create(500, "")))
+			foreach (Uri uri in new[] { nothing, server.BaseUri })
 			{
-				if (serverUp) Serve(port, HttpStatusCode.InternalServerError, out server);
 				using (var done = new ManualResetEvent(false))
 				{
-					WebFormHttpErrorReporter reporter = NewReporter(port);
+					WebFormHttpErrorReporter reporter = NewReporter(uri);
 					bool sent = false;
 					Exception error = null;
 					reporter.ReportSent += (s, e) => { sent = true; done.Set(); };
@@ -221,7 +199,6 @@ namespace ErrorReporter.Tests
 					Assert.IsType<WebException>(error);
 				}
 			}
-			server.Close();
 		}
 	}
 }

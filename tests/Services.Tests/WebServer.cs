@@ -1,5 +1,5 @@
 /*
- * A web server on 127.0.0.1 for the services tests: it records each request (method, URL,
+ * A web server on 127.0.0.1 for the tests: it records each request (method, URL,
  * headers, body) and answers it with the status and text that Answer gives.
  */
 using System;

@@ -13,7 +13,6 @@ namespace Updater.Tests
 	internal sealed class PackageServer : IDisposable
 	{
 		private readonly HttpListener _listener = new HttpListener();
-		private readonly Thread _thread;
 
 		public PackageServer()
 		{
@@ -26,8 +25,7 @@ namespace Updater.Tests
 			Files = new Dictionary<string, byte[]>();
 			_listener.Prefixes.Add(BaseUri.ToString());
 			_listener.Start();
-			_thread = new Thread(Serve) { IsBackground = true };
-			_thread.Start();
+			new Thread(Serve) { IsBackground = true }.Start();
 		}
 
 		public Uri BaseUri { get; private set; }
