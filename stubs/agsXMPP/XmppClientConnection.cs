@@ -143,7 +143,8 @@ namespace agsXMPP
         {
             try
             {
-                var client = new TcpClient();
+                // Stanzas go out at once; with Nagle a small write waits for the previous one's ACK.
+                var client = new TcpClient { NoDelay = true };
                 _client = client;
                 client.Connect(string.IsNullOrEmpty(ConnectServer) ? Server : ConnectServer, Port);
                 lock (_sendLock)
