@@ -74,23 +74,23 @@ namespace PelsaVo.Shared
 		{
 			double left = bounds.Left, top = bounds.Top, width = bounds.Width, height = bounds.Height;
 
-			if (bound == WindowBoundType.Left || bound == WindowBoundType.TopLeft || bound == WindowBoundType.BottomLeft)
+			if ((bound & WindowBoundType.Left) != 0)
 			{
 				dx = Math.Min(dx, width - window.MinWidth);
 				left += dx;
 				width -= dx;
 			}
-			if (bound == WindowBoundType.Right || bound == WindowBoundType.TopRight || bound == WindowBoundType.BottomRight)
+			if ((bound & WindowBoundType.Right) != 0)
 			{
 				width += dx;
 			}
-			if (bound == WindowBoundType.Top || bound == WindowBoundType.TopLeft || bound == WindowBoundType.TopRight)
+			if ((bound & WindowBoundType.Top) != 0)
 			{
 				dy = Math.Min(dy, height - window.MinHeight);
 				top += dy;
 				height -= dy;
 			}
-			if (bound == WindowBoundType.Bottom || bound == WindowBoundType.BottomLeft || bound == WindowBoundType.BottomRight)
+			if ((bound & WindowBoundType.Bottom) != 0)
 			{
 				height += dy;
 			}
