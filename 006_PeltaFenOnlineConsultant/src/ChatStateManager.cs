@@ -62,7 +62,7 @@ namespace PeltaFen.OnlineConsultant
         }
 
         /// <summary>
-        /// Gets or sets the period after which the state is going be switched from "Active" to "Paused"
+        /// Gets or sets the period after which the state is going be switched from "Composing" to "Paused"
         /// automatically if no action is performed by client. TimeSpan.Zero value means infinit period.
         /// </summary>
         public TimeSpan StatePausedTimeout
@@ -348,7 +348,7 @@ namespace PeltaFen.OnlineConsultant
 
                                     break;
                                 }
-                            case ChatStateType.Inactive:
+                            case ChatStateType.Composing:
                                 {
                                     if (StatePausedTimeout != TimeSpan.Zero && time >= StatePausedTimeout)
                                     {
@@ -421,7 +421,9 @@ namespace PeltaFen.OnlineConsultant
             
             // Notification is sent only when the setting is on and the contact is online or in
             // chat. It must also be either an opened dialog with a client or a closed dialog with
-            // an operator.
+            // an operator. Undefined is no chat state to send.
+            if (dialog.ChatState == ChatStateType.Undefined)
+                return false;
             var toMultipleOperators = dialog.Contact != null && dialog.IsOpened && ContactsManager.IsClient((ContactListItemData)dialog.Contact);
 
             var toOtherOperators = dialog.Contact != null && !dialog.IsOpened && ContactsManager.IsOperator((ContactListItemData)dialog.Contact);

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.Serialization;
 namespace PeltaFen.OnlineConsultant.Communication {
 	/// <summary>
@@ -32,9 +31,9 @@ namespace PeltaFen.OnlineConsultant.Communication {
 		[EnumMember]
 		Paused = 3,
 		/// <summary>
-		/// No state is known yet.
+		/// No state is known yet. Below Gone, so ChatStateManager steps it up to Active.
 		/// </summary>
 		[EnumMember]
-		Undefined = Int32.MinValue
+		Undefined = -2
 	}
 }

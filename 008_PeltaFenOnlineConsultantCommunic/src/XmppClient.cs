@@ -485,6 +485,8 @@ namespace PeltaFen.OnlineConsultant.Communication
 					var visitor = new XElement(JabberClient + "message", new XAttribute("from", (string)client.Attribute("id")), client);
 					redirect.Client = client.HasElements ? (ClientData)_converter.FromXml(visitor)
 						: new ClientData(id) { Contact = NewContact((string)client.Attribute("id")) };
+					// The visitor's dialog is the stanza's thread.
+					redirect.Client.DialogId = (string)stanza.Element(JabberClient + "thread");
 				}
 				entity = redirect;
 			}

@@ -326,6 +326,7 @@ namespace Communication.Tests
                 Assert.Equal(CommandResultType.NotFinished, dialog.Result);
                 Assert.Equal("yours", dialog.Comment);
                 Assert.Equal("visitor@" + Domain, dialog.Client.Contact.Id);
+                Assert.Equal("d", dialog.Client.DialogId);
                 Assert.Equal(new object[] { "Ann", 2 }, new object[] { dialog.Client.Info.Name, dialog.Client.Info.VisitsCount });
                 Assert.Equal(CommandResultType.NotSupported, second.Take<IgnoreDialogData>(x => x.Id == "i1").Result);
                 var answer = second.Take<RedirectDialogData>(x => x.Id == "r2");

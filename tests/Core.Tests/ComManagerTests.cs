@@ -42,10 +42,10 @@ namespace Core.Tests
 
         static ComManagerTests()
         {
-            // What the program's start-up provides: (Mono having no WPF) the enums of
-            // PresentationFramework that the settings class names, and the DataDirectory where
+            // What the program's start-up provides: (Mono having no WPF) the WPF types that the
+            // settings class and AppManager name, and the DataDirectory where
             // EventTracer keeps its reports.
-            WpfEnums.Install();
+            WpfTypes.Install();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "Core.Tests");
             Directory.CreateDirectory(dataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);

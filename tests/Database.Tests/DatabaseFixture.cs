@@ -39,12 +39,7 @@ namespace Database.Tests
 
         static DatabaseTest()
         {
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                var directory = typeof(DatabaseTest).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-                    .Single(a => a.Key == "WpfReferenceAssemblies").Value;
-                WpfTypes.Install(typeof(DatabaseContext).Assembly, directory);
-            }
+            WpfTypes.Install();
         }
 
         protected DatabaseTest()

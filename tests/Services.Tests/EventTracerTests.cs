@@ -20,7 +20,7 @@ namespace Services.Tests
         [Fact]
         public void TracedErrorIsStoredAsReport()
         {
-            Core.Tests.WpfEnums.Install();
+            WpfTypes.Install();
             var dataDirectory = Path.Combine(Path.GetTempPath(), "Services.Tests-reports-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);

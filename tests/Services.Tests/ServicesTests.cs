@@ -26,7 +26,7 @@ namespace Services.Tests
 
         static ServicesTests()
         {
-            Core.Tests.WpfEnums.Install();
+            WpfTypes.Install();
         }
 
         private static AsyncCompletedEventArgs Wait(Action<AsyncCompletedEventHandler> subscribe, Action start)

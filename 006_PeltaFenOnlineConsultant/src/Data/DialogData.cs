@@ -768,30 +768,19 @@ namespace PeltaFen.OnlineConsultant.Data
             var composing_message_container = ContactComposingMessage;
             switch (value)
             {
-                // Active or Undefined means the visitor stopped typing, so the indicator is
-                // removed.
+                // Active, Inactive or Undefined means the visitor is not typing, so the indicator
+                // is removed.
                 case ChatStateType.Undefined:
                 case ChatStateType.Active:
+                case ChatStateType.Inactive:
                     if (composing_message_container != null)
                     {
                         _Messages.Remove(composing_message_container);
                     }
                     break;
                 case ChatStateType.Composing:
-                    if (composing_message_container != null)
-                    {
-                        var composing_message = composing_message_container.Entity as ComposingMessageData;
-                        // When Composing, an indicator with empty text is removed, while one
-                        // carrying text is kept.
-                        if (string.IsNullOrEmpty(composing_message.Text))
-                        {
-                            _Messages.Remove(composing_message_container);
-                        }
-                    }
-                    break;
                 case ChatStateType.Paused:
-                case ChatStateType.Inactive:
-                    // Paused and Inactive add the single indicator if it is missing, or otherwise
+                    // Composing and Paused add the single indicator if it is missing, or otherwise
                     // update its state in place.
                     if (composing_message_container == null)
                     {
