@@ -229,10 +229,12 @@ namespace PeltaFen.OnlineConsultant
         }
 
         /// <summary>
-        /// Stops a connection attempt, or the wait for the next one.
+        /// Stops a connection attempt, or the wait for the next one; a kept session ends as
+        /// ResetAuthorization ends it.
         /// </summary>
         public void CancelConnectionAsync()
         {
+            var kept = Authorized;
             lock (_stateSyncRoot)
             {
                 _ConnectionCanceled = true;
@@ -243,6 +245,10 @@ namespace PeltaFen.OnlineConsultant
             if (_client.State == CommunicationStateType.Disconnected)
             {
                 SetState(ConnectionStateType.Disconnected, AuthorizationStateType.Unauthorized);
+            }
+            if (kept)
+            {
+                ResetAuthorization();
             }
         }
 
@@ -342,8 +348,8 @@ namespace PeltaFen.OnlineConsultant
         }
 
         /// <summary>
-        /// Sets both states and raises ConnectionChanged and AuthorizationChanged for those that
-        /// changed.
+        /// Sets both states and raises AuthorizationChanged and ConnectionChanged for those that
+        /// changed, in this order: the notice that AppManager shows on a disconnection stays.
         /// </summary>
         private void SetState(ConnectionStateType connectionState, AuthorizationStateType authorizationState, string reason = null)
         {
@@ -362,13 +368,13 @@ namespace PeltaFen.OnlineConsultant
             }
             _sendEvent.Set();
 
-            if (connectionChanged)
-            {
-                Raise(ConnectionChanged, new ConnectionChangedEventArgs(connectionState, reason));
-            }
             if (authorizationChanged)
             {
                 Raise(AuthorizationChanged, new AuthorizationChangedEventArgs(authorizationState, reason));
+            }
+            if (connectionChanged)
+            {
+                Raise(ConnectionChanged, new ConnectionChangedEventArgs(connectionState, reason));
             }
         }
 
@@ -505,16 +511,8 @@ namespace PeltaFen.OnlineConsultant
                     case CommunicationStateType.Connecting:
                     case CommunicationStateType.Connected:
                     case CommunicationStateType.Authorizing:
-                        if (keptAuthorized)
-                        {
-                            // Reconnecting a kept session: connected again only once authorized.
-                            SetState(ConnectionStateType.Connecting, AuthorizationStateType.Authorized);
-                        }
-                        else
-                        {
-                            SetState(state == CommunicationStateType.Connecting ? ConnectionStateType.Connecting : ConnectionStateType.Connected,
-                                     AuthorizationStateType.Authorizing);
-                        }
+                        // Connected again only once authorized, as a kept session or a new login.
+                        SetState(ConnectionStateType.Connecting, keptAuthorized ? AuthorizationStateType.Authorized : AuthorizationStateType.Authorizing);
                         break;
                     case CommunicationStateType.Authorized:
                         SetState(ConnectionStateType.Connected, AuthorizationStateType.Authorized);

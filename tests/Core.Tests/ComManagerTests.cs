@@ -131,8 +131,9 @@ namespace Core.Tests
         {
             Connect();
             WaitFor("Login " + OperatorId);
-            Assert.Equal(new[] { "Connection Connecting", "Authorization Authorizing", "Connection Connected",
-                                 "Authorization Authorized", "Login " + OperatorId }, Logged);
+            // Connecting until authorized; AuthorizationChanged first, so the window that ConnectionChanged shows stays.
+            Assert.Equal(new[] { "Authorization Authorizing", "Connection Connecting", "Authorization Authorized",
+                                 "Connection Connected", "Login " + OperatorId }, Logged);
             Assert.True(_com.Authorized);
 
             // The operator's own disconnect ends the session without a reconnection.
@@ -239,6 +240,28 @@ namespace Core.Tests
                 _com.ResetAuthorization();
                 WaitFor("Logout " + OperatorId);
                 Assert.False(_com.Authorized);
+            }
+        }
+
+        [Fact]
+        public void CancelDuringReconnectEndsTheSession()
+        {
+            using (var peer = new Peer("system"))
+            {
+                Connect();
+                WaitFor("Login " + OperatorId);
+                var jid = Ping(peer, "kept");
+                lock (_log) _log.Clear();
+
+                using (new Peer("operator", jid.Substring(jid.IndexOf('/') + 1)))
+                {
+                    // The sign-in window's Cancel during the reconnect attempt (Connecting, Authorized).
+                    Assert.True(SpinWait.SpinUntil(() => _com.ConnectionState == ConnectionStateType.Connecting, Timeout));
+                    _com.CancelConnectionAsync();
+                    WaitFor("Logout " + OperatorId);
+                    Assert.True(SpinWait.SpinUntil(() => _com.ConnectionState == ConnectionStateType.Disconnected, Timeout));
+                    Assert.False(_com.Authorized);
+                }
             }
         }
 

@@ -1249,7 +1249,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         #region Toggle operator status
         /// <summary>
-        /// When the operator is Away, closing open dialogs on away is enabled and client dialogs
+        /// When the operator goes Away, closing open dialogs on away is enabled and client dialogs
         /// are open, the operator must confirm before the status changes. A No answer aborts
         /// without toggling.
         /// </summary>
@@ -1258,7 +1258,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             var dialogs = DialogsManager.Instance.ClientsDialogs
                 .Where(item => item.IsOpened && !item.IsClosed);
 
-            if ((AppManager.Instance.AuthorizedContact.Presence == PeltaFen.OnlineConsultant.Communication.ContactPresenceType.Away)
+            if ((AppManager.Instance.AuthorizedContact.Presence == PeltaFen.OnlineConsultant.Communication.ContactPresenceType.Available)
                 && (Properties.Settings.Default.CloseOpenedDialogsOnAwayState)
                 && (dialogs.Count() > 0))
             {
