@@ -1,7 +1,7 @@
 /*
  * SitesUpdater and VisitorsUpdater, which feed the sites and visitors lists: a check finds the
- * rows saved since the last update, the update hands them on in batches through PartialUpdated,
- * narrowed by a BeginQuery listener (the way the visitors filter is applied).
+ * rows saved since the last update, the update hands them on in batches through PartialUpdated;
+ * the visitors list (VisitorsViewModel) gets them narrowed by its filter.
  */
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,8 @@ using PeltaFen.OnlineConsultant.Communication.Data;
 using PeltaFen.OnlineConsultant.Data.Updaters;
 using PeltaFen.OnlineConsultant.Db;
 using PeltaFen.OnlineConsultant.Db.Model;
+using PeltaFen.OnlineConsultant.Filters;
+using PeltaFen.OnlineConsultant.UI.ViewModels;
 using PeltaFen.Updater;
 using Xunit;
 
@@ -64,7 +66,7 @@ namespace Database.Tests
         }
 
         [DbFact]
-        public void VisitorsAreNarrowedByTheQueryListener()
+        public void VisitorsListIsNarrowedByTheFilter()
         {
             new DataProvider().Save(new[] { new SiteData { Id = "site1" } });
             new DataProvider().Save(new[]
@@ -72,15 +74,14 @@ namespace Database.Tests
                 new VisitorData("visitor1") { SiteId = "site1", Info = new VisitorInfo { ScanPagesCount = 1 } },
                 new VisitorData("visitor2") { SiteId = "site1", Info = new VisitorInfo { ScanPagesCount = 5 } }
             });
-            var received = new List<Visitor>();
-            using (var updater = new VisitorsUpdater(new DbContextFactory()))
-            {
-                updater.PartialUpdated += (s, e) => received.AddRange(e.Entities);
-                updater.BeginQuery += (s, e) => e.Query = e.Query.Where(v => v.ScanPagesCount >= 3);
+            // The list and its filter as AppManager joins them; the filter page sets a rule.
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var viewModel = new VisitorsViewModel { DataFilter = new VisitorsQueryFilter() };
+            viewModel.DataFilter.MinScanPagesCount = 3;
+            viewModel.Update();
 
-                Assert.True(CheckAndUpdate(updater));
-            }
-            Assert.Equal("visitor2", received.Single().Id);
+            Assert.True(SpinWait.SpinUntil(() => viewModel.Visitors.Count > 0 && viewModel.CanUpdate(), TimeSpan.FromSeconds(30)));
+            Assert.Equal("visitor2", viewModel.Visitors.Single().Id);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Lets an editor bind to the current item of a string list's default view: Value reads that item
- * and writing it replaces the item in the list, keeping it current. CurrentItemValueChanged tells
+ * Lets an editor bind to the current item of a string list's default view (or of the view given as
+ * the source): Value reads that item and writing it replaces the item in the list, keeping it current. CurrentItemValueChanged tells
  * the page that the list was edited.
  */
 using System;
@@ -39,7 +39,7 @@ namespace PeltaFen.Controls
             get { return (_view == null) ? null : _view.CurrentItem as string; }
             set
             {
-                var list = _sourceCollection as IList;
+                var list = _view?.SourceCollection as IList;
                 if (list == null || _view.CurrentItem == null || (string)_view.CurrentItem == value) return;
 
                 list[list.IndexOf(_view.CurrentItem)] = value;

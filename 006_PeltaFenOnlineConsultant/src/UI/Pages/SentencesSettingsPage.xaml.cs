@@ -1,11 +1,13 @@
 /*
  * Edits the quick reply phrases held by the settings object that serves as data context, using the
- * shared editing logic of StringCollectionEditorPage. The list binds to QuickSentences. When an
+ * shared editing logic of StringCollectionEditorPage. The list shows QuickSentences through a view
+ * of its own, apart from the default view that the main window filters and sorts. When an
  * accessor resource reports that the current item's value changed, the page raises a change
  * notification for QuickSentences.
  */
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using PeltaFen.Controls;
 using System.Collections;
 
@@ -31,12 +33,14 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		#endregion
 
 		/// <summary>
-		/// Points the accessor at the new context's QuickSentences; the cast requires that context
-		/// to be the settings object.
+		/// Points the list and the accessor at a view of the new context's QuickSentences; the cast
+		/// requires that context to be the settings object.
 		/// </summary>
 		private void Page_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			((CollectionViewCurrentItemValueAccessor)Resources["currentItemAccessorKey"]).SourceCollection = ((OnlineConsultant.Properties.Settings)e.NewValue).QuickSentences;
+			var view = new ListCollectionView(((OnlineConsultant.Properties.Settings)e.NewValue).QuickSentences);
+			sentencesListBox.ItemsSource = view;
+			((CollectionViewCurrentItemValueAccessor)Resources["currentItemAccessorKey"]).SourceCollection = view;
 		}
 
 		private void sentencesListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -2,8 +2,8 @@
  * Base page for editing a list of strings shown in a list box, giving derived pages shared add,
  * remove, selection and focus operations. CollectionListBox and EditorTextBox start as null, and
  * every member here uses them. A derived page must therefore assign both after loading its markup.
- * Edits go straight into the list box's ItemsSource, which must be an IList, and the default
- * collection view is then refreshed. A counter marks these refreshes so that derived handlers can
+ * Edits go straight into the collection under the list box's view, which must be an IList, and
+ * that view is then refreshed. A counter marks these refreshes so that derived handlers can
  * tell them apart from operator actions.
  */
 using System.Collections;
@@ -77,12 +77,12 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		}
 
 		/// <summary>
-		/// Gets default view of the edited collection
+		/// Gets the view of the edited collection
 		/// </summary>
 		protected internal ICollectionView View
 		{
-			// Default view of the bound collection; with a synchronized list box, moving its
-			// current item also moves the selection.
+			// The list box's view (the default one of a bound collection, or the view it was given);
+			// with a synchronized list box, moving its current item also moves the selection.
 			get { return CollectionViewSource.GetDefaultView(CollectionListBox.ItemsSource); }
 		}
 
@@ -112,7 +112,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		/// <param name="sentence">added sentence</param>
 		public void Add(string sentence)
 		{
-			IList collection = (IList)CollectionListBox.ItemsSource;
+			IList collection = (IList)View.SourceCollection;
 			// The item is added before the refresh so that the view picks it up. If the string
 			// occurs twice, MoveCurrentTo lands on the first occurrence.
 			collection.Add(sentence);
@@ -149,7 +149,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			// three items (index 2) is removed, index 2 is no longer valid and steps back to 1. If
 			// the only item is removed, 0 becomes -1 and the selection is cleared.
 			int selectedIndex = CollectionListBox.SelectedIndex;
-			IList collection = (IList)CollectionListBox.ItemsSource;
+			IList collection = (IList)View.SourceCollection;
 			collection.Remove(sentence);
 			try
 			{

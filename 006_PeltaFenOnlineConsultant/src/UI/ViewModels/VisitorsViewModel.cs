@@ -129,8 +129,8 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
         }
 
         /// <summary>
-        /// Filter applied to the visitors read from the database while it is enabled; a change of
-        /// its result reloads the list (switching the filter on or off raises ResultChanged too).
+        /// Filter applied to the visitors read from the database; a change of its result reloads
+        /// the list.
         /// </summary>
         public VisitorsQueryFilter DataFilter
         {
@@ -184,7 +184,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
         void DataUpdater_BeginQuery(object sender, QueryEventArgs<Visitor> args)
         {
             var filter = _DataFilter;
-            if (filter == null || !filter.IsFilterEnabled)
+            if (filter == null)
             {
                 return;
             }

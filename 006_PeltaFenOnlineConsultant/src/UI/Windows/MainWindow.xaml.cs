@@ -2207,6 +2207,17 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// Building the spelling context menu is delegated to AppManager, and a failure is traced
         /// instead of breaking the menu.
         /// </summary>
+        /// <summary>
+        /// The editable part of the reply box checks spelling with the custom dictionaries, as the
+        /// TextBoxCheckSpelling boxes do, and opens the box's menu, so the handler below fills it.
+        /// </summary>
+        private void messageComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            var textBox = (TextBox)messageComboBox.Template.FindName("PART_EditableTextBox", messageComboBox);
+            textBox.ContextMenu = messageComboBox.ContextMenu;
+            textBox.SetBinding(TextBoxCheckSpelling.SpellingDictionariesProperty, new Binding("Dictionaries") { Source = DictionaryProvider.Instance });
+        }
+
         private void messageComboBox_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             try
