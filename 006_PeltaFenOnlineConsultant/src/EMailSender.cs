@@ -73,9 +73,10 @@ namespace PeltaFen.OnlineConsultant
         string PrepareRequest(string uri_template)
         {
             // Placeholders map as {0} SenderId, {1} DialogId, {2} Address, {3} Comment, so a
-            // template ending "?u={0}&d={1}&to={2}&c={3}" gets each value inserted exactly as it
-            // is.
-            var result = string.Format(uri_template, this.SenderId, this.DialogId, this.Address, this.Comment);
+            // template ending "?u={0}&d={1}&to={2}&c={3}" gets each value escaped as URL data: a
+            // '+', '&' or '#' in it arrives as it was typed.
+            var values = new[] { this.SenderId, this.DialogId, this.Address, this.Comment };
+            var result = string.Format(uri_template, values.Select(value => (object)Uri.EscapeDataString(value ?? "")).ToArray());
             return result;
         }
 

@@ -112,8 +112,8 @@ namespace Services.Tests
             {
                 SenderId = "operator@consultant.example",
                 DialogId = "dialog-7",
-                Address = "visitor@mail.example",
-                Comment = "thanks"
+                Address = "ann+shop@mail.example",
+                Comment = "Q&A: delivery #2"
             };
             return Wait(handler => sender.SendCompleted += handler, sender.Send);
         }
@@ -127,8 +127,13 @@ namespace Services.Tests
 
                 Assert.Null(result.Error);
                 Assert.False(result.Cancelled);
-                Assert.Equal("/history?user=operator@consultant.example&dialog=dialog-7&to=visitor@mail.example&comment=thanks",
-                    server.Requests.Single().Url.PathAndQuery);
+                // Read back as a web server reads a query ('+' is a space).
+                var url = server.Requests.Single().Url;
+                var query = url.Query.TrimStart('?').Split('&').Select(p => p.Split('='))
+                    .ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
+                Assert.Equal("/history", url.AbsolutePath);
+                Assert.Equal(new[] { "operator@consultant.example", "dialog-7", "ann+shop@mail.example", "Q&A: delivery #2" },
+                    new[] { query["user"], query["dialog"], query["to"], query["comment"] });
             }
         }
 

@@ -452,6 +452,7 @@ namespace PeltaFen.OnlineConsultant.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"")]
         public string Culture {
             get {
                 return ((string)(this["Culture"]));
@@ -545,6 +546,7 @@ namespace PeltaFen.OnlineConsultant.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"C:\Windows\Media\notify.wav")]
         public global::System.Uri SoundUriClientsMessages {
             get {
                 return ((global::System.Uri)(this["SoundUriClientsMessages"]));
@@ -556,6 +558,7 @@ namespace PeltaFen.OnlineConsultant.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"C:\Windows\Media\chimes.wav")]
         public global::System.Uri SoundUriOperatorsMessages {
             get {
                 return ((global::System.Uri)(this["SoundUriOperatorsMessages"]));
