@@ -69,6 +69,11 @@ namespace PelsaVo.Diagnostics
 
         private bool _IsBusy;
 
+        /// <summary>
+        /// Messages queued and not yet written to the report.
+        /// </summary>
+        private int _pending;
+
         public ErrorReporterTraceListner(IReportStorage storage)
         {
             // The storage is checked first, so a null storage throws before the writer thread
@@ -251,6 +256,7 @@ namespace PelsaVo.Diagnostics
         public override void Write(string message)
         {
             CheckDisposed();
+            Interlocked.Add(ref _pending, 2);
             // Indent and text go in as two separate messages; writes from several threads can
             // interleave between them.
             _queue.Add(new Message(GetIndent()));
@@ -263,6 +269,7 @@ namespace PelsaVo.Diagnostics
         public override void Write(string message, string category)
         {
             CheckDisposed();
+            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, category)));
             IsBusy = true;
@@ -271,6 +278,7 @@ namespace PelsaVo.Diagnostics
         public override void WriteLine(string message)
         {
             CheckDisposed();
+            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, null), true));
             IsBusy = true;
@@ -279,9 +287,19 @@ namespace PelsaVo.Diagnostics
         public override void WriteLine(string message, string category)
         {
             CheckDisposed();
+            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, category), true));
             IsBusy = true;
+        }
+
+        /// <summary>
+        /// Returns once the messages queued so far are in the report; TraceSource calls it after
+        /// each event while Trace.AutoFlush is on, so a traced error is stored when it returns.
+        /// </summary>
+        public override void Flush()
+        {
+            SpinWait.SpinUntil(() => _pending == 0 || _disposing);
         }
 
         #endregion Write
@@ -355,6 +373,7 @@ namespace PelsaVo.Diagnostics
                     // today's active report and retries until the message is written.
                     while (!SuccessWriteMessageInReport(message))
                         _report = GetActiveReport();
+                    Interlocked.Decrement(ref _pending);
 
                     // IsBusy is cleared only when the queue is empty after this write.
                     if (_queue.Count == 0)

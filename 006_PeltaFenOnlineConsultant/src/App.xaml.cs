@@ -3,7 +3,8 @@
  * the per-user data folder as the AppDomain's DataDirectory before anything traces or opens the
  * database, loads the user settings (a broken user config is deleted and the defaults reloaded),
  * takes the language from the settings, attaches the error-report and events-file listeners to the
- * trace sources, and creates the main window, whose initialization brings up AppManager and the
+ * trace sources (an exception on the UI thread is reported and offered to the operator, who may send
+ * it), and creates the main window, whose initialization brings up AppManager and the
  * authorization window. On exit the settings are saved and the events file is closed.
  */
 using System;
@@ -121,6 +122,14 @@ namespace PeltaFen.OnlineConsultant
 
             AppDomain.CurrentDomain.UnhandledException += (s, args) =>
                 EventTracer.TraceData(TraceEventType.Critical, 0, (Exception)args.ExceptionObject);
+            // An exception on the UI thread is stored as a report and offered to the operator;
+            // the program goes on.
+            DispatcherUnhandledException += (s, args) =>
+            {
+                EventTracer.TraceData(TraceEventType.Error, 0, args.Exception);
+                args.Handled = true;
+                EventTracer.TrySendReport();
+            };
         }
     }
 }

@@ -1,14 +1,13 @@
 /*
  * The program's error reports: an exception traced through EventTracer is stored as a report in
- * the DataDirectory (the trace source joined to 001's listener over EventTracer.Storage, as the
- * program's start does). TrySendReport can't run under Mono: its body names the report window
+ * the DataDirectory by the time TraceData returns (the trace source joined to 001's listener over
+ * EventTracer.Storage, with Trace.AutoFlush, as the program's start does; the start then offers it). TrySendReport can't run under Mono: its body names the report window
  * (WPF), so the sending is left to 002's own tests of the reporter it calls.
  */
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using PelsaVo.Diagnostics;
 using PeltaFen.OnlineConsultant;
 using Xunit;
@@ -26,6 +25,7 @@ namespace Services.Tests
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
             EventTracer.Source.Switch.Level = SourceLevels.All;
             EventTracer.Source.Listeners.Add(new ErrorReporterTraceListner(EventTracer.Storage));
+            Trace.AutoFlush = true;
 
             try
             {
@@ -36,8 +36,8 @@ namespace Services.Tests
                 EventTracer.TraceData(TraceEventType.Error, 0, ex);
             }
 
-            Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(dataDirectory, "*", SearchOption.AllDirectories)
-                .Any(f => File.ReadAllText(f).Contains("System.InvalidOperationException history request refused")), TimeSpan.FromSeconds(15)));
+            Assert.Contains(Directory.GetFiles(dataDirectory, "*", SearchOption.AllDirectories),
+                f => File.ReadAllText(f).Contains("System.InvalidOperationException history request refused"));
         }
     }
 }

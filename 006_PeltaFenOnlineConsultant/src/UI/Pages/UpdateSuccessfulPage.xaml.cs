@@ -1,5 +1,6 @@
 /*
- * Page telling the operator the update finished, with a single OK button from its markup.
+ * Page telling the operator the update finished and asking whether to launch the program so that
+ * it is updated: Yes restarts it through the installer, No closes the page.
  */
 using System.Windows;
 
@@ -10,6 +11,10 @@ namespace PeltaFen.OnlineConsultant.UI.Pages{
     public partial class UpdateSuccessfulPage: NotificationPage{
         public UpdateSuccessfulPage(){
             InitializeComponent();
+        }
+
+        private void YesButton_Click(object sender, RoutedEventArgs e){
+            AppManager.Instance.Restart();
         }
     }
 }
