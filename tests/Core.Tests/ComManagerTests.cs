@@ -213,18 +213,26 @@ namespace Core.Tests
             }
         }
 
+        /// <summary>
+        /// Logs in, then has the server drop the session: a second login with the same resource
+        /// makes the server close the first one. The returned peer holds that second login.
+        /// </summary>
+        private Peer DropSession(Peer peer, bool reconnect = true)
+        {
+            Connect();
+            WaitFor("Login " + OperatorId);
+            _com.ReconnectionEnabled = reconnect;
+            var jid = Ping(peer, "before the drop");
+            lock (_log) _log.Clear();
+            return new Peer("operator", jid.Substring(jid.IndexOf('/') + 1));
+        }
+
         [Fact]
         public void DroppedSessionStaysAuthorizedAndReconnects()
         {
             using (var peer = new Peer("system"))
             {
-                Connect();
-                WaitFor("Login " + OperatorId);
-                var jid = Ping(peer, "before");
-                lock (_log) _log.Clear();
-
-                // A second login with the same resource makes the server close the first session.
-                using (new Peer("operator", jid.Substring(jid.IndexOf('/') + 1)))
+                using (DropSession(peer))
                 {
                     WaitFor("Connection Disconnected");
                     Assert.True(_com.Authorized);
@@ -248,12 +256,7 @@ namespace Core.Tests
         {
             using (var peer = new Peer("system"))
             {
-                Connect();
-                WaitFor("Login " + OperatorId);
-                var jid = Ping(peer, "kept");
-                lock (_log) _log.Clear();
-
-                using (new Peer("operator", jid.Substring(jid.IndexOf('/') + 1)))
+                using (DropSession(peer))
                 {
                     // The sign-in window's Cancel during the reconnect attempt (Connecting, Authorized).
                     Assert.True(SpinWait.SpinUntil(() => _com.ConnectionState == ConnectionStateType.Connecting, Timeout));
@@ -270,12 +273,7 @@ namespace Core.Tests
         {
             using (var peer = new Peer("system"))
             {
-                Connect();
-                WaitFor("Login " + OperatorId);
-                _com.ReconnectionEnabled = false;
-                var jid = Ping(peer, "once");
-
-                using (new Peer("operator", jid.Substring(jid.IndexOf('/') + 1)))
+                using (DropSession(peer, false))
                 {
                     WaitFor("Authorization Unauthorized");
                     Assert.Equal(ConnectionStateType.Disconnected, _com.ConnectionState);
