@@ -206,6 +206,11 @@ namespace PeltaFen.OnlineConsultant
         {
             lock (_stateSyncRoot)
             {
+                // A cancel since ConnectAsync stands, also when it comes as the reconnect timer starts an attempt.
+                if (_ConnectionCanceled)
+                {
+                    return;
+                }
                 _disconnectRequested = false;
                 _lastError = null;
                 _disconnectReason = null;

@@ -23,8 +23,11 @@ namespace Core.Tests
         public void UndefinedStepsToActiveAndComposingPausesAfterTheTimeout()
         {
             // The manager steps through the context it was created on, the UI thread's in the program.
+            var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            using (var manager = new ChatStateManager())
+            var manager = new ChatStateManager();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            using (manager)
             {
                 var dialog = new DialogData("dialog-1", new ContactData("visitor@consultant.example"));
                 Assert.Equal(ChatStateType.Undefined, dialog.ChatState);

@@ -256,14 +256,23 @@ namespace Core.Tests
         {
             using (var peer = new Peer("system"))
             {
+                // The sign-in window's Cancel, once, as the reconnect attempt begins (Connecting, Authorized).
+                EventHandler<PeltaFen.OnlineConsultant.Events.ConnectionChangedEventArgs> cancel = null;
+                cancel = (s, e) =>
+                {
+                    if (e.ConnectionState != ConnectionStateType.Connecting)
+                        return;
+                    _com.ConnectionChanged -= cancel;
+                    _com.CancelConnectionAsync();
+                };
                 using (DropSession(peer))
                 {
-                    // The sign-in window's Cancel during the reconnect attempt (Connecting, Authorized).
-                    Assert.True(SpinWait.SpinUntil(() => _com.ConnectionState == ConnectionStateType.Connecting, Timeout));
-                    _com.CancelConnectionAsync();
+                    _com.ConnectionChanged += cancel;
                     WaitFor("Logout " + OperatorId);
-                    Assert.True(SpinWait.SpinUntil(() => _com.ConnectionState == ConnectionStateType.Disconnected, Timeout));
+                    Thread.Sleep(1500);
+                    Assert.Equal(ConnectionStateType.Disconnected, _com.ConnectionState);
                     Assert.False(_com.Authorized);
+                    Assert.DoesNotContain("Login " + OperatorId, Logged);
                 }
             }
         }

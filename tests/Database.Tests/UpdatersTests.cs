@@ -75,8 +75,10 @@ namespace Database.Tests
                 new VisitorData("visitor2") { SiteId = "site1", Info = new VisitorInfo { ScanPagesCount = 5 } }
             });
             // The list and its filter as AppManager joins them; the filter page sets a rule.
+            var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var viewModel = new VisitorsViewModel { DataFilter = new VisitorsQueryFilter() };
+            SynchronizationContext.SetSynchronizationContext(previous);
             viewModel.DataFilter.MinScanPagesCount = 3;
             viewModel.Update();
 
