@@ -24,13 +24,18 @@ namespace PelsaVo.Diagnostics
 
             public bool NewLine;
 
-            public Message(string text)
+            /// <summary>
+            /// Set by the writer instead of writing, once the messages queued before it are written (Flush).
+            /// </summary>
+            public ManualResetEventSlim Written;
+
+            public Message(string text) : this()
             {
                 Text = text;
                 NewLine = false;
             }
 
-            public Message(string text, bool newLine)
+            public Message(string text, bool newLine) : this()
             {
                 Text = text;
                 NewLine = newLine;
@@ -68,11 +73,6 @@ namespace PelsaVo.Diagnostics
         private bool _TraceEventsByDateTime;
 
         private bool _IsBusy;
-
-        /// <summary>
-        /// Messages queued and not yet written to the report.
-        /// </summary>
-        private int _pending;
 
         public ErrorReporterTraceListner(IReportStorage storage)
         {
@@ -256,7 +256,6 @@ namespace PelsaVo.Diagnostics
         public override void Write(string message)
         {
             CheckDisposed();
-            Interlocked.Add(ref _pending, 2);
             // Indent and text go in as two separate messages; writes from several threads can
             // interleave between them.
             _queue.Add(new Message(GetIndent()));
@@ -269,7 +268,6 @@ namespace PelsaVo.Diagnostics
         public override void Write(string message, string category)
         {
             CheckDisposed();
-            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, category)));
             IsBusy = true;
@@ -278,7 +276,6 @@ namespace PelsaVo.Diagnostics
         public override void WriteLine(string message)
         {
             CheckDisposed();
-            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, null), true));
             IsBusy = true;
@@ -287,19 +284,22 @@ namespace PelsaVo.Diagnostics
         public override void WriteLine(string message, string category)
         {
             CheckDisposed();
-            Interlocked.Add(ref _pending, 2);
             _queue.Add(new Message(GetIndent()));
             _queue.Add(new Message(Format(message, category), true));
             IsBusy = true;
         }
 
         /// <summary>
-        /// Returns once the messages queued so far are in the report; TraceSource calls it after
-        /// each event while Trace.AutoFlush is on, so a traced error is stored when it returns.
+        /// Returns once the messages queued so far are in the report (the writer reaches a marker
+        /// queued behind them); TraceSource calls it after each event while Trace.AutoFlush is on,
+        /// so a traced error is stored when it returns.
         /// </summary>
         public override void Flush()
         {
-            SpinWait.SpinUntil(() => _pending == 0 || _disposing);
+            CheckDisposed();
+            var written = new ManualResetEventSlim();
+            _queue.Add(new Message { Written = written });
+            SpinWait.SpinUntil(() => written.IsSet || _disposing);
         }
 
         #endregion Write
@@ -363,6 +363,12 @@ namespace PelsaVo.Diagnostics
                 try { message = _queue.Take(); }
                 catch { continue; }
 
+                if (message.Written != null)
+                {
+                    message.Written.Set();
+                    continue;
+                }
+
                 var stakenLock = false;
 
                 try
@@ -373,7 +379,6 @@ namespace PelsaVo.Diagnostics
                     // today's active report and retries until the message is written.
                     while (!SuccessWriteMessageInReport(message))
                         _report = GetActiveReport();
-                    Interlocked.Decrement(ref _pending);
 
                     // IsBusy is cleared only when the queue is empty after this write.
                     if (_queue.Count == 0)
