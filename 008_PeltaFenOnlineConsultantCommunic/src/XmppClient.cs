@@ -273,16 +273,7 @@ namespace PeltaFen.OnlineConsultant.Communication
 
 		private void Raise(EventHandler handler, EventArgs args)
 		{
-			if (handler == null)
-				return;
-			try
-			{
-				handler(this, args);
-			}
-			catch (Exception ex)
-			{
-				EventTracer.TraceData(TraceEventType.Error, 0, ex);
-			}
+			Raise(handler == null ? null : new EventHandler<EventArgs>(handler), args);
 		}
 
 		#endregion
