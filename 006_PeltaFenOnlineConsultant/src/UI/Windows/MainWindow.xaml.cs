@@ -2204,10 +2204,6 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         #region Message text context menu
         /// <summary>
-        /// Building the spelling context menu is delegated to AppManager, and a failure is traced
-        /// instead of breaking the menu.
-        /// </summary>
-        /// <summary>
         /// The editable part of the reply box checks spelling with the custom dictionaries, as the
         /// TextBoxCheckSpelling boxes do, and opens the box's menu, so the handler below fills it.
         /// </summary>
@@ -2218,6 +2214,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             textBox.SetBinding(TextBoxCheckSpelling.SpellingDictionariesProperty, new Binding("Dictionaries") { Source = DictionaryProvider.Instance });
         }
 
+        /// <summary>
+        /// Building the spelling context menu is delegated to AppManager, and a failure is traced
+        /// instead of breaking the menu.
+        /// </summary>
         private void messageComboBox_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             try
