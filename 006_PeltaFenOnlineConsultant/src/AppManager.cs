@@ -1149,7 +1149,8 @@ namespace PeltaFen.OnlineConsultant
             {
                 if (_EventsLog == null)
                 {
-                    _EventsLog = new EventsLogWindow { Owner = MainWindow };
+                    // WPF refuses an owner that has never been shown, as the main window is before the first sign-in.
+                    _EventsLog = new EventsLogWindow { Owner = MainWindow.IsLoaded ? MainWindow : null };
                     // The window is dropped when closed, so the next access creates a new one.
                     _EventsLog.Closed += (sender, e) => _EventsLog = null;
                 }

@@ -2122,7 +2122,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             DateTime end;
             if (last_message == null)
             {
-                end = dialog.Begin.Value.AddSeconds(-1);
+                end = (dialog.Begin ?? DateTime.Now).AddSeconds(-1);
             }
             else
             {
