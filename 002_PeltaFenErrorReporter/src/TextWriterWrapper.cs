@@ -274,7 +274,8 @@ namespace PeltaFen.ErrorReporter
 			
 		    // The inner writer is disposed whatever the disposing flag; only when disposing is
 		    // true is the reference also dropped.
-		    _textWriter.Dispose();
+		    if (_textWriter != null)
+		        _textWriter.Dispose();
 			if (disposing)
             {
 				_textWriter = null;
