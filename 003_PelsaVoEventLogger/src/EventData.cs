@@ -105,7 +105,9 @@ namespace PelsaVo.EventLogger
         #endregion
         #region INotifyPropertyChangedImpl
 
+        [field: NonSerialized]
         public event PropertyChangingEventHandler PropertyChanging;
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
