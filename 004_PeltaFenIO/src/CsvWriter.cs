@@ -141,9 +141,9 @@ namespace PeltaFen.IO
 				if (!first_comma)
 					resultRow.Append(this.Seperator);
 
-				// A field is quoted when it contains a quote, the separator or the environment's
-				// newline, and inner quotes are doubled. For example, a"b is written as "a""b".
-				if (field.Contains('\"') || field.Contains(this.Seperator) || field.Contains(System.Environment.NewLine))
+				// A field is quoted when it contains a quote, the separator, a line feed or a
+				// carriage return, and inner quotes are doubled. For example, a"b is written as "a""b".
+				if (field.Contains('\"') || field.Contains(this.Seperator) || field.Contains('\n') || field.Contains('\r'))
 					resultRow.AppendFormat("\"{0}\"", field.Replace("\"", "\"\""));
 				else
 					resultRow.Append(field);
@@ -224,9 +224,14 @@ namespace PeltaFen.IO
 			else
 			{
 				result = new CsvRecord(record.Capacity);
+				var remaining = new List<CsvField>(record);
 				// Упорядочиваем и удаляем лишние отсутствующие столбцы
 				foreach (string column in _Header)
-					result.Add(record.Find(field => field.Header == column));
+				{
+					CsvField match = remaining.Find(field => field.Header == column);
+					remaining.Remove(match);
+					result.Add(match);
+				}
 			}
 			return result;
 		}
@@ -254,10 +259,11 @@ namespace PeltaFen.IO
 			}
 			else
 			{ // Если присутсвует заголовок, то все названия полей должны быть определены
-				// With equal counts, every field name must also appear in the header.
+				// With equal counts, every field name must match its own header column.
+				var unmatched = new List<string>(_Header);
 				foreach (CsvField field in record)
 				{
-					if (!_Header.Contains(field.Header))
+					if (!unmatched.Remove(field.Header))
 						return false;
 				}
 
