@@ -691,9 +691,9 @@ namespace PeltaFen.OnlineConsultant
 			}
 			catch
 			{
-				// On failure the partly loaded list is cleared, its ids are deleted from the
-				// database, and the exception is rethrown.
-				Clear(true);
+				// On failure the partly loaded list is cleared, the database is left as it is,
+				// and the exception is rethrown.
+				Clear(false);
 				throw;
 			}
 			finally
