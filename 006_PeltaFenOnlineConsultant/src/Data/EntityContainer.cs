@@ -48,9 +48,9 @@ namespace PeltaFen.OnlineConsultant.Data
         {
             if (PropertyChanging != null)
             {
-                // An exception from a handler is tagged with the property name and then swallowed.
-                // The setter still completes, and the remaining handlers in the invocation list
-                // are skipped.
+                // An exception from a handler is tagged with the property name and traced. The
+                // setter still completes, and the remaining handlers in the invocation list are
+                // skipped.
                 try
                 {
                     PropertyChanging(this, new System.ComponentModel.PropertyChangingEventArgs(propertyName));
@@ -58,6 +58,7 @@ namespace PeltaFen.OnlineConsultant.Data
                 catch (Exception ex) 
                 { 
                     ex.Data["PropertyName"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(propertyName);
+                    EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, ex);
                 }
             }
         }
@@ -75,6 +76,7 @@ namespace PeltaFen.OnlineConsultant.Data
                 catch (Exception ex)
                 {
                     ex.Data["PropertyName"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(propertyName);
+                    EventTracer.TraceData(System.Diagnostics.TraceEventType.Error, 0, ex);
                 }
             }
         }
