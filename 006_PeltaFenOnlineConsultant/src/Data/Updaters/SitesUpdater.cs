@@ -73,6 +73,7 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
                 DateTime? last = null;
 
                 List<Site> updatedData = new List<Site>();
+                DateTime started = DateTime.Now;
                 
                 PelsaVo.Shared.Linq.BatchQuery<Site> updateQuery =
                     new PelsaVo.Shared.Linq.BatchQuery<Site>(query.ToArray().AsQueryable());
@@ -80,10 +81,10 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
 
                 while ((count = updateQuery.GetNextBatch(out batch)) > 0)
                 {
-                    // The sync time is taken when the first batch arrives, so later batches do not
+                    // The sync time is taken before the query is read, so later batches do not
                     // move it forward.
                     if (!last.HasValue)
-                        last = DateTime.Now;
+                        last = started;
 
                     updatedData.AddRange(batch);
                     RaisePartialUpdated(batch.ToArray());
