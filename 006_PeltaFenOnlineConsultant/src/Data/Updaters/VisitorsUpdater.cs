@@ -82,6 +82,7 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
         {
             using (var context = DbContextFactory.CreateDbContext())
             {
+                var updateStarted = DateTime.Now;
                 var query = BuildQuery(context.Contacts.OfType<Visitor>());
                 RaiseBeginUpdate(ref query);
                 // Results from the previous pass are dropped so that UpdatedData holds only this
@@ -90,9 +91,9 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
                 var updatedIds = query.ToArray();
                 UpdatedData.AddRange(updatedIds);
                 RaisePartialUpdated(updatedIds);
-                // The mark is taken after the read, so a visitor changed between the query and
-                // this line has Updated earlier than the new mark and is not picked up next time.
-                LastUpdate = DateTime.Now;
+                // The mark is taken before the read, so a visitor changed while this pass runs
+                // has Updated later than the new mark and is picked up next time.
+                LastUpdate = updateStarted;
             }
 
             return new CompletedEventArgs();
