@@ -14,6 +14,7 @@ namespace PeltaFen.OnlineConsultant.Db
     {
         #region Instance
         private static DataProviderFactory _Instance;
+        private static readonly object _InstanceLock = new object();
 
         /// <summary>
         /// Получает объект взаимодействия с базой данных
@@ -23,9 +24,12 @@ namespace PeltaFen.OnlineConsultant.Db
             get
             {
                 // The instance is built on the first read and reused for every later call.
-                if (_Instance == null)
-                    CreateInstance();
-                return _Instance;
+                lock (_InstanceLock)
+                {
+                    if (_Instance == null)
+                        CreateInstance();
+                    return _Instance;
+                }
             }
         }
 
