@@ -54,13 +54,14 @@ namespace PeltaFen.OnlineConsultant.Db.Model.Converters
     }
 
     /// <summary>
-    /// Browser is not copied from the stored dialog, although Convert writes it. A round trip
-    /// therefore loses the browser value.
+    /// Builds the client info from the stored dialog, including the browser value that Convert
+    /// writes.
     /// </summary>
     private static ClientInfo GetClientInfo(Dialog data)
     {
       return new ClientInfo()
       {
+        Browser = data.Browser,
         IpAddress = data.IpAddress,
         Location = data.Location,
         Name = data.Name,
