@@ -177,7 +177,11 @@ namespace PeltaFen.OnlineConsultant
 					}
 					break;
 				case NotifyCollectionChangedAction.Reset:
-					_Dialogs.Clear();
+					foreach (var dialog in _Dialogs)
+					{
+						Unsubscribe(dialog);
+					}
+					Clear(false);
 					break;
 			}
 		}
@@ -1053,9 +1057,9 @@ namespace PeltaFen.OnlineConsultant
 			catch
 			{
 				// On any failure the partly loaded state is cleared; Initialized is still false
-				// here, so Clear's own collection events are not forwarded, and Clear(true) also
-				// deletes these dialogs from the database before the exception is rethrown.
-				Clear();
+				// here, so Clear's own collection events are not forwarded, and Clear(false) keeps
+				// these dialogs in the database before the exception is rethrown.
+				Clear(false);
 				throw;
 			}
 			finally
