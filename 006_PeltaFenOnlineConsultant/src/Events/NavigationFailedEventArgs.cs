@@ -19,9 +19,9 @@ namespace PeltaFen.OnlineConsultant.Events
         public NavigationFailedEventArgs(Uri uri, Exception exception)
             : base(uri)
         {
-            // The reported parameter name is "error", although the argument is named exception.
+            // The reported parameter name matches the argument name.
             if (exception == null)
-                throw new ArgumentNullException("error");
+                throw new ArgumentNullException("exception");
 
             // The base constructor has already rejected a null Uri, so after construction both the
             // Uri and the exception are always set.
