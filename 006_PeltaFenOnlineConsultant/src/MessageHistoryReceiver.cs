@@ -273,10 +273,10 @@ namespace PeltaFen.OnlineConsultant
 
 			foreach (var data in collection)
 			{
-				// Direction is decided by the bound contact: a message from anyone other than the
-				// requested contact counts as contact-to-operator.
+				// Direction is decided by the bound contact: a message from the requested contact
+				// counts as contact-to-operator.
 				DataBinder.BindToContact(data, true);
-				data.Direction = (data.Contact.Id != _downloader.ContactId
+				data.Direction = (data.Contact.Id == _downloader.ContactId
 					? DirectionType.Incoming
 					: DirectionType.Outgoing);
 			}
