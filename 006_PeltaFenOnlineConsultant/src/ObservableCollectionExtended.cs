@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace PeltaFen.OnlineConsultant
 {
@@ -12,6 +13,8 @@ namespace PeltaFen.OnlineConsultant
         public void AddRange(IEnumerable<T> collection)
         {
             foreach (var item in collection) { this.Items.Add(item); }
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
