@@ -25,11 +25,12 @@ namespace PeltaFen.OnlineConsultant
             State = StateType.Opening;
             string userName = PrepareForCrypt(UserName);
             string passwordHash = GetPasswordHash(userName, Password);
-            string timeZone = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).ToString("hh");
+            TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+            string timeZone = (utcOffset < TimeSpan.Zero ? "-" : "") + utcOffset.ToString("hh");
             string pUri = string.Format(Properties.Settings.Default.PersonalCabinetLoginUriTemplete,
                 Uri,
-                userName,
-                passwordHash,
+                Uri.EscapeDataString(userName),
+                Uri.EscapeDataString(passwordHash),
                 timeZone);
             OpenBrowser(new Uri(pUri));
         }
