@@ -31,7 +31,7 @@ namespace PeltaFen.OnlineConsultant
 
         public static bool WindowsVersion8_1AndHigher()
         {
-            var minVersion = new Version(6, 2);
+            var minVersion = new Version(6, 3);
             var actualVersion = Environment.OSVersion.Version;
 
             return (actualVersion > minVersion);
