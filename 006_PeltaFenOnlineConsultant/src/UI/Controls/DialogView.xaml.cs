@@ -166,11 +166,11 @@ namespace PeltaFen.OnlineConsultant.UI.Controls
 
 
 		/// <summary>
-		/// Clears the counter but leaves the ScrollChanged handler attached until UnfixViewpoint
-		/// runs.
+		/// Clears the counter and detaches the ScrollChanged handler.
 		/// </summary>
 		public void ResetViewpointFixation()
 		{
+			Unsubscribe(dialogViewScroller.ScrollViewer);
 			_viewpontFixationCount = 0;
 		}
 
@@ -191,8 +191,8 @@ namespace PeltaFen.OnlineConsultant.UI.Controls
 				// ScrollChanged this scroll raises.
 				Unsubscribe(scrollViewer);
 				scrollViewer.ScrollToVerticalOffset(scrollViewer.ContentVerticalOffset + verticalExtentDelta);
-				// The stored extent is not updated here; a later change is measured against the
-				// same value set in FixViewpoint.
+				// The stored extent follows the content, so a later change is measured from here.
+				_verticalExtent = newVerticalExtent;
 				Subscribe(scrollViewer);
 				if(AutoResetViewpointFixation) {
 					ResetViewpointFixation();
