@@ -57,7 +57,7 @@ namespace PeltaFen.OnlineConsultant.UI
                     {
                         // The anchor is read before the moved blocks are removed, so it is picked
                         // from the original layout; a null anchor appends.
-                        Block mod = this.View.Blocks.Skip(e.NewStartingIndex+1).FirstOrDefault();
+                        Block mod = this.View.Blocks.Skip(e.NewStartingIndex < e.OldStartingIndex ? e.NewStartingIndex : e.NewStartingIndex+1).FirstOrDefault();
                         Block[] collection = this.View.Blocks.Skip(e.OldStartingIndex).Take(e.OldItems.Count).ToArray();
                         Move(collection, mod);
                     } break;
