@@ -23,13 +23,42 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		public AboutProgram()
 		{
 			InitializeComponent();
-			// Handlers are attached to the application-wide controller and never detached here, so
-			// each page instance stays subscribed.
+			// Handlers are attached to the application-wide controller, detached when the page
+			// unloads and attached again when it loads.
 			_updateController = AppManager.Instance.AppUpdateController;
+			Loaded += AboutProgramLoaded;
+			Unloaded += AboutProgramUnloaded;
 			_updateController.CheckCompleted += AppUpdateControllerCheckCompleted;
 			_updateController.StateChanged += AppUpdateControllerStateChanged;
 			// If an update is already waiting for a restart, that message stays and
 			// update-completion events are not subscribed.
+			if(!TryShowNeedRebootMessage()) {
+				_updateController.UpdateCompleted += AppUpdateControllerUpdateCompleted;
+				CheckUpdateControllerState();
+			}
+		}
+
+
+		bool _handlersDetached;
+
+
+		void AboutProgramUnloaded(object sender, RoutedEventArgs e)
+		{
+			_updateController.CheckCompleted -= AppUpdateControllerCheckCompleted;
+			_updateController.StateChanged -= AppUpdateControllerStateChanged;
+			_updateController.UpdateCompleted -= AppUpdateControllerUpdateCompleted;
+			_handlersDetached = true;
+		}
+
+
+		void AboutProgramLoaded(object sender, RoutedEventArgs e)
+		{
+			if(!_handlersDetached) {
+				return;
+			}
+			_handlersDetached = false;
+			_updateController.CheckCompleted += AppUpdateControllerCheckCompleted;
+			_updateController.StateChanged += AppUpdateControllerStateChanged;
 			if(!TryShowNeedRebootMessage()) {
 				_updateController.UpdateCompleted += AppUpdateControllerUpdateCompleted;
 				CheckUpdateControllerState();
