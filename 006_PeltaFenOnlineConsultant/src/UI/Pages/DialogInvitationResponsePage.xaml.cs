@@ -87,11 +87,10 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
           var textBox = e.KeyboardDevice.Target as TextBox;
           if (textBox != null)
           {
-            // The new line always goes at the end of the text, wherever the caret is, and the
-            // caret is then set one past its old index: 5 becomes 6.
+            // The new line goes in at the caret, and the caret is then set just past it.
             var c = textBox.CaretIndex;
-            replyTextBox.Text += Environment.NewLine;
-            textBox.CaretIndex = c + 1;
+            textBox.Text = textBox.Text.Insert(c, Environment.NewLine);
+            textBox.CaretIndex = c + Environment.NewLine.Length;
           }
         }
 
