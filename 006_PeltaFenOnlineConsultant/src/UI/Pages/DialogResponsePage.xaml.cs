@@ -90,11 +90,10 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
           if (textBox != null)
           {
             // For example, with the caret at 5 in "Hello", the text becomes "Hello" plus a new
-            // line at the end and the caret is set to 6; the break goes at the end, not at the
-            // caret.
+            // line and the caret is set after it; the break goes at the caret.
             var c = textBox.CaretIndex;
-            replyTextBox.Text += Environment.NewLine;
-            textBox.CaretIndex = c + 1;
+            textBox.Text = textBox.Text.Insert(c, Environment.NewLine);
+            textBox.CaretIndex = c + Environment.NewLine.Length;
           }
         }
 
