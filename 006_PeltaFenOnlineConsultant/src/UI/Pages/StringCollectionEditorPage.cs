@@ -137,7 +137,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 		{
 			// Only a non-empty sentence asks for confirmation, so an empty entry is removed at
 			// once. The question quotes the list's selected item.
-			if (sentence != string.Empty)
+			if (!string.IsNullOrEmpty(sentence))
 			{
 				string question = string.Format(Properties.Resources.Message_DeletePhraseQuestion, CollectionListBox.SelectedItem.ToString());
 				MessageBoxResult answer = Tools.ShowMessage(question, Tools.AssemblyProduct, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
