@@ -55,7 +55,7 @@ namespace PeltaFen.OnlineConsultant.UI
                 case NotifyCollectionChangedAction.Add:
                     {
                         // correct insert pos
-                        int pos = e.NewStartingIndex < _rowGroups.Count ? e.NewStartingIndex : 0;
+                        int pos = e.NewStartingIndex < _rowGroups.Count ? e.NewStartingIndex : _rowGroups.Count;
                         Insert(pos, e.NewItems.Cast<EntityContainer>());
                     } break;
 
@@ -73,7 +73,7 @@ namespace PeltaFen.OnlineConsultant.UI
                         Remove(removeColl);
 
                         // correct insert pos
-                        int pos = e.OldStartingIndex < _rowGroups.Count ? e.OldStartingIndex : 0;
+                        int pos = e.OldStartingIndex < _rowGroups.Count ? e.OldStartingIndex : _rowGroups.Count;
                         Insert(pos, e.NewItems.Cast<EntityContainer>());
                     } break;
 
@@ -92,8 +92,7 @@ namespace PeltaFen.OnlineConsultant.UI
         }
 
         /// <summary>
-        /// Position 0 means append, so an insert at the very start of a non-empty table goes to the
-        /// end instead.
+        /// A position at or past the end of the table means append; the items keep their order.
         /// </summary>
         private void Insert(int insertingPos, IEnumerable<EntityContainer> collection)
         {
@@ -118,10 +117,11 @@ namespace PeltaFen.OnlineConsultant.UI
                 TableRowGroup rg = (TableRowGroup)te;
                 rg.DataContext = data;
 
-                if (insertingPos == 0)
+                if (insertingPos >= _rowGroups.Count)
                     _rowGroups.Add(rg);
                 else
                     _rowGroups.Insert(insertingPos, rg);
+                insertingPos++;
             }
         }
 
