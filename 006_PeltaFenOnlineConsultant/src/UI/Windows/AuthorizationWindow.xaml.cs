@@ -84,8 +84,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             get
             {
-                // The waiting frame is never checked here, so the property returns null while that
-                // page is shown.
+                // Each page frame is checked in turn; the visible one supplies the page.
+                if (authorizationWaitingFrame.Visibility == Visibility.Visible)
+                {
+                    return authorizationWaitingFrame.Content as Page;
+                }
+
                 if (authorizationFrame.Visibility == Visibility.Visible)
                 {
                     return authorizationFrame.Content as Page;
@@ -209,9 +213,9 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
                 // Centred by hand over the work area. For example, a 1040-pixel-high area and a
                 // 300-pixel-high window give Top = (1040 - 300) / 2 = 370. The area's own Top and
-                // Left offsets are not added.
-                this.Top = (desktopWorkingArea.Height - this.Height) / 2;
-                this.Left = (desktopWorkingArea.Width - this.Width) / 2;
+                // Left offsets are then added.
+                this.Top = desktopWorkingArea.Top + (desktopWorkingArea.Height - this.Height) / 2;
+                this.Left = desktopWorkingArea.Left + (desktopWorkingArea.Width - this.Width) / 2;
             }
         }
 
