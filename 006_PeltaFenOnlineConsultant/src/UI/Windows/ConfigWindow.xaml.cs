@@ -128,6 +128,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             // Stops notification playback that is still running so it does not outlive the window.
             if (AppManager.Instance.NotificationsPlayer.Source != null)
                 AppManager.Instance.NotificationsPlayer.Stop();
+
+            var data = DataContext as INotifyPropertyChanged;
+            if (data != null)
+                data.PropertyChanged -= new PropertyChangedEventHandler(DataContext_PropertyChanged);
             
             base.OnClosed(e);
         }
@@ -571,12 +575,15 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
             if (result == MessageBoxResult.Yes)
             {
-                (DataContext as Settings).QuickSentences.Clear();
-                // The phrase list is cleared through the settings object directly, so the page
-                // view is refreshed by hand afterwards.
+                StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
+                if (page is SentencesSettingsPage)
+                    (DataContext as Settings).QuickSentences.Clear();
+                else if (page != null)
+                    (DataContext as Settings).CurrentSpellingDictionary.Clear();
+                // The list of the active page is cleared through the settings object directly, so
+                // the page view is refreshed by hand afterwards.
                 IsChanged = true;
 
-                StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
                 if (page != null)
                     page.View.Refresh();
             }
