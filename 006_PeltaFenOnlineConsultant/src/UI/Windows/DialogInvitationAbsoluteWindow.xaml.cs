@@ -150,6 +150,11 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             {
                 this.ViewDialogAsync(dlg);
                 this.Mode = NotificationWindowMode.End;
+
+                if (!AutoCloseOnEndMode)
+                {
+                    this.Close();
+                }
             }
 
 			e.Handled = true;
