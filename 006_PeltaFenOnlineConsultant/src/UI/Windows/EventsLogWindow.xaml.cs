@@ -129,6 +129,11 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
 			loadingNotification.Visibility = Visibility.Hidden;
 			eventsTextBox.Effect = null;
+
+			if (e.Error != null)
+			{
+				Tools.ShowMessage(e.Error.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+			}
 		}
 
 		/// <summary>
@@ -294,9 +299,9 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.DefaultExt = ".log";
 			// The placeholders put the assembly title first, then the resource text, then the
-			// timestamp, with dots and colons in the timestamp changed to hyphens.
+			// timestamp, with dots, slashes and colons in the timestamp changed to hyphens.
 			saveFileDialog.FileName = string.Format("{0}. {2} {1}",
-				Tools.AssemblyTitle, DateTime.Now.ToString("yyyy/MM/dd HH:mm").Replace('.', '-').Replace(':', '-'), Properties.Resources.UI_EventLogOn);
+				Tools.AssemblyTitle, DateTime.Now.ToString("yyyy/MM/dd HH:mm").Replace('.', '-').Replace('/', '-').Replace(':', '-'), Properties.Resources.UI_EventLogOn);
 			// There are two filter entries: *.log files and all files.
 			saveFileDialog.Filter = string.Format("{0} (*.log)|*.log|{1} (*.*)|*.*", Properties.Resources.Command_ShowEventsLog, Properties.Resources.MenuItem_AllFiles);
 			saveFileDialog.Title = Properties.Resources.WindowTitle_SaveMessagesInFile;
