@@ -46,8 +46,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
     public partial class MainWindow : WithoutBorderWindow, IReplySite, INotifyPropertyChanged
     {
         /// <summary>
-        /// Set by OnStateChanged on every state change and read back by ShowIfInvisible when the
-        /// window is minimized.
+        /// Set by OnStateChanged on every change to a non-minimized state and read back by
+        /// ShowIfInvisible when the window is minimized.
         /// </summary>
         private WindowState _lastWindowState;
         /// <summary>
@@ -1059,6 +1059,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             catch (Exception error)
             {
                 error.Data["PropertyName"] = SafeConverterObjectToString.ToString(propertyName);
+                EventTracer.TraceData(TraceEventType.Error, 0, error);
             }
         }
 
@@ -1184,6 +1185,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 // Reload comes first so InitQuickSentencesFilter builds the new filter over the
                 // reloaded QuickSentences collection and delay.
                 ApplySettingsChanges();
+                if (_quickSentencesFilter != null)
+                {
+                    _quickSentencesFilter.Stop();
+                    _quickSentencesFilter.Dispose();
+                    _quickSentencesFilter = null;
+                }
                 InitQuickSentencesFilter();
 
                 // Tag holds the draft captured by OpenConfig and is null when no dialog was
@@ -2012,9 +2019,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         #region ReplyMessage navigation with keyboard
         /// <summary>
         /// Enter alone sends through the Send command, so the same CanExecute rules apply as for
-        /// the send button. Ctrl+Enter appends a line break to the end of the text, not at the
-        /// caret, and moves the caret one position past where it was. Every Enter is marked handled
-        /// so the combo box never processes it.
+        /// the send button. Ctrl+Enter puts a line break in at the caret and moves the caret past
+        /// it. Every Enter is marked handled so the combo box never processes it.
         /// </summary>
         private void messageComboBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -2033,8 +2039,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                     if (textBox != null)
                     {
                         var index = textBox.CaretIndex;
-                        messageComboBox.Text = messageComboBox.Text + System.Environment.NewLine;
-                        textBox.CaretIndex = index + 1;
+                        messageComboBox.Text = messageComboBox.Text.Insert(index, System.Environment.NewLine);
+                        textBox.CaretIndex = index + System.Environment.NewLine.Length;
                     }
                 }
                 e.Handled = true;
@@ -2348,7 +2354,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             base.OnStateChanged(e);
 
-            _lastWindowState = WindowState;
+            if (WindowState != WindowState.Minimized)
+            {
+                _lastWindowState = WindowState;
+            }
             ShadowEnabled = (WindowState == WindowState.Normal);
 
             dialogView.EndUpdateView();
