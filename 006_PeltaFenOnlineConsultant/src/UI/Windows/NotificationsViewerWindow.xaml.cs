@@ -486,8 +486,8 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             // WorkArea excludes the taskbar, so the strip fills the usable screen height.
             Rect desiredSize = SystemParameters.WorkArea;
 
-            // под стартовую позицию отводим 0px, довольно плохо :3
-            this.Top = 0;
+            // стартовая позиция — верх рабочей области
+            this.Top = desiredSize.Top;
             
             // по умолчанию стартуем с этой ширины
             double width = 0;
@@ -514,14 +514,14 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             {
                 case Dock.Left:
                     
-                    this.Left = 0;
+                    this.Left = desiredSize.Left;
 
                     break;
                 case Dock.Right:
                     
                     // Aligns the right edge of the strip with the right edge of the work area,
                     // e.g. 1920 - 320 = 1600.
-                    this.Left = desiredSize.Width - width;
+                    this.Left = desiredSize.Right - width;
 
                     break;
                 default:
