@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -454,12 +455,12 @@ namespace PeltaFen.OnlineConsultant.Communication.Data.Converters
                 data.Result = CommandResultType.Ok;
             }
 
-            // Both the opened and the new data elements are read, so a reply holding only one of
-            // them throws on the other.
+            // Both the opened and the new data elements are read; a missing one gives an empty
+            // list.
             XElement dataElement = element.Element(XName.Get("data", "evrolor:data:dialogs:opened"));
 
             LinkedList<ClientData> dialogs = new LinkedList<ClientData>();
-            foreach (XElement childElement in dataElement.Elements(XName.Get("message", "evrolor:data:dialogs:opened")))
+            foreach (XElement childElement in (dataElement != null ? dataElement.Elements(XName.Get("message", "evrolor:data:dialogs:opened")) : Enumerable.Empty<XElement>()))
             {
                 ClientData dlgData = GetClientData(childElement);
                 // Same relabelling as for history: UTC ticks marked Local, applied to every opened
@@ -474,7 +475,7 @@ namespace PeltaFen.OnlineConsultant.Communication.Data.Converters
             dataElement = element.Element(XName.Get("data", "evrolor:data:dialogs:new"));
 
             dialogs = new LinkedList<ClientData>();
-            foreach (XElement childElement in dataElement.Elements(XName.Get("message", "evrolor:data:dialogs:new")))
+            foreach (XElement childElement in (dataElement != null ? dataElement.Elements(XName.Get("message", "evrolor:data:dialogs:new")) : Enumerable.Empty<XElement>()))
             {
                 ClientData dlgData = GetClientData(childElement);
                 dlgData.Created = new DateTime(dlgData.Created.ToUniversalTime().Ticks, DateTimeKind.Local);
@@ -586,7 +587,7 @@ namespace PeltaFen.OnlineConsultant.Communication.Data.Converters
 
                 // Presence is given in seconds and may be fractional, e.g. "90.5" is 1 minute 30.5
                 // seconds.
-                visitorInfo.TimeOfPresence = TimeSpan.FromSeconds(double.Parse(childElement.Element(XName.Get("presence", "evrolor:data:visitors")).Value));
+                visitorInfo.TimeOfPresence = TimeSpan.FromSeconds(double.Parse(childElement.Element(XName.Get("presence", "evrolor:data:visitors")).Value, CultureInfo.InvariantCulture));
                 visitorInfo.Status = TypeConverter.ToVisitorStatus(childElement.Element(XName.Get("status", "evrolor:data:visitors")).Value);
 
 
