@@ -114,8 +114,8 @@ namespace PeltaFen.OnlineConsultant.Communication.Data {
                 // SiteId go through setters and raise them.
                 _DialogId = op._DialogId;
                 // Info is cloned so the two visitors do not share one mutable object; a null Info
-                // on the source throws here.
-                _Info = (VisitorInfo) op.Info.Clone();
+                // on the source is copied as null.
+                _Info = (VisitorInfo) op.Info?.Clone();
                 OperatorId = op.OperatorId;
                 SiteId = op.SiteId;
             }
