@@ -235,7 +235,21 @@ namespace PeltaFen.OnlineConsultant.Communication
             {
                 tasks = list_.ProtectedObject.ToArray();
             }
-            Task.WaitAll(tasks);
+            try
+            {
+                Task.WaitAll(tasks);
+            }
+            finally
+            {
+                using (var list_ = this._protectedTaskList.EnterWriteLock())
+                {
+                    this._cancellationTokenSource = new CancellationTokenSource();
+                    foreach (var task in list_.ProtectedObject.Where(t => t.IsCanceled).ToList())
+                    {
+                        list_.ProtectedObject.Remove(task);
+                    }
+                }
+            }
         }
         /// <summary>
         /// The entity is passed as the task's state, so the task's finally block can find its own
@@ -389,6 +403,7 @@ namespace PeltaFen.OnlineConsultant.Communication
             }
             catch (WebException err)
             {
+                if (err.Response != null) err.Response.Close();
                 // isCritical decides between Cancel and Wait error types. The exception message is
                 // also pushed through ReceivedData before the entity is echoed back through
                 // Received.
@@ -470,7 +485,9 @@ namespace PeltaFen.OnlineConsultant.Communication
             // never retried.
             if (e.Response == null) return false;
             var response = (HttpWebResponse)e.Response;
-            if (response.StatusCode == HttpStatusCode.ExpectationFailed)
+            var status = response.StatusCode;
+            response.Close();
+            if (status == HttpStatusCode.ExpectationFailed)
             {
                 if (this._requestProtocolVersion == HttpVersion.Version11)
                 {
