@@ -129,6 +129,14 @@ namespace PeltaFen.OnlineConsultant.Communication
 						_ReceiverRules.Add(receiver, new SortedSet<SendingRule>());
 					}
 					break;
+
+				case NotifyCollectionChangedAction.Reset:
+					foreach (var receiver in _ReceiverRules.Keys)
+					{
+						Unsubscribe(receiver);
+					}
+					_ReceiverRules.Clear();
+					break;
 			}
 		}
 
@@ -386,7 +394,8 @@ namespace PeltaFen.OnlineConsultant.Communication
 			// выбираем получателей, которые должны получить эту сущность
 			var senders = _ReceiverRules.SelectMany(item => item.Value, (item, rule) => new { item = item, rule = rule })
 							.Where(e => CheckRule(e.rule, entity))
-							.Select(e => e.item.Key);
+							.Select(e => e.item.Key)
+							.Distinct();
 
 			// The query is run once into an array, so the rules are tested only once per Send.
 			var recivers = senders.ToArray();
@@ -509,6 +518,7 @@ namespace PeltaFen.OnlineConsultant.Communication
 			// the items.
 			foreach (var receiver in _AdvancedReceivers)
 			{
+				this.Unsubscribe(receiver);
 				receiver.Dispose();
 			}
 			_AdvancedReceivers.Clear();
