@@ -69,7 +69,7 @@ namespace PeltaFen.OnlineConsultant.Spelling {
         return;
       }
 
-      if (Source != null && Source is IDisposable) {
+      if (disposing && Source != null && Source is IDisposable) {
         IDisposable source = (IDisposable)Source;
         source.Dispose();
       }
