@@ -147,8 +147,8 @@ namespace PelsaVo.Shared.Threads
         /// <param name="task">Выполняемая задача.</param>
         protected virtual void ExecuteTask(ITask task)
         {
-            // Set before Execute so that CanRemove refuses this task while it runs. An override
-            // that skips this lets Remove delete the running task.
+            // Set before Execute so that CanRemove refuses this task while it runs. The worker
+            // already sets it under the lock when it peeks the head.
             ExecutingTask = task;
             task.Execute();
         }
@@ -180,6 +180,7 @@ namespace PelsaVo.Shared.Threads
                     // Peek only: the head stays in the list while it runs. On an empty list
                     // FirstOrDefault yields null, which leads to the Reset below.
                     task = tasks.FirstOrDefault();
+                    ExecutingTask = task;
                 }
                 if (task != null)
                 {
@@ -247,6 +248,7 @@ namespace PelsaVo.Shared.Threads
             // task. Join then waits for the thread to end before the queue is disposed.
             _worker.Abort();
             _worker.Join();
+            _newTaskAvailableEvent.Close();
             // LinkedList is not IDisposable, so this only marks the synchronizer disposed and
             // releases its references.
             _syncTaskQueue.Dispose();
