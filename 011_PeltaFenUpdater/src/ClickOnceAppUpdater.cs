@@ -90,6 +90,7 @@ namespace PeltaFen.Updater
                     }
                 }
                 catch (NullReferenceException) { }
+                catch (ObjectDisposedException) { }
 
                 if (IsDisposed)
                 {
@@ -136,8 +137,7 @@ namespace PeltaFen.Updater
                 _actionCheckResult = new CheckCompletedEventArgs(updateAvailable);
 
 					
-				var updateInfo = e.UpdateAvailable;
-                if (updateInfo) {					
+                if (updateAvailable) {					
 					_UpdateInfo = new UpdateVersionInfo() {
 						AvailableVersion = e.AvailableVersion,
 						IsUpdateRequired = e.IsUpdateRequired,
@@ -184,6 +184,7 @@ namespace PeltaFen.Updater
                     }
                 }
                 catch (NullReferenceException) { }
+                catch (ObjectDisposedException) { }
 
                 if (IsDisposed)
                 {
