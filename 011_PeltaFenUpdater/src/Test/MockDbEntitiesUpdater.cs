@@ -36,7 +36,7 @@ namespace PeltaFen.Updater.Test
 			LastUpdate = DateTime.Now;
 			UpdateInfo = UpdateInfoResult;
 
-			return new CompletedEventArgs(CompletionStatus.Success);
+			return UpdateResult ?? new CompletedEventArgs(CompletionStatus.Success);
 		}
 
 		/// <summary>
