@@ -53,8 +53,7 @@ namespace PeltaFen.Updater
         private object              _actionCheckLock;           // Объект синхронизации операции
 
         /// <summary>
-        /// Also true during timer-driven checks, which never set _actionCheck, so IsBusy and Cancel
-        /// still see those checks as running.
+        /// Also true during timer-driven checks, so IsBusy and Cancel see those checks as running.
         /// </summary>
         private bool                _IsBusy;                    // Выполняется метод DoCheck или DoUpdate
 
@@ -111,7 +110,8 @@ namespace PeltaFen.Updater
 
             // Handlers run synchronously on the thread that finished the check, which is a
             // thread-pool or timer thread. Handlers that touch UI must switch threads themselves.
-            if (onCheckCompleted != null) onCheckCompleted(this, args);
+            CheckCompletedEventHandler handler = onCheckCompleted;
+            if (handler != null) handler(this, args);
         }
 
         /// <summary>
@@ -122,7 +122,8 @@ namespace PeltaFen.Updater
         {
             if (args == null) throw new ArgumentNullException();
 
-            if (onUpdateCompleted != null) onUpdateCompleted(this, args);
+            CompletedEventHandler handler = onUpdateCompleted;
+            if (handler != null) handler(this, args);
         }
 
         /// <summary>
@@ -135,7 +136,8 @@ namespace PeltaFen.Updater
             // calling thread.
             if (args == null) throw new ArgumentNullException();
 
-            if (onUpdateProgressChanged != null) onUpdateProgressChanged(this, args);
+            ProgressChangedEventHandler handler = onUpdateProgressChanged;
+            if (handler != null) handler(this, args);
         }
         #endregion
 
@@ -159,7 +161,8 @@ namespace PeltaFen.Updater
         /// </summary>
         protected virtual void OnStateChanged()
         {
-            if (onStateChanged != null) onStateChanged(this, EventArgs.Empty);
+            EventHandler handler = onStateChanged;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         #region Свойства
@@ -285,9 +288,19 @@ namespace PeltaFen.Updater
             if (IsDisposed || Disposing || !Monitoring) return;
 
             // Runs the check synchronously on the timer thread. If the state is Checking or
-            // Updating, the tick is skipped, and the re-arm below schedules another attempt.
-            if (_State == UpdaterStateType.Waiting)
-                ContinueWithCheck();
+            // Updating, or another operation is pending, the tick is skipped, and the re-arm
+            // below schedules another attempt.
+            System.Threading.Tasks.Task action = null;
+            object checkSync = _actionCheckLock, updateSync = _actionUpdateLock;
+            if (checkSync != null && updateSync != null)
+                lock (checkSync)
+                lock (updateSync)
+                {
+                    if (_State == UpdaterStateType.Waiting && !IsBusy)
+                        action = _actionCheck = new System.Threading.Tasks.Task(ContinueWithCheck);
+                }
+            if (action != null)
+                action.RunSynchronously();
 
             // Re-armed only after any check finishes, so intervals count from the end of the
             // previous check. With a one-hour interval and a five-minute check, ticks are about 65
@@ -305,11 +318,12 @@ namespace PeltaFen.Updater
 
             // A second Check while one is pending does nothing. Check while an update is pending
             // throws.
-            if (_actionCheck != null) return;
-            if (_actionUpdate != null) throw new InvalidOperationException();
-
             lock (_actionCheckLock)
+            lock (_actionUpdateLock)
             {
+                if (_actionCheck != null) return;
+                if (_actionUpdate != null) throw new InvalidOperationException();
+
                 // Returns at once; the result arrives only through CheckCompleted on the pool
                 // thread.
                 _actionCheck = System.Threading.Tasks.Task.Factory.StartNew(ContinueWithCheck);
@@ -325,11 +339,12 @@ namespace PeltaFen.Updater
 
             // Mirrors Check: a repeated Update does nothing, and Update during a pending check
             // throws.
-            if (_actionUpdate != null) return;
-            if (_actionCheck != null) throw new InvalidOperationException();
-
+            lock (_actionCheckLock)
             lock (_actionUpdateLock)
             {
+                if (_actionUpdate != null) return;
+                if (_actionCheck != null) throw new InvalidOperationException();
+
                 _actionUpdate = System.Threading.Tasks.Task.Factory.StartNew(ContinueWithUpdate);
             }
         }
