@@ -167,10 +167,10 @@ namespace PeltaFen.Xmpp
         private void IncHandledStanzas ()
         {
             // Wrap around when overflow.
-            if (_StanzasHandled == uint.MaxValue - 1)
+            if (_StanzasHandled == uint.MaxValue)
                 _StanzasHandled = 0;
-
-            ++_StanzasHandled;
+            else
+                ++_StanzasHandled;
         }
     }
 }
