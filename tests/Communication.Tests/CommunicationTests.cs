@@ -3,8 +3,9 @@
  * the production client from MultiProtocolCommunicationFactory logs in, is refused, or is dropped
  * when its login hangs; it exchanges entities with connections playing the consultant server
  * (system@consultant.example) and a visitor; two clients carry each other the entities the client
- * maps itself; the roster, presence and stanza errors come back as entities; and MockClient logs in
- * and answers as its code says.
+ * maps itself; the roster, presence and stanza errors come back as entities; the server's replies
+ * are read with one dialog list alone and in any culture; and MockClient logs in and answers as its
+ * code says.
  */
 using System;
 using System.Collections.Concurrent;
@@ -382,6 +383,37 @@ namespace Communication.Tests
                 Assert.Equal("d5", begin.DialogId);
                 Assert.Equal(ErrorType.Session, begin.Error.Type);
                 Assert.Equal(ErrorCondition.ItemNotFound, begin.Error.Condition);
+            }
+        }
+
+        [Fact]
+        public void ServerRepliesAreReadWithOneDialogListAloneAndInAnyCulture()
+        {
+            // The converter with which the client reads what the consultant server sends.
+            var converter = new PeltaFen.OnlineConsultant.Communication.Data.Converters.XmlConverterV1 { BareJid = true };
+            var dialogs = (DialogsData)converter.FromXml(XElement.Parse("<message xmlns='jabber:client' from='system@consultant.example' id='d1'>"
+                + "<data xmlns='evrolor:data:dialogs:new'><message id='c1' from='visitor@consultant.example'><thread>d2</thread>"
+                + ClientXml("Ann") + "</message></data></message>"));
+            Assert.Empty(dialogs.OpenDialogs);
+            Assert.Equal("Ann", Assert.Single(dialogs.NewDialogs).Info.Name);
+
+            // A visitor's time on the site comes in seconds with a decimal point, also where the
+            // culture writes a decimal comma.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                var visitors = (VisitorListData)converter.FromXml(XElement.Parse("<message xmlns='jabber:client' from='system@consultant.example' id='v1'>"
+                    + "<data xmlns='evrolor:data:visitors'><visitor><site>http://shop.example</site><page>Main</page><source>direct</source>"
+                    + "<location>Town</location><provider>Net</provider><organization>Org</organization><address>127.0.0.1</address>"
+                    + "<browser>Browser</browser><visits>3</visits><dialogs>1</dialogs><scan_pages>7</scan_pages><presence>90.5</presence>"
+                    + "<status>view</status><id>visitor@consultant.example</id><dialog_id>d2</dialog_id><operator_id>operator@consultant.example</operator_id>"
+                    + "<site_id>7</site_id></visitor></data></message>"));
+                Assert.Equal(TimeSpan.FromSeconds(90.5), Assert.Single(visitors.Visitors).Info.TimeOfPresence);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

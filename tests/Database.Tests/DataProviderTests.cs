@@ -104,7 +104,7 @@ namespace Database.Tests
                 db.DialogItems.Add(new Presence { Tag = "p1", Created = begin.AddMinutes(4), DialogId = "dialog1", ContactId = visitor.Id, State = (int)ContactPresenceType.Away });
                 db.SaveChanges();
             }
-            var ended = new DialogData("dialog1", visitor, 0) { Begin = begin, End = begin.AddMinutes(10), Info = new ClientInfo { IpAddress = "127.0.0.1", PageName = "Order" } };
+            var ended = new DialogData("dialog1", visitor, 0) { Begin = begin, End = begin.AddMinutes(10), Info = new ClientInfo { IpAddress = "127.0.0.1", PageName = "Order", Browser = "Firefox" } };
             provider.UpdateDialog(ended);
 
             using (var db = new DatabaseContext())
@@ -113,7 +113,7 @@ namespace Database.Tests
                 Assert.Equal(visitor.Id, dialog.Contact.Id);
                 Assert.Equal(0, dialog.UnreadedMessages);
                 Assert.Equal(begin.AddMinutes(10), dialog.End);
-                Assert.Equal("Order", dialog.Info.PageName);
+                Assert.Equal(new[] { "Order", "Firefox" }, new[] { dialog.Info.PageName, dialog.Info.Browser });
 
                 var items = dialog.Messages.ToList();
                 Assert.Equal(new[] { "m1", "m2", "r1", "p1" }, items.Select(i => i.Entity.Id));

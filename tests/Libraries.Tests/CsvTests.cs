@@ -42,6 +42,15 @@ namespace Libraries.Tests
 			}
 		}
 
+		[Fact]
+		public void WriterQuotesAFieldWithALoneLineBreak()
+		{
+			var stream = new MemoryStream();
+			using (var writer = new CsvWriter(stream, Encoding.ASCII) { Seperator = "," })
+				writer.WriteRow(new[] { "a\rb", "c\nd", "e" });
+			Assert.Equal("\"a\rb\",\"c\nd\",e" + Environment.NewLine, Encoding.ASCII.GetString(stream.ToArray()));
+		}
+
 		private static string CultureSeparator()
 		{
 			using (var writer = new CsvWriter(new MemoryStream()))
