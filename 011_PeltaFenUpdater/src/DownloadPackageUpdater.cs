@@ -204,9 +204,9 @@ namespace PeltaFen.Updater
                 {
                     String data = File.ReadAllText(AppInfoPath);
 
-                    var appUpdateInfoPAС = new AppUpdateInfoPAС();
+                    var appUpdateInfoParser = new AppUpdateInfoParser();
 
-                    _applicationInfo = appUpdateInfoPAС.Parse(data);
+                    _applicationInfo = appUpdateInfoParser.Parse(data);
 
                     _actionCheckResult = new CheckCompletedEventArgs(CurrentVersion < _applicationInfo.Version);
                 }

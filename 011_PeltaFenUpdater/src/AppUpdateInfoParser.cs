@@ -8,7 +8,7 @@ namespace PeltaFen.Updater
     /// <summary>
     /// Parser/Convertor class for .xml file
     /// </summary>
-    public class AppUpdateInfoPAС
+    public class AppUpdateInfoParser
     {
         /// <summary>
         /// Convert .xml text into AppUpdateInfo
