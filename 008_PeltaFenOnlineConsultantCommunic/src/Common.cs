@@ -231,7 +231,7 @@ namespace PeltaFen.OnlineConsultant.Communication
 		/// Продолжить.
 		/// </summary>
 		[EnumMember]
-		Сontinue,
+		Continue,
 		/// <summary>
 		/// Изменить для адресата.
 		/// </summary>

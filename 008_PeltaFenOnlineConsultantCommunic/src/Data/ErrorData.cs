@@ -66,10 +66,8 @@ namespace PeltaFen.OnlineConsultant.Communication.Data {
                     e.Type = ErrorType.Wait;
                     break;
 
-                    // The target member name Сontinue begins with a non-Latin letter, so typing it
-                    // by hand with a Latin C will not compile against this enum.
                     case agsXMPP.protocol.client.ErrorType.@continue:
-                    e.Type = ErrorType.Сontinue;
+                    e.Type = ErrorType.Continue;
                     break;
 
                     // cancel - значение по-умолчанию
@@ -194,7 +192,7 @@ namespace PeltaFen.OnlineConsultant.Communication.Data {
                         break;
 
                     case "continue":
-                        e.Type = ErrorType.Сontinue;
+                        e.Type = ErrorType.Continue;
                         break;
 
                     case "execution-failed":
