@@ -536,18 +536,17 @@ namespace PeltaFen.OnlineConsultant.Communication
             if (_connection_thread != null)
                 _connection_thread.Abort();
 
-            // Change(-1, -1) is Timeout.Infinite for both due time and period, so the timer stops
-            // before it is disposed.
-            _bad_auth_timer.Change(-1, -1);
+            // Timeout.Infinite for both due time and period stops each timer before it is disposed.
+            _bad_auth_timer.Change(Timeout.Infinite, Timeout.Infinite);
             _bad_auth_timer.Dispose();
 
-            _dialog_invitation_timer.Change(-1, -1);
+            _dialog_invitation_timer.Change(Timeout.Infinite, Timeout.Infinite);
             _dialog_invitation_timer.Dispose();
 
-            _new_message_timer.Change(-1, -1);
+            _new_message_timer.Change(Timeout.Infinite, Timeout.Infinite);
             _new_message_timer.Dispose();
 
-            _redirect_invitation_timer.Change(-1, -1);
+            _redirect_invitation_timer.Change(Timeout.Infinite, Timeout.Infinite);
             _redirect_invitation_timer.Dispose();
 
             // The fields are cleared only on explicit disposal, after the timers and thread above

@@ -306,7 +306,7 @@ namespace PeltaFen.Updater
             // previous check. With a one-hour interval and a five-minute check, ticks are about 65
             // minutes apart.
             if (!IsDisposed && !Disposing)
-                _checkingTimer.Change((long)_CheckInterval.TotalMilliseconds, -1);
+                _checkingTimer.Change((long)_CheckInterval.TotalMilliseconds, Timeout.Infinite);
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace PeltaFen.Updater
 
             // Change returns true on success, and only then is Monitoring set. The first check
             // comes after one full interval, not immediately.
-            if (_checkingTimer.Change((long)_CheckInterval.TotalMilliseconds, -1))
+            if (_checkingTimer.Change((long)_CheckInterval.TotalMilliseconds, Timeout.Infinite))
             {
                 Monitoring = true;
                 // A running Checking or Updating state is left alone. Its wrapper then chooses
