@@ -32,7 +32,7 @@ namespace PeltaFen.OnlineConsultant
             _comManager = ComManager.Instance;
             // A clone is used so this downloader's requests do not share state with the
             // application's system contact.
-            _systemContact = (ContactData)((ContactData)AppManager.Instance.SystemContact).Clone();
+            _systemContact = (ContactData)AppManager.Instance.SystemContact.Clone();
             this.DateTimeDescending = true;
             this.HistoryLength = null;
         }

@@ -192,9 +192,7 @@ namespace PeltaFen.OnlineConsultant
             // Takes the first message in list order; the interval end is set one second before it,
             // so for a first message at 12:00:10 the request ends at 12:00:09 and nothing already
             // shown is fetched again.
-            var dialogMessages = _Dialog.Messages.Select(item => item);
-
-            var firstDialogMessage = (EntityData)dialogMessages.FirstOrDefault();
+            var firstDialogMessage = (EntityData)_Dialog.Messages.FirstOrDefault();
             if (firstDialogMessage != null)
                 _downloader.End = _End = firstDialogMessage.Created.AddSeconds(-1);
         }

@@ -16,21 +16,18 @@ namespace PeltaFen.OnlineConsultant.Media
             if (settings.NotifyOnClientsMessages || settings.NotifyOnOperatorsMessages)
                 filter = new CategoryFilter();
 
-            string group;
             // Operator and visitor group names go into one category set, each only when its option
             // is on.
             if (settings.NotifyOnOperatorsMessages)
                 foreach (string s in settings.OperatorGroups)
                 {
-                    group = s;
-                    filter.Categories.Add(group);
+                    filter.Categories.Add(s);
                 }
 
             if (settings.NotifyOnClientsMessages)
                 foreach (string s in settings.ClientGroups)
                 {
-                    group = s;
-                    filter.Categories.Add(group);
+                    filter.Categories.Add(s);
                 }
 
             notificator.Filter = filter;

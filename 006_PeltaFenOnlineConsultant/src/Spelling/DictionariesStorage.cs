@@ -113,45 +113,38 @@ namespace PeltaFen.OnlineConsultant.Spelling
         {
             get
             {
-                var storage = this.GetStorage();
-                return storage.Backups;
+                return this.GetStorage().Backups;
             }
         }
         
         public IBackup Backup()
         {
-            var storage = this.GetStorage();
-            return storage.Backup();
+            return this.GetStorage().Backup();
         }
         
         public void Restore(IBackup copy)
         {
-            var storage = this.GetStorage();
-            storage.Restore(copy);
+            this.GetStorage().Restore(copy);
         }  
 
         public bool Delete(IBackup copy)
         {
-            var storage = this.GetStorage();
-            return storage.Delete(copy);
+            return this.GetStorage().Delete(copy);
         }
 
         public bool Exists(IBackup copy)
         {
-            var storage = this.GetStorage();
-            return storage.Exists(copy);
+            return this.GetStorage().Exists(copy);
         }
 
         public bool Validate(IBackup copy)
         {
-            var storage = this.GetStorage();
-            return storage.Validate(copy);
+            return this.GetStorage().Validate(copy);
         }
 
         public bool Fix(IBackup copy)
         {
-            var storage = this.GetStorage();
-            return storage.Fix(copy);
+            return this.GetStorage().Fix(copy);
         }
         #endregion
 

@@ -135,8 +135,7 @@ namespace PeltaFen.OnlineConsultant.Spelling
 				throw new ArgumentNullException();
 			}
 			// Lookup uses the neutral culture, so en-US asks for "en".
-			IEnumerable<Uri> dictionariesUri = this._dictionarySource.GetDictionariesUri(this.GetNeutralCulture(culture));
-			return dictionariesUri;
+			return this._dictionarySource.GetDictionariesUri(this.GetNeutralCulture(culture));
 		}
 
 		public Uri GetDefaultDictionaryUri(CultureInfo culture)
@@ -194,7 +193,7 @@ namespace PeltaFen.OnlineConsultant.Spelling
 		private string FindCultureNameForDictionary(Uri dictionaryUri)
 		{
 			CultureInfo[] _SpellingCultures = DictionaryProvider._SpellingCultures;
-			for (int i = 0; i < (int)_SpellingCultures.Length; i++)
+			for (int i = 0; i < _SpellingCultures.Length; i++)
 			{
 				CultureInfo culture = _SpellingCultures[i];
 				if (dictionaryUri.Equals(DictionaryProvider.CreateCustomDictionaryUri(culture.Name)))
@@ -243,7 +242,7 @@ namespace PeltaFen.OnlineConsultant.Spelling
 			SpellingDictionary targetDictionary = DictionaryProvider.Instance.GetDictionary(defaultCustomDictionaryUri);
 			targetDictionary.Load();
 			// The loaded dictionary is enumerated as a HashSet<string> of words.
-			foreach (string word in (HashSet<string>)targetDictionary)
+			foreach (string word in targetDictionary)
 			{
 				collection.Add(word);
 			}
@@ -312,7 +311,7 @@ namespace PeltaFen.OnlineConsultant.Spelling
 			SpellingDictionary targetDictionary = DictionaryProvider.Instance.GetDictionary(defaultCustomDictionaryUri);
 			foreach (string word in collection)
 			{
-				((HashSet<string>)targetDictionary).Add(word);
+				targetDictionary.Add(word);
 			}
 			targetDictionary.Save();
 		}

@@ -98,7 +98,7 @@ namespace PeltaFen.OnlineConsultant.UI
             }
             InlineCollection textContainer;
             Block result = this.BuildCommonView(data, out textContainer);
-            this.BuildTextView((MessageData)(object)entityData, textContainer);
+            this.BuildTextView((MessageData)entityData, textContainer);
             return result;
         }
     }

@@ -74,8 +74,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 				// Matching is by Name, so a different CultureInfo instance named "de-DE" still
 				// selects the "de-DE" entry. A null culture selects the first null entry, and no
 				// match clears the selection.
-				ItemContainer selectedItem = _itemsSource.FirstOrDefault(item => FindItem(item));
-				culturesListBox.SelectedItem = selectedItem;
+				culturesListBox.SelectedItem = _itemsSource.FirstOrDefault(item => FindItem(item));
 			}
 		}
 		/// <summary>

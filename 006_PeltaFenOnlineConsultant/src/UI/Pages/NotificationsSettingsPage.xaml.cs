@@ -50,8 +50,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			dialog.CheckFileExists = true;
 			dialog.CheckPathExists = true;
 
-			string filter = string.Format(_files_filter_pattern, Properties.Resources.MenuItem_SoundFiles);
-			dialog.Filter = filter;
+			dialog.Filter = string.Format(_files_filter_pattern, Properties.Resources.MenuItem_SoundFiles);
 			dialog.FilterIndex = 0;
 
 			dialog.Multiselect = false;

@@ -54,7 +54,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			IList collection = (IList)view.SourceCollection;
 			if (collection.Contains(string.Empty))
 			{
-				((IList)view.SourceCollection).Remove(string.Empty);
+				collection.Remove(string.Empty);
 				view.Refresh();
 				view.MoveCurrentToPosition(currentPosition);
 			}

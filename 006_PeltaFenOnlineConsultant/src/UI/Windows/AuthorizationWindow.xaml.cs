@@ -412,9 +412,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             // Every character outside Latin letters and digits becomes an underscore, so a name
             // like "shop.example-1" is sent as "shop_example_1". Login must not be null here; Trim
             // on null throws.
-            string result = Regex.Replace(login, "[^a-zA-Z0-9]", "_");
-
-            return result;
+            return Regex.Replace(login, "[^a-zA-Z0-9]", "_");
         }
 
         /// <summary>

@@ -561,8 +561,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         private void Clear_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             if (page != null)
                 e.CanExecute = page.Sentences.Count() != 0;
@@ -607,8 +606,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         private void Export_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             if (page != null)
                 e.CanExecute = page.Sentences.Where(item => !String.IsNullOrEmpty(item)).FirstOrDefault() != null;
@@ -626,8 +624,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         private void Add_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             if (page != null)
                 e.CanExecute = page.Sentences.Where(item => String.IsNullOrEmpty(item)).FirstOrDefault() == null;
@@ -641,8 +638,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         private void Add_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             string emptySentence = String.Empty;
             //добавляем фразу
@@ -669,8 +665,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         private void Remove_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             if (page != null)
                 e.CanExecute = page.SelectedSentence != null;
@@ -680,8 +675,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
         private void Remove_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            Page selectedPage = SelectedPage;
-            StringCollectionEditorPage page = selectedPage as StringCollectionEditorPage;
+            StringCollectionEditorPage page = SelectedPage as StringCollectionEditorPage;
 
             if (page != null)
             {

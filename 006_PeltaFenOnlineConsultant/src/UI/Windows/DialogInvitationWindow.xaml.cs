@@ -124,12 +124,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 				string dialog_id = Dialog.Id;
 				// The contacts are cloned on the UI thread, so the background task works on copies
 				// taken at close time.
-				ContactData contact = (ContactData)((ContactData)Dialog.Contact).Clone();
+				ContactData contact = (ContactData)Dialog.Contact.Clone();
 				Task.Factory.StartNew((s) =>
 				{
 					ComManager.Instance.AddToQueue(CommandBuilder.IgnoreDialogRequest(dialog_id, contact, (ContactData)s));
 				}
-				, ((ContactData)AppManager.Instance.AuthorizedContact).Clone());
+				, AppManager.Instance.AuthorizedContact.Clone());
 			}
 
 			Mode = NotificationWindowMode.End;

@@ -2253,11 +2253,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 || e.ExtentHeightChange != 0)
                 return;
 
-            var oldValue = SelectedDialog.CanScrollOnNewItem;
-
-            var newValue = e.VerticalOffset == e.ExtentHeight - e.ViewportHeight;
-
-            SelectedDialog.CanScrollOnNewItem = newValue;
+            SelectedDialog.CanScrollOnNewItem = e.VerticalOffset == e.ExtentHeight - e.ViewportHeight;
         }
         #endregion
 
