@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net;
 using System.Windows.Controls;
 
 using PeltaFen.OnlineConsultant.Properties;
@@ -18,15 +19,15 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
             // message; in-range integers pass, e.g. 65535 passes and 65536 does not.
             if (!Int32.TryParse(value.ToString(), out val))
             {
-                String message = String.Format(Properties.Resources.Message_IncorrectValueOfNetworkPort, 0, 65535);
+                String message = String.Format(Properties.Resources.Message_IncorrectValueOfNetworkPort, IPEndPoint.MinPort, IPEndPoint.MaxPort);
                 return new ValidationResult(false, message);
             }
-            else if (0 <= val && val <= 65535)
+            else if (IPEndPoint.MinPort <= val && val <= IPEndPoint.MaxPort)
                 return new ValidationResult(true, null);
 
             else
             {
-                String message = String.Format(Properties.Resources.Message_NetworkPortMustBelongToRange, 0, 65535);
+                String message = String.Format(Properties.Resources.Message_NetworkPortMustBelongToRange, IPEndPoint.MinPort, IPEndPoint.MaxPort);
                 return new ValidationResult(false, message);
             }
         }

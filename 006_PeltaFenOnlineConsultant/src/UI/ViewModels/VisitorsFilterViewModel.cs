@@ -258,9 +258,9 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
                         // keystroke pushes the deadline back.
                         _resetingFilterTimer = new Timer(ApplyFindingStringChanges);
                     }
-                    // An infinite period of -1 ms makes the timer fire once, after the user stops
-                    // typing for the timeout.
-                    _resetingFilterTimer.Change(ApplyFindingStringTimeout, TimeSpan.FromMilliseconds(-1));
+                    // An infinite period makes the timer fire once, after the user stops typing for
+                    // the timeout.
+                    _resetingFilterTimer.Change(ApplyFindingStringTimeout, Timeout.InfiniteTimeSpan);
                 }
 
                 this.RaisePropertyChangedEvent("FindingString");
