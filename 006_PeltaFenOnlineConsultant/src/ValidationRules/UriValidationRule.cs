@@ -76,7 +76,7 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
             {
                 // The typed text supplies only the path, so host and port always come from this
                 // rule's settings.
-                UriBuilder nss_uri = new UriBuilder() { 
+                UriBuilder builder = new UriBuilder() { 
                     Scheme = Scheme,
                     Host = Host,
                     Port = Port,
@@ -84,7 +84,7 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
                     Password = Password,
                     Path = absolute_path
                 };
-                return nss_uri.Uri;
+                return builder.Uri;
             }
         }
 
@@ -103,7 +103,7 @@ namespace PeltaFen.OnlineConsultant.ValidationRules
                 // message.
                 if (value.ToString() == String.Empty)
                     throw new ArgumentException();
-                Uri nss_build_uri = BuildUri(value.ToString());
+                BuildUri(value.ToString());
             }
             catch (NullReferenceException)
             {

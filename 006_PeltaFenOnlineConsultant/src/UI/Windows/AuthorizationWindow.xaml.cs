@@ -595,13 +595,13 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 );
 
             // Also cancellable while waiting for a reconnect after losing an authorized session.
-            bool isConnecting =
+            bool isWaiting =
                 (
                     comManager.ConnectionState == ConnectionStateType.Disconnected
                     && comManager.AuthorizationState == AuthorizationStateType.Authorized
                 );
 
-            e.CanExecute = isAuthorizing || isConnecting;
+            e.CanExecute = isAuthorizing || isWaiting;
             e.Handled = true;
         }
 

@@ -101,10 +101,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         /// </summary>
         protected void Frame_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
-            var cnt = sender as ContentControl;
-            if (cnt == null) return;
+            var frame = sender as ContentControl;
+            if (frame == null) return;
 
-            var element = cnt.Content as FrameworkElement;
+            var element = frame.Content as FrameworkElement;
             if (element == null) { return; }
 
             element.DataContext = this.DataContext;

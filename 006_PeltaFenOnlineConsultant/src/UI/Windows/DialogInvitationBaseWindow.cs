@@ -43,7 +43,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         protected void BeginDialog()
         {
             var dlg = this.Dialog;
-            var contact = AppManager.Instance;
+            var appManager = AppManager.Instance;
 
             // The start time is set locally, saved, and the dialog list refreshed before the
             // history request goes out.
@@ -53,7 +53,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
             DialogsManager.Instance.UpdateDialogsView();
 
-            dlg.RequestHistoryInfoByAllDialogs(contact.AuthorizedContact);
+            dlg.RequestHistoryInfoByAllDialogs(appManager.AuthorizedContact);
         }
 	}
 }

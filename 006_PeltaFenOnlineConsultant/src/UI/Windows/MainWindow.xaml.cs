@@ -1269,10 +1269,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 && (Properties.Settings.Default.CloseOpenedDialogsOnAwayState)
                 && (dialogs.Count() > 0))
             {
-                var format = PeltaFen.OnlineConsultant.Properties.Resources.Message_AllOpenDialogsWillBeClosed
+                var message = PeltaFen.OnlineConsultant.Properties.Resources.Message_AllOpenDialogsWillBeClosed
                     + System.Environment.NewLine + PeltaFen.OnlineConsultant.Properties.Resources.Message_ChangeStatusQuestion;
                 var confirm = Tools.ShowMessage(
-                    format,
+                    message,
                     Tools.AssemblyProduct,
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Warning,
@@ -1739,7 +1739,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 // count.
                 var messages = e.Entities.Where(item => item.GetType() == messageTyme && item.Direction == PeltaFen.OnlineConsultant.Communication.DirectionType.Incoming);
                 var last_message = e.Dialog.LastMessage;
-                bool process_has_been_run = true;
+                bool update_needed = true;
                 
                 var count = messages.Count();
                 // With a last message, only entities created after it count, so inserted history
@@ -1749,10 +1749,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                 if (last_message != null)
                 {
                     count = messages.Where(item => item.Created > last_message.Entity.Created).Count();
-                    process_has_been_run = (count > 0);
+                    update_needed = (count > 0);
                 }
                 
-                if (process_has_been_run)
+                if (update_needed)
                 {
                     e.Dialog.IncreaseUnreadedMessages(count);
 
@@ -1907,11 +1907,11 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         {
             BeginDialogChanged();
 
-            var visitorsPage = (dialogsTabControl.SelectedItem == clientsTabItem);
+            var isClientsTab = (dialogsTabControl.SelectedItem == clientsTabItem);
             
             var sitesViewModel = AppManager.Instance.SitesViewModel;
-            sitesViewModel.AutoUpdate = visitorsPage;
-            if (visitorsPage)
+            sitesViewModel.AutoUpdate = isClientsTab;
+            if (isClientsTab)
             {
                 if (sitesViewModel.CanUpdate())
                 {
@@ -2123,16 +2123,16 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         private void MessageHistoryLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             var dialog = this.SelectedDialog;
-            var last_message = (PeltaFen.OnlineConsultant.Communication.Data.EntityData)dialog.Messages.Select(item => item).FirstOrDefault();
+            var first_message = (PeltaFen.OnlineConsultant.Communication.Data.EntityData)dialog.Messages.FirstOrDefault();
 
             DateTime end;
-            if (last_message == null)
+            if (first_message == null)
             {
                 end = (dialog.Begin ?? DateTime.Now).AddSeconds(-1);
             }
             else
             {
-                end = last_message.Created.AddSeconds(-1);
+                end = first_message.Created.AddSeconds(-1);
             }
 
             dialog.RequestHistoryByAllDialogs(AppManager.Instance.AuthorizedContact, null, end);

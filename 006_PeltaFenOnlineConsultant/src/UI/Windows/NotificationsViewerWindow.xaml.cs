@@ -268,12 +268,12 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
 
             // The new window goes in front of the first window in Action mode, for example with
             // modes [Info, Action, Action] it lands at index 1.
-            var indexes = _Windows.Where(item => item.Window.Mode == NotificationWindowMode.Action);
+            var actionItems = _Windows.Where(item => item.Window.Mode == NotificationWindowMode.Action);
             try
             {
                 // First throws when no window is in Action mode, and the catch below then appends
                 // the window at the end.
-                var windowWithFlash = indexes.First();
+                var windowWithFlash = actionItems.First();
                 int index = _Windows.IndexOf(windowWithFlash);
                 var item = new ListItem(window);
                 item.AttachTo(this._UIElements, index);
@@ -484,10 +484,10 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
         private void LocateWindow() 
         {
             // WorkArea excludes the taskbar, so the strip fills the usable screen height.
-            Rect desiredSize = SystemParameters.WorkArea;
+            Rect workArea = SystemParameters.WorkArea;
 
             // стартовая позиция — верх рабочей области
-            this.Top = desiredSize.Top;
+            this.Top = workArea.Top;
             
             // по умолчанию стартуем с этой ширины
             double width = 0;
@@ -514,14 +514,14 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
             {
                 case Dock.Left:
                     
-                    this.Left = desiredSize.Left;
+                    this.Left = workArea.Left;
 
                     break;
                 case Dock.Right:
                     
                     // Aligns the right edge of the strip with the right edge of the work area,
                     // e.g. 1920 - 320 = 1600.
-                    this.Left = desiredSize.Right - width;
+                    this.Left = workArea.Right - width;
 
                     break;
                 default:
@@ -529,7 +529,7 @@ namespace PeltaFen.OnlineConsultant.UI.Windows
                     break;
             }
 
-            this.Height = desiredSize.Height;
+            this.Height = workArea.Height;
         }
 
         /// <summary>
