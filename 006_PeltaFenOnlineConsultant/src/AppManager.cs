@@ -1281,13 +1281,13 @@ namespace PeltaFen.OnlineConsultant
                 // Both values come from the millisecond tick counter, so the difference is the
                 // idle time in milliseconds. Example: TickCount 500000 and dwTime 440000 give
                 // 60000 ms, which is one minute without input.
-                var lastInputTime = Environment.TickCount - lii.dwTime;
+                var idleMilliseconds = Environment.TickCount - lii.dwTime;
                 lock (_checkIdleLock)
                 {
                     // Above the timeout the operator is set to Away. Otherwise the operator is set
                     // back to Available. This runs every second, so any input after an idle
                     // stretch restores Available on the next check.
-                    if (TimeSpan.FromMilliseconds(lastInputTime) > _ChangeOperatorStatusOnIdleTimeout)
+                    if (TimeSpan.FromMilliseconds(idleMilliseconds) > _ChangeOperatorStatusOnIdleTimeout)
                     {
                         _syncContext.Post(state =>
                              {
@@ -1781,20 +1781,20 @@ namespace PeltaFen.OnlineConsultant
                     var sqlDbHelper = new SqlCeDbHelper(SqlCeDbHelper.GetTempLogFileName());
                     if (!(CreateIfNotExists(dbContext, sqlDbHelper)))
                     {
-                        bool flag;
+                        bool recreateDb;
                         try
                         {
                             // A database of any version other than 1.3.2, or one whose version
                             // cannot be read, is deleted and created again, and its local data is
                             // lost.
-                            flag = sqlDbHelper.GetDbVersion(dbContext) != new Version(1, 3, 2);
+                            recreateDb = sqlDbHelper.GetDbVersion(dbContext) != new Version(1, 3, 2);
                         }
                         catch
                         {
-                            flag = true;
+                            recreateDb = true;
                         }
 
-                        if (flag)
+                        if (recreateDb)
                         {
                             // The connection is closed before deleting, because the file cannot be
                             // deleted while the connection is open.

@@ -10,14 +10,14 @@ namespace PeltaFen.OnlineConsultant.Communication
 	/// Если этот таймаут истекает, то соединение закрывается.
 	/// </summary>
 	/// <remarks>
-	/// Это решение связано с тем, что агсХМПП 
+	/// Это решение связано с тем, что agsXMPP 
 	/// 1) не позволяет определить, что в данный момент идет авторизация
 	/// 2) аварийно завершается, если при авторизации отключить транспорт и потом ввести логин/пароль.
 	/// Поэтому ввели контроль времени авторизации.
 	/// </remarks>
 	public class AuthWatcher : CommunicationClientDecorator
 	{
-		private Timer _reconnectionTimer;
+		private Timer _authorizationTimer;
 		private TimeSpan _AuthorizationTimeout;
 		public TimeSpan AuthorizationTimeout
 		{
@@ -87,27 +87,27 @@ namespace PeltaFen.OnlineConsultant.Communication
 
 		protected virtual void StartMonitoring()
 		{
-			if (_reconnectionTimer != null)
+			if (_authorizationTimer != null)
 				return;
 			// A zero or negative timeout turns monitoring off.
 			if (AuthorizationTimeout <= TimeSpan.Zero)
 				return;
 			// A zero period makes the timer fire only once.
-			_reconnectionTimer = new Timer(ReconnectionTimerCallback, null, AuthorizationTimeout, TimeSpan.Zero);
+			_authorizationTimer = new Timer(AuthorizationTimerCallback, null, AuthorizationTimeout, TimeSpan.Zero);
 		}
 		public virtual void StopMonitoring()
 		{
-			if (_reconnectionTimer == null)
+			if (_authorizationTimer == null)
 				return;
-			_reconnectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
-			_reconnectionTimer.Dispose();
-			_reconnectionTimer = null;
+			_authorizationTimer.Change(Timeout.Infinite, Timeout.Infinite);
+			_authorizationTimer.Dispose();
+			_authorizationTimer = null;
 		}
 		/// <summary>
 		/// This runs on a thread-pool thread; exceptions are traced and not rethrown, so they do
 		/// not reach the pool.
 		/// </summary>
-		private void ReconnectionTimerCallback(object state)
+		private void AuthorizationTimerCallback(object state)
 		{
 			try
 			{

@@ -25,12 +25,12 @@ namespace PeltaFen.OnlineConsultant.Spelling {
     /// Returning early leaves the collection untouched for unknown cultures.
     /// </summary>
     protected virtual void BuildDictionaryCollection(CultureInfo culture, ICollection<Uri> collection) {
-      string[] words;
-      if (!_dict_names.TryGetValue(culture.Name, out words)) {
+      string[] fileNames;
+      if (!_dict_names.TryGetValue(culture.Name, out fileNames)) {
         return;
       }
 
-      IEnumerable<Uri> uriList = words.Select(item => new Uri(string.Format(_uri_pattern,
+      IEnumerable<Uri> uriList = fileNames.Select(item => new Uri(string.Format(_uri_pattern,
                                                                              this.GetType().Assembly.GetName().Name,
                                                                              culture.Name,
                                                                              item),

@@ -78,12 +78,12 @@ namespace PeltaFen.Updater
             get
             {
                 CheckDisposed();
-                return _DestinationDictionary;
+                return _DestinationDirectory;
             }
             set
             {
                 CheckDisposed();
-                _DestinationDictionary = value;
+                _DestinationDirectory = value;
             }
         }
 
@@ -371,7 +371,7 @@ namespace PeltaFen.Updater
                 _actionUpdateResult = null;
                 _CurrentVersion = null;
                 _UpdateInfoUri = null;
-                _DestinationDictionary = null;
+                _DestinationDirectory = null;
                 _applicationInfo = null;
                 _eventCheckCompleted = null;
                 _eventUpdateCompleted = null;
@@ -416,10 +416,10 @@ namespace PeltaFen.Updater
                 var culture = CultureInfo.CurrentUICulture.IsNeutralCulture
                                      ? CultureInfo.CurrentUICulture
                                      : CultureInfo.CurrentUICulture.Parent;
-                List<String> uds;
-                if (_applicationInfo.News.TryGetValue(culture, out uds))
+                List<String> news;
+                if (_applicationInfo.News.TryGetValue(culture, out news))
                 {
-                    whatsNew.WhatsNew = uds;
+                    whatsNew.WhatsNew = news;
                 }
                 return whatsNew;
             }
@@ -429,7 +429,7 @@ namespace PeltaFen.Updater
 
         private Uri _UpdateInfoUri;
 
-        private String _DestinationDictionary;
+        private String _DestinationDirectory;
 
 	}
 }

@@ -103,13 +103,13 @@ namespace PeltaFen.Updater
                 // The target itself, not the temp file, holds the bytes of earlier attempts, so
                 // its length is the resume offset. A 400 byte target makes the client start at
                 // byte 400.
-                FileInfo tempFileInfo = new FileInfo(TargetPath);
+                FileInfo targetFileInfo = new FileInfo(TargetPath);
                 
-				if (tempFileInfo.Exists)
+				if (targetFileInfo.Exists)
 				{
 					// we are resuming from the point where we stopped
 					
-					_startDownloadingPosition = tempFileInfo.Length;
+					_startDownloadingPosition = targetFileInfo.Length;
 					_webClient.StartPosition = _startDownloadingPosition;
 				}
 				else
