@@ -309,8 +309,7 @@ namespace PelsaVo.Diagnostics
             string dt;
             if (DateTimeFormat == null)
             {
-                var now = DateTime.Now;
-                dt = now.ToString(CultureInfo.CurrentUICulture);
+                dt = DateTime.Now.ToString(CultureInfo.CurrentUICulture);
             }
             else
                 dt = DateTime.Now.ToString(DateTimeFormat);

@@ -71,7 +71,7 @@ namespace PeltaFen.OnlineConsultant
 
 		private ComDataProcessor _communicationDataProcessor;
 
-		private ContactData _AuthorizedContact = (ContactData)null;
+		private ContactData _AuthorizedContact = null;
         private ContactData _SystemContact = new ContactData("system@consultant.example");
 
         static private bool _mainWindowFirstShow = true;
@@ -268,7 +268,7 @@ namespace PeltaFen.OnlineConsultant
 
             // The alias provider gets its own copy of the contact, so later changes to
             // AuthorizedContact do not reach it.
-            _ContactAliasProvider.AuthorizedContact = (ContactData) ((ContactData)AuthorizedContact).Clone();
+            _ContactAliasProvider.AuthorizedContact = (ContactData) AuthorizedContact.Clone();
         }
 
         private void PureLogin(string userId)
@@ -383,7 +383,7 @@ namespace PeltaFen.OnlineConsultant
                                           }
 
                                           ComManager.Instance.AddToQueue(CommandBuilder.UpdatePresenceCommand(presence, contact));
-                                      }, ((ContactData)AuthorizedContact).Clone());
+                                      }, AuthorizedContact.Clone());
         }
 
         private void InitContactsManager(DatabaseContext db)
@@ -507,8 +507,7 @@ namespace PeltaFen.OnlineConsultant
 
             if (!dialog.Contact.HasGroups)
             {
-                var sync_root = EventTracer.SyncRoot;
-                lock (sync_root)
+                lock (EventTracer.SyncRoot)
                 {
                 }
             }
@@ -695,7 +694,7 @@ namespace PeltaFen.OnlineConsultant
 
             var uploader = new HttpUploader
                                {
-                                   UserName = ((ContactData)AuthorizedContact).Id,
+                                   UserName = AuthorizedContact.Id,
                                    ContactName = ((Communication.Data.ContactData) dialog.Contact).Id,
                                    DialogId = dialog.Id,
                                    UploadUri = Settings.Default.UploadFileUri,
@@ -1495,8 +1494,7 @@ namespace PeltaFen.OnlineConsultant
 
         private void HandleMediaPlayerException(MediaPlayer mediaPlayer, InvalidWmpVersionException exception)
         {
-            string message = Properties.Resources.Message_UnsupportedMediaPlayerVersion_NotificationsDisabled;
-            TryDisableSoundNotificationsAdnShowMessage(message);
+            TryDisableSoundNotificationsAdnShowMessage(Properties.Resources.Message_UnsupportedMediaPlayerVersion_NotificationsDisabled);
         }
 
         private void HandleMediaPlayerException(MediaPlayer mediaPlayer, FileNotFoundException exception)
@@ -2061,7 +2059,7 @@ namespace PeltaFen.OnlineConsultant
                         // queueing works on a snapshot rather than on the shared
                         // AuthorizedContact.
                         Task.Factory.StartNew(s => ComManager.Instance.AddToQueue(CommandBuilder.UpdatePresenceCommand(
-                            status, (ContactData)s)), ((ContactData)AuthorizedContact).Clone());
+                            status, (ContactData)s)), AuthorizedContact.Clone());
                         return true;
                     }
                     return false;
@@ -2324,7 +2322,7 @@ namespace PeltaFen.OnlineConsultant
                 Task.Factory.StartNew(s => ComManager.Instance.AddToQueue(CommandBuilder.EndDialogCommand(dialog_id,
                                                               contact,
                                                               (Communication.Data.ContactData) s))
-                                          , ((ContactData)AuthorizedContact).Clone());
+                                          , AuthorizedContact.Clone());
             }
         }
 
@@ -2491,7 +2489,7 @@ namespace PeltaFen.OnlineConsultant
             var entity = CommandBuilder.OutgoingMessage(dialog.Id,
                                                 (Communication.Data.ContactData) ((Communication.Data.ContactData) dialog.Contact).Clone(),
                                                 text, 
-                                                (ContactData) ((ContactData) AuthorizedContact).Clone()
+                                                (ContactData) AuthorizedContact.Clone()
                                                 );
 
             // отправляем все данные, которые уже есть в очереди, с самого начала (а только потом - сообщение диалога)
@@ -2529,7 +2527,7 @@ namespace PeltaFen.OnlineConsultant
             {
                 // Only messages explicitly marked unsent are sent again. Clones are queued, not
                 // the entities kept in the dialog.
-                var messages = from item in dialog.Messages where ((bool?) item.Sent == false) select item.Entity;
+                var messages = from item in dialog.Messages where (item.Sent == false) select item.Entity;
                 var queueEntities = new List<EntityData>();
                 foreach (var msg in messages)
                 {

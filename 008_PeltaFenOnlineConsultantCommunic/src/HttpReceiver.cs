@@ -382,7 +382,7 @@ namespace PeltaFen.OnlineConsultant.Communication
                             // non-critical handler below, with the raw reply stored in Data for
                             // tracing.
                             throw new XmlException("Invalid XML format!", err)
-                            { Data = { { "XML text", server_response.ToString() } } };
+                            { Data = { { "XML text", server_response } } };
                         }
                         OnReceived(new EntityEventArgs(this._xmlConverter.FromXml(xml_data)));
                     }
@@ -566,7 +566,7 @@ namespace PeltaFen.OnlineConsultant.Communication
         /// </summary>
         private void HandleCriticalError(Exception err, EntityData entity)
         {
-            err.Data["Entity"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(entity as object);
+            err.Data["Entity"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(entity);
             EventTracer.TraceData(TraceEventType.Error, 0, err);
             entity.Error = new ErrorData()
             {
@@ -582,7 +582,7 @@ namespace PeltaFen.OnlineConsultant.Communication
         /// </summary>
         private void HandleError(Exception err, EntityData entity)
         {
-            err.Data["Entity"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(entity as object);
+            err.Data["Entity"] = Evrolor.OnlineConsultant.Common.SafeConverterObjectToString.ToString(entity);
             EventTracer.TraceData(TraceEventType.Warning, 0, err);
             entity.Error = new ErrorData()
             {

@@ -117,7 +117,7 @@ namespace PeltaFen.OnlineConsultant.Communication
 			SetState(CommunicationStateType.Connecting);
 
 			if (ConnectionTimeout > TimeSpan.Zero)
-				_connectionTimer = new Timer(OnConnectionTimeout, connection, ConnectionTimeout, TimeSpan.FromMilliseconds(-1));
+				_connectionTimer = new Timer(OnConnectionTimeout, connection, ConnectionTimeout, Timeout.InfiniteTimeSpan);
 
 			connection.Open();
 		}

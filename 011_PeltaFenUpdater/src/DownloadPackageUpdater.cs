@@ -204,9 +204,7 @@ namespace PeltaFen.Updater
                 {
                     String data = File.ReadAllText(AppInfoPath);
 
-                    var appUpdateInfoParser = new AppUpdateInfoParser();
-
-                    _applicationInfo = appUpdateInfoParser.Parse(data);
+                    _applicationInfo = new AppUpdateInfoParser().Parse(data);
 
                     _actionCheckResult = new CheckCompletedEventArgs(CurrentVersion < _applicationInfo.Version);
                 }

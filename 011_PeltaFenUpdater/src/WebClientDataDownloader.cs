@@ -191,7 +191,7 @@ namespace PeltaFen.Updater
                 return;
             }
 			
-			long totalBytes = (long)_startDownloadingPosition + args.BytesReceived;
+			long totalBytes = _startDownloadingPosition + args.BytesReceived;
 			
 			// A resumed request receives only the rest of the file, so the whole file is the bytes
 			// on disk plus TotalBytesToReceive. With 400 bytes already on disk and 100 of the

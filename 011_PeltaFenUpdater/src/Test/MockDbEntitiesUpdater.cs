@@ -22,8 +22,7 @@ namespace PeltaFen.Updater.Test
 		/// <returns>Returns an object describing the various versions of the application and the result of operation.</returns>
 		protected override CheckCompletedEventArgs DoCheck()
 		{
-			var eventResult = CheckResult;
-			return eventResult;
+			return CheckResult;
 
 		}
 

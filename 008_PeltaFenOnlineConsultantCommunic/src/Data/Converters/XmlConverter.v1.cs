@@ -522,8 +522,7 @@ namespace PeltaFen.OnlineConsultant.Communication.Data.Converters
             LinkedList<SiteData> sites = new LinkedList<SiteData>();
             foreach (XElement childElement in dataElement.Elements(XName.Get("site", "evrolor:data:sites")))
             {
-                SiteData siteData = GetSiteData(childElement);
-                sites.AddLast(siteData);
+                sites.AddLast(GetSiteData(childElement));
             }
 
             data.Sites = sites;
