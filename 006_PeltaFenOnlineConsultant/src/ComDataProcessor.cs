@@ -334,7 +334,7 @@ namespace PeltaFen.OnlineConsultant
                         var isLocked = DialogsManager.Instance.MustDisableCloseDialogFor(info.Groups);
                         if (isLocked) continue;
 
-                        var hasActive = false;
+                        var hasClosedDialog = false;
                         // ToArray takes a snapshot, because CloseDialog may change the collection
                         // being enumerated.
                         var dialogs = DialogsManager.Instance.FindDialogsForContact(info.Id).ToArray();
@@ -344,9 +344,9 @@ namespace PeltaFen.OnlineConsultant
                             {
                                 _appManager.CloseDialog(dialog, false);
                             }
-                            else hasActive = true;
+                            else hasClosedDialog = true;
                         }
-                        if (!hasActive) contactsManager.RemoveContact(info.Id);
+                        if (!hasClosedDialog) contactsManager.RemoveContact(info.Id);
                     }
                     break;
             }
@@ -865,7 +865,7 @@ namespace PeltaFen.OnlineConsultant
             // error path.
             if (entity.Error.Type == ErrorType.ExecutionFailed)
             {
-                MakeContactUnavailable(entity.Contact);
+                MakeContactPresenceUnknown(entity.Contact);
                 RepeatMessage(entity);
                 return true;
             }
@@ -873,7 +873,7 @@ namespace PeltaFen.OnlineConsultant
             return false;
         }
 
-        private void MakeContactUnavailable(ContactData contact)
+        private void MakeContactPresenceUnknown(ContactData contact)
         {
             // A synthetic PresenceData with a cloned contact lets ContactsManager apply the
             // Unknown state through its normal update path.

@@ -129,25 +129,25 @@ namespace PeltaFen.OnlineConsultant
 
 			if (collection != null)
 			{
-				var typed_collection1 = from item in collection.Cast<DialogData>()
+				var operators_dialogs = from item in collection.Cast<DialogData>()
 										where ContactsManager.IsOperator(item.Contact)
 										select item;
 
-				var typed_collection2 = from item in collection.Cast<DialogData>()
+				var clients_dialogs = from item in collection.Cast<DialogData>()
 										where ContactsManager.IsClient(item.Contact)
 										select item;
 
 				// Each flag is recomputed only from the changed items; property-changed events are
 				// raised only when the flag becomes true, so a removal that empties a list does
 				// not by itself raise false.
-				HasOperatorsDialogs = typed_collection1.FirstOrDefault() != null;
+				HasOperatorsDialogs = operators_dialogs.FirstOrDefault() != null;
 				if (HasOperatorsDialogs)
 				{
 					RaisePropertyChangedEvent("HasOperatorsDialogs");
 					RaisePropertyChangedEvent("OperatorsDialogs");
 				}
 
-				HasClientsDialogs = typed_collection2.FirstOrDefault() != null;
+				HasClientsDialogs = clients_dialogs.FirstOrDefault() != null;
 				if (HasClientsDialogs)
 				{
 					RaisePropertyChangedEvent("HasClientsDialogs");
@@ -982,7 +982,7 @@ namespace PeltaFen.OnlineConsultant
 
 			try
 			{
-				var context = from item in db.Dialogs
+				var owner_dialogs = from item in db.Dialogs
 							  where (item.Contact != null && item.Contact.Owner != null && item.Contact.Owner.Id == owner.Id)
 								  || (item.Contact != null && item.Contact.Id == owner.Id)
 							  select item;
@@ -991,7 +991,7 @@ namespace PeltaFen.OnlineConsultant
 
 				ContactsManager contact_manager = ContactsManager.Instance;
 
-				foreach (var item in context)
+				foreach (var item in owner_dialogs)
 				{
 					DialogData dialog = DialogDataConverter.ConvertBack(item);
 					string alias;

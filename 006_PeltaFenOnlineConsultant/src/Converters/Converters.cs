@@ -106,19 +106,19 @@ namespace PeltaFen.OnlineConsultant.Converters
 		public object Convert( object value, Type targetType, object parameter, CultureInfo culture )
 		{
 			// Only a boxed long is accepted, so an int (as the attribute suggests) yields null.
-			// The value is treated as seconds despite the local name: 45 gives "< 1" minutes, 150
-			// gives 2 minutes, 7300 gives 2 hours.
+			// The value is treated as seconds: 45 gives "< 1" minutes, 150 gives 2 minutes, 7300
+			// gives 2 hours.
 			if( value == null || !( value is long ) ) return null;
 
-			long days = (long) value;
+			long seconds = (long) value;
 
 			// Integer division truncates, so 3599 seconds shows 59 minutes and 7199 shows 1 hour.
-			if( days < 60 )
+			if( seconds < 60 )
 				return string.Format( "< 1 {0}", Properties.Resources.UI_TimeShortDescription_Minutes );
-			else if( 60 <= days && days < 3600 )
-				return string.Format( "{0} {1}", days / 60, Properties.Resources.UI_TimeShortDescription_Minutes );
+			else if( 60 <= seconds && seconds < 3600 )
+				return string.Format( "{0} {1}", seconds / 60, Properties.Resources.UI_TimeShortDescription_Minutes );
 			else
-				return string.Format( "{0} {1}", days / 3600, Properties.Resources.UI_TimeShortDescription_Hours );
+				return string.Format( "{0} {1}", seconds / 3600, Properties.Resources.UI_TimeShortDescription_Hours );
 		}
 
 		public object ConvertBack( object value, Type targetType, object parameter, CultureInfo culture )

@@ -20,7 +20,7 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
         private IQueryable<Site> BuildQuery(IQueryable<Site> entities)
         {
             // With no LastUpdate every site is selected, so the first sync loads the whole table.
-            IQueryable<Site> sites = entities.Select(visitor => visitor);
+            IQueryable<Site> sites = entities.Select(site => site);
             if (LastUpdate.HasValue)
                 sites = sites.Where(site => site.Updated > LastUpdate);
             return sites;

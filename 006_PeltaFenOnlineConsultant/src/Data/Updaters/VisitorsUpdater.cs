@@ -63,10 +63,9 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
 
                     if (count > 0)
                     {
-                        var updates = query.Select(item => item.Updated);
                         // The oldest change time among the matched visitors is kept. For example,
                         // changes at 10:00 and 10:05 give 10:00.
-                        updated = updates.Min();
+                        updated = query.Select(item => item.Updated).Min();
                     }
                 }
 
@@ -88,9 +87,9 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
                 // Results from the previous pass are dropped so that UpdatedData holds only this
                 // batch.
                 UpdatedData.Clear();
-                var updatedIds = query.ToArray();
-                UpdatedData.AddRange(updatedIds);
-                RaisePartialUpdated(updatedIds);
+                var updatedVisitors = query.ToArray();
+                UpdatedData.AddRange(updatedVisitors);
+                RaisePartialUpdated(updatedVisitors);
                 // The mark is taken before the read, so a visitor changed while this pass runs
                 // has Updated later than the new mark and is picked up next time.
                 LastUpdate = updateStarted;
