@@ -280,7 +280,7 @@ namespace PeltaFen.OnlineConsultant
                     Name = Properties.Resources.UI_Operator,
                     Presence = ContactPresenceType.Available,
                 };
-                var contact = (ContactData)((ContactData) AuthorizedContact).Clone();
+                var contact = (ContactData)AuthorizedContact.Clone();
                 var db = DataProviderFactory.Instance.NewProvider();
                 // If a record for this operator already exists, contacts and dialogs are reloaded
                 // from the local database. Otherwise the data belongs to another operator, so the

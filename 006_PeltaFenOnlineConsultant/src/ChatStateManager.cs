@@ -292,9 +292,9 @@ namespace PeltaFen.OnlineConsultant
                 // The contacts are cloned here on the raising thread, so the queued command
                 // carries the values from the moment of the change even if they are edited before
                 // the task runs.
-                var contact = (ContactData)((ContactData)dialog.Contact).Clone();
+                var contact = (ContactData)dialog.Contact.Clone();
                 var state = dialog.ChatState;
-                Task.Factory.StartNew(s => ComManager.Instance.AddToQueue(CommandBuilder.ChangeChatStateCommand(dialog_id, contact, state, (ContactData)s)), ((ContactData)AppManager.Instance.AuthorizedContact).Clone());
+                Task.Factory.StartNew(s => ComManager.Instance.AddToQueue(CommandBuilder.ChangeChatStateCommand(dialog_id, contact, state, (ContactData)s)), AppManager.Instance.AuthorizedContact.Clone());
             }
         }
 
@@ -424,9 +424,9 @@ namespace PeltaFen.OnlineConsultant
             // an operator. Undefined is no chat state to send.
             if (dialog.ChatState == ChatStateType.Undefined)
                 return false;
-            var toMultipleOperators = dialog.Contact != null && dialog.IsOpened && ContactsManager.IsClient((ContactListItemData)dialog.Contact);
+            var toMultipleOperators = dialog.Contact != null && dialog.IsOpened && ContactsManager.IsClient(dialog.Contact);
 
-            var toOtherOperators = dialog.Contact != null && !dialog.IsOpened && ContactsManager.IsOperator((ContactListItemData)dialog.Contact);
+            var toOtherOperators = dialog.Contact != null && !dialog.IsOpened && ContactsManager.IsOperator(dialog.Contact);
             
             var toConnectedOperator = dialog.Contact != null && dialog.Contact.Presence == ContactPresenceType.Available;
             return (Settings.Default.NotifyOnChatStateChanged && toConnectedOperator && (toMultipleOperators || toOtherOperators));

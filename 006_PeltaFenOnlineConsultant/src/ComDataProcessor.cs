@@ -310,25 +310,22 @@ namespace PeltaFen.OnlineConsultant
                 case ContactListActionType.AddItems:
                     // Add does not check for existing Ids. Duplicate handling is left to
                     // ContactsManager.AddContact.
-                    foreach (var _data in data.Items)
+                    foreach (ContactListItemData info in data.Items)
                     {
-                        ContactListItemData info = _data;
                         contactsManager.AddContact(info);
                     }
                     break;
                 case  ContactListActionType.UpdateItems:
-                    foreach (var _data in data.Items)
+                    foreach (var info in data.Items)
                     {
-                        var info = _data;
                         // Replace is an upsert: update when the Id is known, add otherwise.
                         if (contactsManager.Contains(info.Id)) contactsManager.UpdateContact(info);
                         else contactsManager.AddContact(info);
                     }
                     break;
                 case ContactListActionType.DeleteItems:
-                    foreach (var _data in data.Items)
+                    foreach (var info in data.Items)
                     {
-                        var info = _data;
                         // Contacts in groups whose dialogs may not be closed are skipped entirely:
                         // no dialog is closed and the contact stays.
                         var isLocked = DialogsManager.Instance.MustDisableCloseDialogFor(info.Groups);
@@ -766,9 +763,8 @@ namespace PeltaFen.OnlineConsultant
                 }
                 return;
             }
-            foreach (var _entity in entity.OpenDialogs)
+            foreach (var container in entity.OpenDialogs)
             {
-                var container = _entity;
                 var dialog = DialogsManager.Instance.FindDialogById(container.DialogId); // найти диалог
                 if (dialog == null)
                 {
@@ -783,9 +779,8 @@ namespace PeltaFen.OnlineConsultant
                     dialog.RequestHistoryInfoByAllDialogs(_appManager.AuthorizedContact);
                 }
             }
-            foreach (var _entity in entity.NewDialogs)
+            foreach (var container in entity.NewDialogs)
             {
-                var container = _entity;
                 var dialog = DialogsManager.Instance.FindDialogById(container.DialogId); // найти диалог
                 if (dialog == null)
                 {

@@ -287,8 +287,7 @@ namespace PeltaFen.OnlineConsultant
 			{
 				// The old provider is unsubscribed first, so alias changes from a replaced
 				// provider no longer rename contacts.
-				var old = _AliasProvider;
-				if (old == value) return;
+				if (_AliasProvider == value) return;
 				Unsubscribe(_AliasProvider);
 				_AliasProvider = value;
 				Subscribe(_AliasProvider);
@@ -339,7 +338,7 @@ namespace PeltaFen.OnlineConsultant
 			{
 				// When the added contact is the authorized user, it is stored without an owner.
 				// Any other contact is stored as owned by the authorized user.
-				var owner = ContactData.ComparerById.Instance.Equals((ContactData)AppManager.Instance.AuthorizedContact, (ContactData)contact) ? null : AppManager.Instance.AuthorizedContact;
+				var owner = ContactData.ComparerById.Instance.Equals(AppManager.Instance.AuthorizedContact, contact) ? null : AppManager.Instance.AuthorizedContact;
 				Db.DataProviderFactory.Instance.NewProvider().InsertContact(contact, owner);
 
 				// A dialog is created only for groups the dialogs manager selects, and it starts
@@ -366,7 +365,7 @@ namespace PeltaFen.OnlineConsultant
 		{
 			if (contacts == null) throw new ArgumentNullException();
 			var temp = from item in contacts
-					   select new ContactData(item) { Presence = (ContactPresenceType)(-1) };
+					   select new ContactData(item) { Presence = ContactPresenceType.Unavailable };
 			// The sequence is materialized once, so the instances added to the list are the same
 			// ones returned to the caller.
 			var result = temp.ToArray();

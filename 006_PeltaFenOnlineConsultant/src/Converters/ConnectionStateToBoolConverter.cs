@@ -56,11 +56,11 @@ namespace PeltaFen.OnlineConsultant.Converters
       // false always becomes Disconnected.
       if (parameter != null)
       {
-        return ((bool)value ? StringConverter.GetConnectionState(parameter.ToString()) : (ConnectionStateType)(ConnectionStateType.Disconnected));
+        return ((bool)value ? StringConverter.GetConnectionState(parameter.ToString()) : ConnectionStateType.Disconnected);
       }
       else
       {
-        return ((bool)value ? ConnectionStateType.Connected : (ConnectionStateType)(ConnectionStateType.Disconnected));
+        return ((bool)value ? ConnectionStateType.Connected : ConnectionStateType.Disconnected);
       }
 
     }

@@ -46,9 +46,7 @@ namespace PeltaFen.OnlineConsultant.Converters
 			if (ReplaceWords.ContainsValue(s_value))
 			{
 				var words = ReplaceWords.Where(item => item.Value == s_value);
-				var val_ = words.First().Key;
-
-				s_value = val_;
+				s_value = words.First().Key;
 			}
 
 			return base.ConvertBack(s_value, targetType, parameter, culture).ToString();

@@ -724,7 +724,7 @@ namespace PeltaFen.OnlineConsultant.Data
 	/// </summary>
         internal void MakeContactComposingMessageLast()
         {
-            var composing_message = ContactComposingMessage as EntityContainer;
+            var composing_message = ContactComposingMessage;
             var last_message = _Messages.Count > 0 ? (PeltaFen.OnlineConsultant.Communication.Data.EntityData)_Messages[_Messages.Count - 1] : null;
             // Keeps the typing indicator at the end. Its Created time is raised to match the last
             // message, and it is moved only if it sits earlier in the list.
