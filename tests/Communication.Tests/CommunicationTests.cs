@@ -1,11 +1,11 @@
 /*
- * Tests of the program's communication (008) against the test Prosody (tests/prosody/start.sh):
- * the production client from MultiProtocolCommunicationFactory logs in, is refused, or is dropped
- * when its login hangs; it exchanges entities with connections playing the consultant server
- * (system@consultant.example) and a visitor; two clients carry each other the entities the client
- * maps itself; the roster, presence and stanza errors come back as entities; the server's replies
- * are read with one dialog list alone and in any culture; and MockClient logs in and answers as its
- * code says.
+ * Tests of the program's communication (PeltaFen.OnlineConsultant.Communication) against the test
+ * Prosody (tests/prosody/start.sh): the production client from MultiProtocolCommunicationFactory
+ * logs in, is refused, or is dropped when its login hangs; it exchanges entities with connections
+ * playing the consultant server (system@consultant.example) and a visitor; two clients carry each
+ * other the entities the client maps itself; the roster, presence and stanza errors come back as
+ * entities; the server's replies are read with one dialog list alone and in any culture; and
+ * MockClient logs in and answers as its code says.
  */
 using System;
 using System.Collections.Concurrent;

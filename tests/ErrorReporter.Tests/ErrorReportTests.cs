@@ -1,7 +1,8 @@
 /*
  * Tests of the error-report path: an exception traced through a TraceSource with the
- * ErrorReporterTraceListner is stored as a report file (001 + 002), and WebFormHttpErrorReporter
- * sends a stored report as a multipart web form to an HttpListener on 127.0.0.1 (002).
+ * ErrorReporterTraceListner is stored as a report file (PelsaVo.Diagnostics and
+ * PeltaFen.ErrorReporter), and WebFormHttpErrorReporter sends a stored report as a multipart web
+ * form to an HttpListener on 127.0.0.1 (PeltaFen.ErrorReporter).
  */
 using System;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace ErrorReporter.Tests
 			if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
 		}
 
-		// The store as 006 EventTracer builds it.
+		// The store as the program's EventTracer builds it.
 		FileReportStorage NewStorage()
 		{
 			return new FileReportStorage(new FileReportFactory(new GuidReportNameGenerator())

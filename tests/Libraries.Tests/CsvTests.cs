@@ -1,6 +1,6 @@
 /*
- * Tests of the CSV reader and writer (004), which the program uses to export and import its quick
- * phrases.
+ * Tests of the CSV reader and writer (PeltaFen.IO), which the program uses to export and import
+ * its quick phrases.
  */
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Tests of the event log writers (003): events written through EventsFileWriter and
+ * Tests of the event log writers (PelsaVo.EventLogger): events written through EventsFileWriter and
  * EventsFileAsyncWriter land in the log file once each, and the file rotates into .001 and .002 at
  * its size limit.
  */

@@ -1,5 +1,6 @@
 /*
- * Tests of the JSON serializers (007) that the program's event args use for their ToString.
+ * Tests of the JSON serializers (Evrolor.OnlineConsultant.Common) that the program's event args
+ * use for their ToString.
  */
 using System;
 using Evrolor.OnlineConsultant.Common;

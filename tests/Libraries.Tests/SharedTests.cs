@@ -1,5 +1,6 @@
 /*
- * Tests of the shared threading helpers (010): the task scheduler and the reader/writer protector.
+ * Tests of the shared threading helpers (PelsaVo.Shared): the task scheduler and the reader/writer
+ * protector.
  */
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,8 @@
 /*
- * Tests of the spelling dictionaries (009). WPF's Application.GetResourceStream, which
- * DeflatedEmbeddedDictionarySource unpacks the embedded dictionary with, doesn't run on Mono, so the
- * test reads the same entry from the assembly's WPF resources and loads it as the spelling check does.
+ * Tests of the spelling dictionaries (PeltaFen.OnlineConsultant.Spelling). WPF's
+ * Application.GetResourceStream, which DeflatedEmbeddedDictionarySource unpacks the embedded
+ * dictionary with, doesn't run on Mono, so the test reads the same entry from the assembly's WPF
+ * resources and loads it as the spelling check does.
  */
 using System;
 using System.Globalization;

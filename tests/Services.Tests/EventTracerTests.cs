@@ -1,8 +1,8 @@
 /*
  * The program's error reports: an exception traced through EventTracer is stored as a report in
- * the DataDirectory by the time TraceData returns (the trace source joined to 001's listener over
+ * the DataDirectory by the time TraceData returns (the trace source joined to PelsaVo.Diagnostics' listener over
  * EventTracer.Storage, with Trace.AutoFlush, as the program's start does; the start then offers it). TrySendReport can't run under Mono: its body names the report window
- * (WPF), so the sending is left to 002's own tests of the reporter it calls.
+ * (WPF), so the sending is left to PeltaFen.ErrorReporter's own tests of the reporter it calls.
  */
 using System;
 using System.Diagnostics;

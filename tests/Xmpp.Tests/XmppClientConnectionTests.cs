@@ -1,5 +1,5 @@
 /*
- * Tests of the XMPP client connection with stream management (012) against the test Prosody
+ * Tests of the XMPP client connection with stream management (PeltaFen.Xmpp) against the test Prosody
  * (tests/prosody/start.sh): login, the stream management handshake and acks, a refused login,
  * and stanzas exchanged between two connections.
  */
