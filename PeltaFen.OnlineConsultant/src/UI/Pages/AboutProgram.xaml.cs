@@ -28,6 +28,12 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 			_updateController = AppManager.Instance.AppUpdateController;
 			Loaded += AboutProgramLoaded;
 			Unloaded += AboutProgramUnloaded;
+			AttachToUpdateController();
+		}
+
+
+		void AttachToUpdateController()
+		{
 			_updateController.CheckCompleted += AppUpdateControllerCheckCompleted;
 			_updateController.StateChanged += AppUpdateControllerStateChanged;
 			// If an update is already waiting for a restart, that message stays and
@@ -57,12 +63,7 @@ namespace PeltaFen.OnlineConsultant.UI.Pages
 				return;
 			}
 			_handlersDetached = false;
-			_updateController.CheckCompleted += AppUpdateControllerCheckCompleted;
-			_updateController.StateChanged += AppUpdateControllerStateChanged;
-			if(!TryShowNeedRebootMessage()) {
-				_updateController.UpdateCompleted += AppUpdateControllerUpdateCompleted;
-				CheckUpdateControllerState();
-			}
+			AttachToUpdateController();
 		}
 
 
