@@ -353,9 +353,9 @@ namespace PelsaVo.Diagnostics
         /// </summary>
         private void AsyncWrite()
         {
-            // Take blocks until an item arrives or the queue is completed; after CompleteAdding it
-            // throws and the loop retries until _disposing ends it.
-            while (!_disposing)
+            // Take blocks until an item arrives or the queue is completed; after CompleteAdding the
+            // messages still queued are written, then Take throws and the loop ends.
+            while (!_queue.IsCompleted)
             {
                 Message message;
 
@@ -474,8 +474,8 @@ namespace PelsaVo.Diagnostics
             if (_disposed)
                 return;
 
-            // Order matters: set the flag and complete the queue so the writer leaves its loop,
-            // join it, then dispose the queue it reads from.
+            // Order matters: set the flag and complete the queue so the writer writes what is
+            // queued and leaves its loop, join it, then dispose the queue it reads from.
             _disposing = true;
             _queue.CompleteAdding();
 

@@ -104,6 +104,8 @@ namespace PelsaVo.EventLogger
 
         protected override void Dispose(bool disposing)
         {
+            // Closed or disposed already: the queue is gone and the writer has ended.
+            if (_queue == null) return;
             // This ends any Take that is waiting, so the Join below returns.
             _queue.CompleteAdding();
 

@@ -121,10 +121,10 @@ namespace PeltaFen.OnlineConsultant
             {
                 this.CheckDisposed();
 
-                // Returns the live key collection, which is read after the lock has already been
-                // released.
+                // Returns a copy of the keys taken under the lock, so callers can enumerate it while
+                // the worker or another thread changes the dialogs.
                 using (var temp = _Dialogs.EnterReadLock())
-                    return temp.ProtectedObject.Keys;
+                    return temp.ProtectedObject.Keys.ToList();
             }
         }
         
@@ -329,7 +329,7 @@ namespace PeltaFen.OnlineConsultant
                         // restarts.
                         var time = (DateTime.Now - item.Value);
 
-                        // Each state is checked against its own timeout property as written here.
+                        // Each state is checked against the timeout of the state it steps to.
                         // A zero timeout disables that automatic step, and states not listed are
                         // never changed by the worker.
                         switch (state)
@@ -359,7 +359,7 @@ namespace PeltaFen.OnlineConsultant
                                 }
                             case ChatStateType.Paused:
                                 {
-                                    if (StateActiveTimeout != TimeSpan.Zero && time >= StateActiveTimeout)
+                                    if (StateInactiveTimeout != TimeSpan.Zero && time >= StateInactiveTimeout)
                                     {
                                         _syncContext.Send((s) => StateUp(s as DialogData), dialog);
                                     }

@@ -68,6 +68,7 @@ namespace PeltaFen.OnlineConsultant
         {
             _messagesCount = 0;
             _lastRequestId = null;
+            this.CancelationPending = false;
         }
 
         private void SubscribeForEvents()

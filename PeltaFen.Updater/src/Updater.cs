@@ -436,8 +436,11 @@ namespace PeltaFen.Updater
             }
 
             // Freed before the event is raised, so a CheckCompleted handler may call Check or
-            // Update again without being ignored or getting InvalidOperationException.
-            lock (_actionCheckLock)
+            // Update again without being ignored or getting InvalidOperationException. After
+            // Dispose the lock object is gone and nothing is left to free.
+            object checkSync = _actionCheckLock;
+            if (checkSync != null)
+            lock (checkSync)
             {
                 _actionCheck = null;
             }
@@ -483,7 +486,9 @@ namespace PeltaFen.Updater
                 catch (ObjectDisposedException) { }
             }
 
-            lock (_actionUpdateLock)
+            object updateSync = _actionUpdateLock;
+            if (updateSync != null)
+            lock (updateSync)
             {
                 // Cleared before UpdateCompleted so a handler can start another operation.
                 _actionUpdate = null;
@@ -539,8 +544,8 @@ namespace PeltaFen.Updater
 
             if (disposing)
             {
-                // Fields are cleared only on explicit disposal; a pending task keeps running and
-                // its wrapper tolerates the null lock objects only if it has already finished.
+                // Fields are cleared only on explicit disposal; a pending task keeps running,
+                // skips the null lock objects and still raises its completion event.
                 _checkingTimer = null;
                 _actionUpdate = null;
                 _actionUpdateLock = null;

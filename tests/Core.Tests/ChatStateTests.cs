@@ -1,7 +1,7 @@
 /*
  * The operator's chat state of a dialog as ChatStateManager steps it (MainWindow and the worker
  * drive it through the same calls): a closed dialog (Undefined) comes back Active, and Composing
- * becomes Paused after the paused timeout.
+ * becomes Paused after the paused timeout, then Paused becomes Inactive after the inactive timeout.
  */
 using System;
 using System.Threading;
@@ -40,6 +40,10 @@ namespace Core.Tests
                 manager.UpdateState(dialog, ChatStateType.Composing);
                 Assert.Equal(ChatStateType.Composing, dialog.ChatState);
                 Assert.True(SpinWait.SpinUntil(() => dialog.ChatState == ChatStateType.Paused, TimeSpan.FromSeconds(5)),
+                    "still " + dialog.ChatState);
+
+                manager.StateInactiveTimeout = TimeSpan.FromMilliseconds(300);
+                Assert.True(SpinWait.SpinUntil(() => dialog.ChatState == ChatStateType.Inactive, TimeSpan.FromSeconds(5)),
                     "still " + dialog.ChatState);
             }
         }

@@ -1,7 +1,8 @@
 /*
  * SitesUpdater and VisitorsUpdater, which feed the sites and visitors lists: a check finds the
  * rows saved since the last update, the update hands them on in batches through PartialUpdated;
- * the visitors list (VisitorsViewModel) gets them narrowed by its filter.
+ * the sites list (SitesViewModel) shows a refresh until the update ends; the visitors list
+ * (VisitorsViewModel) gets them narrowed by its filter.
  */
 using System;
 using System.Collections.Generic;
@@ -54,6 +55,7 @@ namespace Database.Tests
                 Assert.True(CheckAndUpdate(updater));
                 Assert.Equal(new[] { 2, 2, 1 }, batches.Select(b => b.Length));
                 Assert.Equal(5, batches.SelectMany(b => b).Distinct().Count());
+                Assert.Equal(5, updater.UpdatedData.Count);
 
                 Assert.False(CheckAndUpdate(updater));
 
@@ -62,7 +64,23 @@ namespace Database.Tests
                 new DataProvider().Save(new[] { new SiteData { Id = "site3", Name = "Site 3 renamed" } });
                 Assert.True(CheckAndUpdate(updater));
                 Assert.Equal(new[] { "site3" }, batches.Single());
+                Assert.Equal("site3", updater.UpdatedData.Single().Id);
             }
+        }
+
+        [DbFact]
+        public void SitesListShowsTheRefreshUntilTheUpdateEnds()
+        {
+            new DataProvider().Save(new[] { new SiteData { Id = "site1" } });
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var viewModel = new SitesViewModel();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            viewModel.Update();
+
+            Assert.True(viewModel.Updating);
+            Assert.True(SpinWait.SpinUntil(() => !viewModel.Updating, TimeSpan.FromSeconds(30)));
+            Assert.Equal("site1", viewModel.Sites.Single().Id);
         }
 
         [DbFact]

@@ -82,11 +82,14 @@ namespace ErrorReporter.Tests
 		public void ListenerKeepsTodaysReportUntilFullOrDeleted()
 		{
 			FileReportStorage storage = NewStorage();
+			// Messages still queued when the listener is disposed are written before it ends.
 			using (var first = new ErrorReporterTraceListner(storage))
 			{
+				for (int i = 0; i < 200; i++)
+					first.WriteLine("line " + i);
 				first.WriteLine("first start");
-				WaitFor(() => storage.Reports.Count() == 1 && Text(storage.Reports.Single()).Contains("first start"));
 			}
+			Assert.Contains("first start", Text(storage.Reports.Single()));
 
 			// A restart appends to today's report.
 			storage = NewStorage();

@@ -36,6 +36,8 @@ namespace Libraries.Tests
 			{
 				for (int i = 0; i < 200; i++)
 					writer.WriteLine("event {0}", i);
+				// As the trace listener closes it at exit; the using disposes it again.
+				writer.Close();
 			}
 			Assert.Equal(Enumerable.Range(0, 200).Select(i => "event " + i), File.ReadAllLines(_path));
 		}

@@ -180,6 +180,15 @@ namespace Updater.Tests
 				Assert.Equal(UpdaterStateType.Waiting, updater.State);
 				Assert.True(checkedTwice.WaitOne(Timeout), "monitoring never checked twice");
 				updater.StopMonitoring();
+
+				// Disposed while a check waits for the server: the check still completes.
+				_server.Release.Reset();
+				var checkDone = new ManualResetEvent(false);
+				updater.CheckCompleted += (s, a) => checkDone.Set();
+				updater.Check();
+				updater.Dispose();
+				_server.Release.Set();
+				Assert.True(checkDone.WaitOne(Timeout), "the check never completed");
 			}
 		}
 

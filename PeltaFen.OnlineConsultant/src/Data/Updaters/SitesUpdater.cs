@@ -72,7 +72,7 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
                 IEnumerable<Site> batch;
                 DateTime? last = null;
 
-                List<Site> updatedData = new List<Site>();
+                UpdatedData.Clear();
                 DateTime started = DateTime.Now;
                 
                 PelsaVo.Shared.Linq.BatchQuery<Site> updateQuery =
@@ -86,7 +86,7 @@ namespace PeltaFen.OnlineConsultant.Data.Updaters
                     if (!last.HasValue)
                         last = started;
 
-                    updatedData.AddRange(batch);
+                    UpdatedData.AddRange(batch);
                     RaisePartialUpdated(batch.ToArray());
                 }
 

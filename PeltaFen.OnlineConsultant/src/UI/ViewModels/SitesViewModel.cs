@@ -37,6 +37,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
         private void InitDataUpdater(SitesUpdater updater)
         {
             updater.CheckCompleted += DataUpdater_CheckCompleted;
+            updater.UpdateCompleted += DataUpdater_UpdateCompleted;
             updater.UpdateProgressChanged += DataUpdater_UpdateProgressChanged;
             updater.PartialUpdated += DataUpdater_PartialUpdated;
             updater.ReportsUpdateProgress = true;
@@ -56,7 +57,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
 
         public void Update()
         {
-            // Set before the check starts; nothing in this class sets it back to false.
+            // Set before the check starts; cleared when the check finds nothing or the update completes.
             this.Updating = true;
 
             lock (_dataUpdater.SyncRoot)
@@ -272,6 +273,7 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
             // No new data means the current list is left unchanged.
             if (!args.UpdateAvailable)
             {
+                this._syncContext.Send((object s) => this.Updating = false, null);
                 return;
             }
 
@@ -297,6 +299,11 @@ namespace PeltaFen.OnlineConsultant.UI.ViewModels
                     this.EndUpdate();
                 }
             }, null);
+        }
+
+        void DataUpdater_UpdateCompleted(object sender, CompletedEventArgs args)
+        {
+            this._syncContext.Send((object s) => this.Updating = false, null);
         }
 
         void DataUpdater_UpdateProgressChanged(object sender, ProgressChangedEventArgs args)
